@@ -10,7 +10,6 @@ using MudBlazor;
 using Welvevex.Matchreporting.Client.Infrastructure.Managers.Preferences;
 using Welvevex.Matchreporting.Client.Infrastructure.Managers.Identity.Authentication;
 using System.Net.Http;
-using Welvevex.Matchreporting.Shared.Constants.Role;
 using Welvevex.Matchreporting.Client.Infrastructure.Managers.PageHistory;
 using Welvevex.Matchreporting.Client.Infrastructure.Managers.Files;
 using MediatR;

@@ -15,7 +15,7 @@ using Welvevex.Matchreporting.Client.Infrastructure.Managers.Preferences;
 
 namespace Welvevex.Matchreporting.Client.Extensions;
 
-public static class ServiceCollectionExtensions
+public static class ClientServiceExtensions
 {
     public const string UserPolicy = "MATCHREPORTING.USER";
 
@@ -42,7 +42,7 @@ public static class ServiceCollectionExtensions
             return new HttpClient(handler) { BaseAddress = new Uri(baseAddress) };
         });
         services.AddSingleton(CreateJsonOptions());
-        services.AddMediatR(configuration => configuration.RegisterServicesFromAssembly(typeof(ServiceCollectionExtensions).Assembly));
+        services.AddMediatR(configuration => configuration.RegisterServicesFromAssembly(typeof(ClientServiceExtensions).Assembly));
         services.AddTransient(typeof(IRequestHandler<,>), typeof(RequestForwarder<,>));
         services.AddScoped<PageHistoryManager>();
         services.AddScoped<ClientPreferenceManager>();

@@ -1,5 +1,8 @@
 using MediatR;
 using Welvevex.Matchreporting.Application.Wrapper;
+using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.DependencyInjection;
+using Welvevex.Matchreporting.Client.Shared.Common;
 using Welvevex.Matchreporting.Client.Shared.Layouts;
 using Welvevex.Matchreporting.Tests.Helpers;
 
@@ -36,5 +39,18 @@ public class WireTests : IClassFixture<StandInFactory>
 
         Assert.Contains("Hanna Home", layout.Markup);
         Assert.Contains("Log out", layout.Markup);
+    }
+
+    [Fact]
+    public async Task The_page_toolbar_goes_back_to_the_url_it_is_given()
+    {
+        await using BunitContext context = _factory.PageContext("admin");
+        IRenderedComponent<PageToolbar> toolbar = context.Render<PageToolbar>(parameters => parameters
+            .Add(p => p.Title, "Matches")
+            .Add(p => p.OverwriteGoBackUrl, "/Administration/tournaments"));
+
+        toolbar.Find("button").Click();
+
+        Assert.Equal("http://localhost/Administration/tournaments", context.Services.GetRequiredService<NavigationManager>().Uri);
     }
 }

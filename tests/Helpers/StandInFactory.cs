@@ -46,6 +46,8 @@ public class StandInFactory : WebApplicationFactory<Program>
             authorization.SetClaims(new Claim("sub", user.Sub), new Claim("name", user.Name));
             authorization.SetPolicies(ClientServiceExtensions.UserPolicy);
         }
+        // Tooltips, menus and pickers need a popover provider rendered, as the layout does.
+        context.Render<MudBlazor.MudPopoverProvider>();
         return context;
     }
 

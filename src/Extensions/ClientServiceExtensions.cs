@@ -8,6 +8,7 @@ using MudBlazor.Services;
 using Welvevex.Matchreporting.Client.Infrastructure;
 using Welvevex.Matchreporting.Client.Infrastructure.Auth;
 using Welvevex.Matchreporting.Client.Infrastructure.Managers.Clipboard;
+using Welvevex.Matchreporting.Client.Infrastructure.Managers.Documents;
 using Welvevex.Matchreporting.Client.Infrastructure.Managers.Files;
 using Welvevex.Matchreporting.Client.Infrastructure.Managers.Identity.Authentication;
 using Welvevex.Matchreporting.Client.Infrastructure.Managers.PageHistory;
@@ -49,6 +50,9 @@ public static class ClientServiceExtensions
         services.AddScoped<IFileStorageManager, FileStorageManager>();
         services.AddScoped<IUserManager, UserManager>();
         services.AddScoped<IClipboardService, ClipboardService>();
+        services.AddScoped<ViewMatchesComponentPreferenceManager>();
+        services.AddScoped<DashboardFilterPreferenceManager>();
+        services.AddScoped<IDocumentManager, DocumentManager>();
         return services;
     }
 }

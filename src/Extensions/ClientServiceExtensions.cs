@@ -49,6 +49,9 @@ public static class ClientServiceExtensions
         services.AddScoped<IFileStorageManager, FileStorageManager>();
         services.AddScoped<IUserManager, UserManager>();
         services.AddScoped<IClipboardService, ClipboardService>();
+        // Club center: the create command's file goes as multipart, not through the forwarder.
+        services.AddTransient<IRequestHandler<Application.Features.Clubcenter.Commands.CreateDownloadItemCommand,
+            Application.Wrapper.IResult<Application.Features.Clubcenter.Models.DownloadItemModel>>, Infrastructure.Clubcenter.CreateDownloadItemHandler>();
         return services;
     }
 }

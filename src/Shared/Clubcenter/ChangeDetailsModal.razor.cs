@@ -103,7 +103,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Clubcenter
             builder.OpenComponent<MudAutocomplete<string>>(30);
             builder.AddAttribute(31, "Label", _localizer["Category"].Value);
             builder.AddAttribute(32, "For", (Expression<Func<string>>)(() => Model.Category));
-            builder.AddAttribute(33, "SearchFunc", new Func<string, Task<IEnumerable<string>>>(SearchCategories));
+            builder.AddAttribute(33, "SearchFunc", new Func<string, CancellationToken, Task<IEnumerable<string>>>(SearchCategories));
             // Clearing the text clears Category, and coercion keeps the shown text and the bound
             // value in step with a typed entry.
             builder.AddAttribute(34, "ResetValueOnEmptyText", true);
@@ -197,7 +197,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Clubcenter
         /// Empty or whitespace input returns every category; otherwise a case-insensitive substring
         /// match, e.g. "ju" matches "Youth Junior".
         /// </summary>
-        private Task<IEnumerable<string>> SearchCategories(string value)
+        private Task<IEnumerable<string>> SearchCategories(string value, CancellationToken token)
         {
             if (string.IsNullOrWhiteSpace(value))
                 return Task.FromResult(Categories);

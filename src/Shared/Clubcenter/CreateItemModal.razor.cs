@@ -6,10 +6,8 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using Blazored.FluentValidation;
 using Blazored.LocalStorage;
-using Welvevex.Matchreporting.Application.Extensions;
 using Welvevex.Matchreporting.Application.Features.Clubcenter.Commands;
 using Welvevex.Matchreporting.Core.Enums;
-using Welvevex.Matchreporting.Core.Extensions;
 using Welvevex.Matchreporting.Client.Extensions;
 using Welvevex.Matchreporting.Client.Infrastructure.Managers.Files;
 using Welvevex.Matchreporting.Client.Infrastructure.Managers.PageHistory;
@@ -96,7 +94,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Clubcenter
                     form.OpenComponent<MudAutocomplete<string>>(23);
                     form.AddAttribute(24, "Label", _localizer["Category"].Value);
                     form.AddAttribute(25, "For", (Expression<Func<string>>)(() => Model.Category));
-                    form.AddAttribute(26, "SearchFunc", new Func<string, Task<IEnumerable<string>>>(SearchCategories));
+                    form.AddAttribute(26, "SearchFunc", new Func<string, CancellationToken, Task<IEnumerable<string>>>(SearchCategories));
                     // With coercion on, text typed into the box is kept as the value even when it
                     // matches no listed category, so a new category can be entered. Clearing the
                     // text also clears the value.
@@ -132,14 +130,12 @@ namespace Welvevex.Matchreporting.Client.Shared.Clubcenter
 
                     form.OpenComponent<MudFileUpload<IBrowserFile>>(59);
                     form.AddAttribute(60, "FilesChanged", EventCallback.Factory.Create<IBrowserFile>(this, FileSelected));
-                    form.AddAttribute(61, "ButtonTemplate", new RenderFragment<string>(inputId => button =>
+                    form.AddAttribute(61, "ActivatorContent", new RenderFragment(button =>
                     {
                         button.OpenComponent<MudButton>(62);
-                        button.AddAttribute(63, "HtmlTag", "label");
                         button.AddAttribute(64, "Variant", Variant.Filled);
                         button.AddAttribute(65, "Color", Color.Primary);
                         button.AddAttribute(66, "StartIcon", "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M19.35 10.04C18.67 6.59 15.64 4 12 4 9.11 4 6.6 5.64 5.35 8.04 2.34 8.36 0 10.91 0 14c0 3.31 2.69 6 6 6h13c2.76 0 5-2.24 5-5 0-2.64-2.05-4.78-4.65-4.96zM14 13v4h-4v-4H7l5-5 5 5h-3z\"/>");
-                        button.AddAttribute(67, "for", inputId);
                         button.AddAttribute(68, "ChildContent", new RenderFragment(text =>
                         {
                             text.AddContent(69, _localizer["Browse"].Value);
@@ -243,7 +239,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Clubcenter
 
         #region Custom Methods
 
-        private Task<IEnumerable<string>> SearchCategories(string value)
+        private Task<IEnumerable<string>> SearchCategories(string value, CancellationToken token)
         {
             // if text is null or empty, show complete list
             if (string.IsNullOrWhiteSpace(value))

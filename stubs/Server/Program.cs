@@ -1,6 +1,7 @@
 // Stand-in for the backend: hosts the built client, answers api/requests/{type} through its own
 // MediatR handlers, and holds the sign-in stand-in.
 using Welvevex.Matchreporting.Stubs.Server;
+using Welvevex.Matchreporting.Stubs.Server.Handlers.Clubcenter;
 using Welvevex.Matchreporting.Stubs.Server.Identity;
 
 WebApplicationBuilder builder = WebApplication.CreateBuilder(args);
@@ -15,6 +16,7 @@ app.UseAuthentication();
 app.UseAuthorization();
 app.MapSignIn();
 app.MapRequests();
+app.MapDownloadItemUpload();
 app.MapFallbackToFile("index.html");
 app.Run();
 

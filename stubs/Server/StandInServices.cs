@@ -10,6 +10,7 @@ public static class StandInServices
     {
         services.AddSingleton(new SignInStandIn(configuration.GetSection("Users").Get<List<StandInUser>>() ?? new()));
         services.AddSingleton<StubStore>();
+        services.AddSingleton<FileStorage>();
         services.AddHttpContextAccessor();
         services.AddScoped(provider => provider.GetRequiredService<SignInStandIn>()
             .CurrentUser(provider.GetRequiredService<IHttpContextAccessor>().HttpContext?.User));

@@ -288,10 +288,11 @@ namespace Welvevex.Matchreporting.Client.Shared.Clubcenter
             Model.OpenContentStream = () => file.OpenReadStream(long.MaxValue);
             Model.ContentType = file.ContentType;
             Model.ContentLength = file.Size;
-            // These assignments write to the model directly rather than through an input, so they
-            // raise no OnFieldChanged and _isValid is not recomputed until another field changes.
+            // These assignments write to the model directly rather than through an input, so the
+            // field change is raised here to recompute _isValid and the file name's messages.
             // The chosen file's name replaces anything typed into the Filename field.
             Model.Filename = file.Name;
+            _context.NotifyFieldChanged(FieldIdentifier.Create(() => Model.Filename));
         }
 
         #endregion

@@ -82,7 +82,7 @@ internal static class DownloadItemRules
     public static string[] Check<T>(IValidator<T> validator, T request)
         => validator.Validate(request).Errors.Select(failure => failure.ErrorMessage).ToArray();
 
-    public static void CopyDetails(IDownloadItemDetails source, IDownloadItemDetails target)
+    public static void CopyDetails(DownloadItemDetails source, DownloadItemDetails target)
     {
         target.Title = source.Title;
         target.Description = source.Description;

@@ -2,7 +2,6 @@ using System.Text.Json.Serialization;
 using MediatR;
 using Welvevex.Matchreporting.Application.Features.Clubcenter.Models;
 using Welvevex.Matchreporting.Application.Wrapper;
-using Welvevex.Matchreporting.Core.Enums;
 
 namespace Welvevex.Matchreporting.Application.Features.Clubcenter.Commands;
 
@@ -10,16 +9,8 @@ namespace Welvevex.Matchreporting.Application.Features.Clubcenter.Commands;
 /// Creates a download item with its file. The file cannot go as JSON: the client's own handler
 /// opens <see cref="OpenContentStream"/> and posts the fields and the file as multipart.
 /// </summary>
-public class CreateDownloadItemCommand : IRequest<IResult<DownloadItemModel>>, IDownloadItemDetails
+public class CreateDownloadItemCommand : DownloadItemDetails, IRequest<IResult<DownloadItemModel>>
 {
-    public string Title { get; set; }
-
-    public string Description { get; set; }
-
-    public string Category { get; set; }
-
-    public IEnumerable<DownloadItemAccessRole> AccessRoles { get; set; } = Array.Empty<DownloadItemAccessRole>();
-
     public string Filename { get; set; }
 
     [JsonIgnore]

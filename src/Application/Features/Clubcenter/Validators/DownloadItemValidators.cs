@@ -5,7 +5,7 @@ using Welvevex.Matchreporting.Application.Features.Clubcenter.Models;
 namespace Welvevex.Matchreporting.Application.Features.Clubcenter.Validators;
 
 /// <summary>The rules both download-item dialogs share.</summary>
-public abstract class DownloadItemDetailsValidator<T> : AbstractValidator<T> where T : IDownloadItemDetails
+public abstract class DownloadItemDetailsValidator<T> : AbstractValidator<T> where T : DownloadItemDetails
 {
     protected DownloadItemDetailsValidator()
     {

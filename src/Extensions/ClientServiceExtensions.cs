@@ -53,6 +53,9 @@ public static class ClientServiceExtensions
         services.AddScoped<ViewMatchesComponentPreferenceManager>();
         services.AddScoped<DashboardFilterPreferenceManager>();
         services.AddScoped<IDocumentManager, DocumentManager>();
+        // Club center: the create command's file goes as multipart, not through the forwarder.
+        services.AddTransient<IRequestHandler<Application.Features.Clubcenter.Commands.CreateDownloadItemCommand,
+            Application.Wrapper.IResult<Application.Features.Clubcenter.Models.DownloadItemModel>>, Infrastructure.Clubcenter.CreateDownloadItemHandler>();
         return services;
     }
 }

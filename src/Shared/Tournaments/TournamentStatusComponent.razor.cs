@@ -67,10 +67,10 @@ namespace Welvevex.Matchreporting.Client.Shared.Tournaments
         {
             // Sequence numbers must stay literal constants so the renderer can diff frames across
             // renders.
-            builder.OpenComponent<MudChip>(0);
-            builder.AddAttribute(1, nameof(MudChip.Variant), Variant.Outlined);
-            builder.AddAttribute(2, nameof(MudChip.Color), GetColor());
-            builder.AddAttribute(3, nameof(MudChip.ChildContent), (RenderFragment)(content =>
+            builder.OpenComponent<MudChip<string>>(0);
+            builder.AddAttribute(1, nameof(MudChip<string>.Variant), Variant.Outlined);
+            builder.AddAttribute(2, nameof(MudChip<string>.Color), GetColor());
+            builder.AddAttribute(3, nameof(MudChip<string>.ChildContent), (RenderFragment)(content =>
             {
                 // The status name is used as the localizer key; an unmatched key renders that name
                 // unchanged, so renamed members need new resource entries.

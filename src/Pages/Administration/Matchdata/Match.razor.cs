@@ -86,11 +86,10 @@ public class Match : ComponentBase
     #region Overrides
 
     /// <summary>
-    /// async void means the render tree is built before the query finishes, so the first render
-    /// shows only the toolbar with the localized "Match" title; StateHasChanged is what triggers
-    /// the render with data. Exceptions thrown here are not awaited by the framework.
+    /// The first render happens before the query finishes, so it shows only the toolbar with the
+    /// localized "Match" title. Runs again when the route gives another MatchId.
     /// </summary>
-    protected override async void OnInitialized()
+    protected override async Task OnParametersSetAsync()
     {
         var response =
             await _mediator.Send(new GetMatchByIdQuery()
@@ -104,10 +103,6 @@ public class Match : ComponentBase
         {
             Model = response.Data.Match;
             Personnel = response.Data.Personnel;
-
-            // Needed because the framework does not re-render after an async void initializer
-            // completes.
-            StateHasChanged();
         }
     }
 

@@ -42,9 +42,9 @@ public partial class Matches : ComponentBase
     public string TournamentId { get; set; }
 
     /// <summary>
-    /// Created once per component instance and shared by every table load.
+    /// The tournament the table last loaded, so a new TournamentId reloads it.
     /// </summary>
-    CancellationTokenSource _cancellationSource;
+    string _loadedTournamentId;
     MudTable<GetPagedMatchesResponse> _matchTable;
 
     /// <summary>
@@ -59,22 +59,23 @@ public partial class Matches : ComponentBase
 
     #region Lifecycle methods
 
-    protected override void OnInitialized()
+    protected override async Task OnParametersSetAsync()
     {
-        base.OnInitialized();
-        _cancellationSource = new CancellationTokenSource();
-        // Any navigation, including opening a match's detail page, cancels this one source, and it
-        // is never replaced, so a load started after that carries an already-cancelled token. The
-        // handler is never detached, so it can outlive the component.
-        _navigationManager.LocationChanged += (s, e) => _cancellationSource.Cancel();
+        // The same instance is reused when the route moves to another tournament's matches; the
+        // table then has to load the new tournament.
+        if (_matchTable != null && _loadedTournamentId != TournamentId)
+        {
+            await _matchTable.ReloadServerData();
+        }
     }
 
     #endregion
 
     #region Methods
 
-    private async Task<TableData<GetPagedMatchesResponse>> LoadMatchesAsync(TableState state)
+    private async Task<TableData<GetPagedMatchesResponse>> LoadMatchesAsync(TableState state, CancellationToken cancellationToken)
     {
+        _loadedTournamentId = TournamentId;
         // MudTable pages are zero-based; the query passes state.Page unchanged, so whatever
         // handles it must use the same base.
         var query = new GetPagedMatchesQuery
@@ -85,7 +86,7 @@ public partial class Matches : ComponentBase
             TournamentId = TournamentId
         };
 
-        var response = await _mediator.Send(query, _cancellationSource.Token);
+        var response = await _mediator.Send(query, cancellationToken);
         // On a failed result the snackbar shows the messages and the table gets an empty page with
         // zero TotalItems, so it renders the no-records content.
         if (!_snackBar.PublishResult(response)) return new TableData<GetPagedMatchesResponse>();

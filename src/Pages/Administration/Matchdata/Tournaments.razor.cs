@@ -19,7 +19,6 @@ namespace Welvevex.Matchreporting.Client.Pages.Administration.Matchdata
     [Route("/Administration/tournaments")]
     public partial class Tournaments
     {
-        private CancellationTokenSource? _cancellationSource;
         private MudTable<GetPagedTournamentsResponse>? _tournamentTable;
         [Inject] private IStringLocalizer<Tournaments> _localizer { get; set; } = null!;
         [Inject] private PageHistoryManager _pageHistory { get; set; } = null!;
@@ -33,14 +32,6 @@ namespace Welvevex.Matchreporting.Client.Pages.Administration.Matchdata
         [Inject] private NavigationManager _navigationManager { get; set; } = null!;
         [Inject] private IFileStorageManager _fileManager { get; set; } = null!;
         [Inject] private IMediator _mediator { get; set; } = null!;
-        protected override void OnInitialized()
-        {
-            base.OnInitialized();
-            _cancellationSource = new CancellationTokenSource();
-            // Moving to another page cancels any tournament request still in flight. The token
-            // source is created once per component instance.
-            _navigationManager.LocationChanged += (_, _) => _cancellationSource.Cancel();
-        }
         private string _tournamentSearchString = "";
 
         // Event, fired when the user keys in the search box
@@ -61,9 +52,10 @@ namespace Welvevex.Matchreporting.Client.Pages.Administration.Matchdata
         /// <summary>
         /// MudTable calls this as its ServerData callback on the first load, on page or sort
         /// changes and on ReloadServerData. The state's page number, page size and sort order are
-        /// passed through as they are.
+        /// passed through as they are. The table cancels the token when a newer load starts or the
+        /// table goes away.
         /// </summary>
-        private async Task<TableData<GetPagedTournamentsResponse>> LoadTournamentsAsync(TableState state)
+        private async Task<TableData<GetPagedTournamentsResponse>> LoadTournamentsAsync(TableState state, CancellationToken cancellationToken)
         {
             GetPagedTournamentsQuery request = new()
             {
@@ -80,7 +72,7 @@ namespace Welvevex.Matchreporting.Client.Pages.Administration.Matchdata
             }
 
             // Request tournaments
-            PaginatedResult<GetPagedTournamentsResponse> response = await _mediator.Send(request, _cancellationSource!.Token);
+            PaginatedResult<GetPagedTournamentsResponse> response = await _mediator.Send(request, cancellationToken);
 
             if (_snackBar.PublishResult(response))
             {

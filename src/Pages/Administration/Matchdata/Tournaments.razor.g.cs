@@ -6,7 +6,7 @@ using Microsoft.AspNetCore.Components.Web;
 using MudBlazor;
 using Welvevex.Matchreporting.Application.Features.Matchdata.Queries;
 using Welvevex.Matchreporting.Client.Shared.Common;
-using Welvevex.Matchreporting.Client.Shared.Matches;
+using Welvevex.Matchreporting.Client.Shared.Tournaments;
 
 namespace Welvevex.Matchreporting.Client.Pages.Administration.Matchdata
 {
@@ -30,7 +30,7 @@ namespace Welvevex.Matchreporting.Client.Pages.Administration.Matchdata
             builder.AddAttribute(8, "Bordered", true);
             builder.AddAttribute(9, "Striped", true);
             builder.AddAttribute(10, "ServerData",
-                new Func<TableState, Task<TableData<GetPagedTournamentsResponse>>>(LoadTournamentsAsync));
+                new Func<TableState, CancellationToken, Task<TableData<GetPagedTournamentsResponse>>>(LoadTournamentsAsync));
 
             builder.AddAttribute(11, "ToolBarContent", (RenderFragment)(toolbar =>
             {

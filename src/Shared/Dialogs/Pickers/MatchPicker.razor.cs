@@ -63,7 +63,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Dialogs.Pickers
         /// </summary>
         private string SelectedTournamentId => TournamentId ?? _selectedTournamentItem?.TournamentId;
 
-        private async Task<TableData<MatchModel>> LoadAsync(TableState state)
+        private async Task<TableData<MatchModel>> LoadAsync(TableState state, CancellationToken cancellationToken)
         {
             // The page index and size from the table's state are passed unchanged. OrderBy comes
             // from the active sort label, such as "HomeTeam.NameAbbr".
@@ -82,7 +82,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Dialogs.Pickers
                 request.SearchString = _searchString;
             }
 
-            var response = await _mediator.Send(request);
+            var response = await _mediator.Send(request, cancellationToken);
 
             if (response.Succeeded)
             {
@@ -106,6 +106,27 @@ namespace Welvevex.Matchreporting.Client.Shared.Dialogs.Pickers
         private async Task OnSearch(string text)
         {
             _searchString = text;
+            await _table.ReloadServerData();
+        }
+
+        /// <summary>
+        /// Opens the TournamentPicker; a chosen tournament limits the list, cancelling keeps the
+        /// current choice.
+        /// </summary>
+        private async Task PickTournamentAsync()
+        {
+            IDialogReference dialog = _dialogService.Show<TournamentPicker>(_localizer["Select a tournament"],
+                new DialogOptions { MaxWidth = MaxWidth.Medium, FullWidth = true });
+            if (await dialog.Result is { Canceled: false, Data: GetPagedTournamentsResponse tournament })
+            {
+                _selectedTournamentItem = tournament;
+                await _table.ReloadServerData();
+            }
+        }
+
+        private async Task ClearTournamentAsync()
+        {
+            _selectedTournamentItem = null;
             await _table.ReloadServerData();
         }
 
@@ -219,7 +240,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Dialogs.Pickers
             builder.AddAttribute(5, "Striped", true);
             builder.AddAttribute(6, "RowClassFunc", new Func<MatchModel, int, string>(RowClass));
             builder.AddAttribute(7, "OnRowClick", EventCallback.Factory.Create<TableRowClickEventArgs<MatchModel>>(this, OnMatchClicked));
-            builder.AddAttribute(8, "ServerData", new Func<TableState, Task<TableData<MatchModel>>>(LoadAsync));
+            builder.AddAttribute(8, "ServerData", new Func<TableState, CancellationToken, Task<TableData<MatchModel>>>(LoadAsync));
             builder.AddAttribute(9, "ToolBarContent", (RenderFragment)(toolbar =>
             {
                 toolbar.OpenComponent<MudTextField<string>>(0);
@@ -232,6 +253,26 @@ namespace Welvevex.Matchreporting.Client.Shared.Dialogs.Pickers
                 toolbar.AddAttribute(6, "IconSize", Size.Medium);
                 toolbar.AddAttribute(7, "Class", "mt-0 mb-3");
                 toolbar.CloseComponent();
+                // Without a TournamentId parameter the user can limit the list to one tournament
+                // through the TournamentPicker, or clear it to see all matches.
+                if (TournamentId == null)
+                {
+                    toolbar.OpenComponent<MudSpacer>(8);
+                    toolbar.CloseComponent();
+                    toolbar.OpenComponent<MudButton>(9);
+                    toolbar.AddAttribute(10, "Variant", Variant.Outlined);
+                    toolbar.AddAttribute(11, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, PickTournamentAsync));
+                    toolbar.AddAttribute(12, "ChildContent", (RenderFragment)(button => button.AddContent(0,
+                        _selectedTournamentItem?.Name ?? _localizer["All tournaments"].Value)));
+                    toolbar.CloseComponent();
+                    if (_selectedTournamentItem != null)
+                    {
+                        toolbar.OpenComponent<MudIconButton>(13);
+                        toolbar.AddAttribute(14, "Icon", Icons.Material.Filled.Clear);
+                        toolbar.AddAttribute(15, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, ClearTournamentAsync));
+                        toolbar.CloseComponent();
+                    }
+                }
             }));
             builder.AddAttribute(10, "HeaderContent", (RenderFragment)(header =>
             {
@@ -310,14 +351,14 @@ namespace Welvevex.Matchreporting.Client.Shared.Dialogs.Pickers
         private void BuildDialogActions(RenderTreeBuilder builder)
         {
             builder.OpenComponent<MudButton>(0);
-            builder.AddAttribute(1, "DisableElevation", true);
+            builder.AddAttribute(1, "DropShadow", false);
             builder.AddAttribute(2, "Variant", Variant.Filled);
             builder.AddAttribute(3, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, Cancel));
             builder.AddAttribute(4, "ChildContent", (RenderFragment)(button => button.AddContent(0, _localizer["Cancel"].Value)));
             builder.CloseComponent();
 
             builder.OpenComponent<MudButton>(5);
-            builder.AddAttribute(6, "DisableElevation", true);
+            builder.AddAttribute(6, "DropShadow", false);
             builder.AddAttribute(7, "Variant", Variant.Filled);
             // The Select button stays disabled until a row has been clicked. The flag is
             // re-evaluated on every render.

@@ -115,10 +115,10 @@ namespace Welvevex.Matchreporting.Client.Shared.Dialogs.Pickers
                     {
                         item.OpenComponent<MudCheckBox<bool>>(0);
                         item.AddAttribute(1, "Label", (string)(_futureOffset ? _localizer["future offset"] : _localizer["past offset"]));
-                        item.AddAttribute(2, "Checked", _futureOffset);
+                        item.AddAttribute(2, "Value", _futureOffset);
                         // The label and the computed preview both read _futureOffset. Toggling the
                         // box re-renders both with the new sign.
-                        item.AddAttribute(3, "CheckedChanged", EventCallback.Factory.Create<bool>(this, value => _futureOffset = value));
+                        item.AddAttribute(3, "ValueChanged", EventCallback.Factory.Create<bool>(this, value => _futureOffset = value));
                         item.CloseComponent();
                     }));
                     grid.CloseComponent();
@@ -183,14 +183,14 @@ namespace Welvevex.Matchreporting.Client.Shared.Dialogs.Pickers
         private void RenderActions(RenderTreeBuilder builder)
         {
             builder.OpenComponent<MudButton>(0);
-            builder.AddAttribute(1, "DisableElevation", true);
+            builder.AddAttribute(1, "DropShadow", false);
             builder.AddAttribute(2, "Variant", Variant.Filled);
             builder.AddAttribute(3, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, Cancel));
             builder.AddAttribute(4, "ChildContent", (RenderFragment)(button => button.AddContent(0, (string)_localizer["Cancel"])));
             builder.CloseComponent();
 
             builder.OpenComponent<MudButton>(5);
-            builder.AddAttribute(6, "DisableElevation", true);
+            builder.AddAttribute(6, "DropShadow", false);
             builder.AddAttribute(7, "Variant", Variant.Filled);
             builder.AddAttribute(8, "Color", Color.Success);
             builder.AddAttribute(9, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, Submit));

@@ -1,3 +1,4 @@
+using MediatR;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Localization;
 using MudBlazor;
@@ -20,6 +21,8 @@ public partial class TournamentPicker
     #endregion
 
     [Inject] private IStringLocalizer<TournamentPicker> _localizer { get; set; }
+    [Inject] private IMediator _mediator { get; set; }
+    [Inject] private ISnackbar _snackBar { get; set; }
 
     private MudTable<GetPagedTournamentsResponse> _table;
 
@@ -37,7 +40,7 @@ public partial class TournamentPicker
         MudDialog.Cancel();
     }
 
-    private async Task<TableData<GetPagedTournamentsResponse>> LoadAsync(TableState state)
+    private async Task<TableData<GetPagedTournamentsResponse>> LoadAsync(TableState state, CancellationToken cancellationToken)
     {
         var request = new GetPagedTournamentsQuery()
         {
@@ -52,7 +55,7 @@ public partial class TournamentPicker
         {
             request.SearchString = _searchString;
         }
-        var response = await _mediator.Send(request);
+        var response = await _mediator.Send(request, cancellationToken);
 
         if (response.Succeeded)
         {

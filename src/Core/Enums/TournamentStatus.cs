@@ -1,0 +1,8 @@
+namespace Welvevex.Matchreporting.Core.Enums;
+
+public enum TournamentStatus
+{
+    Draft,
+    Active,
+    Closed
+}

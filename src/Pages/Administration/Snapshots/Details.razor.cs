@@ -24,6 +24,10 @@ namespace Welvevex.Matchreporting.Client.Pages.Administration.Snapshots;
 [Route("/administration/templates/{templateId:guid}/snapshot/{version:int}")]
 public partial class Details
 {
+    [Inject] private IStringLocalizer<Details> _localizer { get; set; }
+    [Inject] private IMediator _mediator { get; set; }
+    [Inject] private ISnackbar _snackBar { get; set; }
+
     /// <summary>
     /// Stays null until a successful load; the markup shows the loading placeholder while it is
     /// null, so a failed query leaves the placeholder on screen after the error notices.

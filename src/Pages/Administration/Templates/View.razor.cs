@@ -41,7 +41,7 @@ public partial class View{
     /// Called by the table whenever it needs data: on first render, on sort or page change, and
     /// through Refresh. Page, size and sort order come from the table state.
     /// </summary>
-    private async Task<TableData<TemplateResponseItem>> LoadAsync(TableState state){
+    private async Task<TableData<TemplateResponseItem>> LoadAsync(TableState state, CancellationToken cancellationToken){
         var request = new GetPagedTemplatesQuery(){
             PageSize = state.PageSize,
             PageNumber = state.Page,
@@ -53,7 +53,7 @@ public partial class View{
             request.SearchString = _searchString;
         }
 
-        var response = await _mediator.Send( request );
+        var response = await _mediator.Send( request, cancellationToken );
 
         if ( response.Succeeded ){
             return new TableData<TemplateResponseItem>(){ TotalItems = response.TotalCount, Items = response.Data };

@@ -73,7 +73,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Administration.Templates
             {
                 activator.OpenComponent<MudButton>(4);
                 activator.AddAttribute(5, "Size", Size.Small);
-                activator.AddAttribute(6, "Icon", Icons.Material.Filled.Add);
+                activator.AddAttribute(6, "StartIcon", Icons.Material.Filled.Add);
                 activator.AddAttribute(7, "Variant", Variant.Filled);
                 activator.AddAttribute(8, "Color", Color.Primary);
                 activator.AddAttribute(9, "Disabled", !CanEdit);

@@ -13,11 +13,9 @@ using Microsoft.Extensions.Localization;
 using Microsoft.JSInterop;
 using MudBlazor;
 using Blazored.LocalStorage;
-using Welvevex.Matchreporting.Client.Infrastructure.Managers;
 using Welvevex.Matchreporting.Client.Infrastructure.Managers.PageHistory;
 using Welvevex.Matchreporting.Client.Infrastructure.Managers.Preferences;
 using MediatR;
-using Welvevex.Matchreporting.Client.Infrastructure.Extensions;
 using Welvevex.Matchreporting.Application.Features.Administration.Templates.Models;
 using Welvevex.Matchreporting.Client.Infrastructure.Managers.Files;
 using Welvevex.Matchreporting.Application.Features.Administration.Templates.Models.Fields;
@@ -141,16 +139,16 @@ namespace Welvevex.Matchreporting.Client.Shared.Administration.Templates
             }
             else if (Model is CheckboxFieldModel checkboxField)
             {
-                AddItem(builder, 170, null, item => AddBoundInput<MudCheckBox<bool>, bool>(item, () => checkboxField.EnableUnidentifiedState, _localizer["EnableUnidentifiedState"], !CanEdit, "Checked", checkboxField.EnableUnidentifiedState, value => checkboxField.EnableUnidentifiedState = value));
+                AddItem(builder, 170, null, item => AddBoundInput<MudCheckBox<bool>, bool>(item, () => checkboxField.EnableUnidentifiedState, _localizer["EnableUnidentifiedState"], !CanEdit, "Value", checkboxField.EnableUnidentifiedState, value => checkboxField.EnableUnidentifiedState = value));
                 // TriState follows EnableUnidentifiedState. When it is on, a null default is the
                 // third, unset state of the box.
-                AddItem(builder, 180, null, item => AddBoundInput<MudCheckBox<bool?>, bool?>(item, () => checkboxField.DefaultValue, _localizer["DefaultValue"], !CanEdit, "Checked", checkboxField.DefaultValue, value => checkboxField.DefaultValue = value,
+                AddItem(builder, 180, null, item => AddBoundInput<MudCheckBox<bool?>, bool?>(item, () => checkboxField.DefaultValue, _localizer["DefaultValue"], !CanEdit, "Value", checkboxField.DefaultValue, value => checkboxField.DefaultValue = value,
                     ("TriState", checkboxField.EnableUnidentifiedState)));
             }
             else if (Model is SelectFieldModel selectField)
             {
                 // This flag also drives MultiSelection on the default-values select below.
-                AddItem(builder, 190, null, item => AddBoundInput<MudCheckBox<bool>, bool>(item, () => selectField.SelectMultiple, _localizer["Enable select multiple"], !CanEdit, "Checked", selectField.SelectMultiple, value => selectField.SelectMultiple = value));
+                AddItem(builder, 190, null, item => AddBoundInput<MudCheckBox<bool>, bool>(item, () => selectField.SelectMultiple, _localizer["Enable select multiple"], !CanEdit, "Value", selectField.SelectMultiple, value => selectField.SelectMultiple = value));
                 AddItem(builder, 200, null, item => BuildOptionsTable(item, selectField.Options));
                 AddItem(builder, 210, null, item => BuildDefaultValuesSelect(item, selectField));
             }
@@ -357,7 +355,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Administration.Templates
             {
                 content.OpenComponent<MudColorPicker>(0);
                 content.AddAttribute(1, "Placeholder", (string)_localizer["Select a Color"]);
-                content.AddAttribute(2, "DisableAlpha", true);
+                content.AddAttribute(2, "ShowAlpha", false);
                 content.AddAttribute(3, "Clearable", true);
                 // The colour is bound as text, so option.Color holds the picker's text form.
                 // Clearing the picker can leave it empty.
@@ -391,14 +389,13 @@ namespace Welvevex.Matchreporting.Client.Shared.Administration.Templates
         /// </summary>
         private void BuildMimeTypeList(RenderTreeBuilder builder, FileFieldModel fileField)
         {
-            builder.OpenComponent<MudList>(0);
+            builder.OpenComponent<MudList<string>>(0);
             builder.AddAttribute(1, "Dense", true);
-            builder.AddAttribute(2, "Clickable", true);
-            builder.AddAttribute(3, "Class", "d-flex flex-column flex-grow-1 py-0");
+                        builder.AddAttribute(3, "Class", "d-flex flex-column flex-grow-1 py-0");
             builder.AddAttribute(4, "ChildContent", (RenderFragment)(list =>
             {
                 list.OpenComponent<MudToolBar>(0);
-                list.AddAttribute(1, "DisableGutters", true);
+                list.AddAttribute(1, "Gutters", false);
                 list.AddAttribute(2, "Dense", true);
                 list.AddAttribute(3, "ChildContent", (RenderFragment)(toolbar =>
                 {
@@ -424,7 +421,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Administration.Templates
                 // Each row captures its own mimeType, so its delete button removes that value.
                 foreach (var mimeType in fileField.AllowedMimeTypes)
                 {
-                    list.OpenComponent<MudListItem>(5);
+                    list.OpenComponent<MudListItem<string>>(5);
                     list.AddAttribute(6, "Icon", Icons.Material.Filled.InsertDriveFile);
                     list.AddAttribute(7, "ChildContent", (RenderFragment)(listItem =>
                     {
@@ -521,7 +518,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Administration.Templates
                 CloseButton = true,
                 MaxWidth = MaxWidth.ExtraLarge,
                 FullWidth = true,
-                DisableBackdropClick = true
+                BackdropClick = false
             };
 
             IDialogReference dialog = _dialogService.Show<AddMimeTypeModal>(_localizer["Add MimeType"], parameters, options);

@@ -201,7 +201,7 @@ public class InvisibilityRuleView : ComponentBase
 
         // Backdrop clicks are disabled so the dialog closes only through its own buttons or the
         // close button.
-        var options = new DialogOptions {CloseButton = true, MaxWidth = MaxWidth.Medium, FullWidth = true, DisableBackdropClick = true};
+        var options = new DialogOptions {CloseButton = true, MaxWidth = MaxWidth.Medium, FullWidth = true, BackdropClick = false};
         var dialog = _dialogService.Show<EditPredicateModal>(title, parameters, options);
         var result = await dialog.Result;
         return result.Canceled ? null : (PredicateModel) result.Data;

@@ -5,8 +5,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Administration.Templates
     using Microsoft.AspNetCore.Components;
     using Microsoft.Extensions.Localization;
     using Blazored.LocalStorage;
-    using AutoMapper;
-    using Microsoft.JSInterop;
+        using Microsoft.JSInterop;
     using MediatR;
     using System.Net.Http;
     using Client.Infrastructure.Managers.Files;
@@ -24,6 +23,8 @@ namespace Welvevex.Matchreporting.Client.Shared.Administration.Templates
     /// </summary>
     public partial class PredicateView
     {
+        [Inject] private IDialogService _dialogService { get; set; }
+
         [Parameter]
         public PredicateModel Model { get; set; }
         [Parameter]
@@ -158,7 +159,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Administration.Templates
                 CloseButton = true,
                 MaxWidth = MaxWidth.ExtraLarge,
                 FullWidth = true,
-                DisableBackdropClick = true
+                BackdropClick = false
             };
 
             var dialog = _dialogService.Show<EditPredicateModal>(title, parameters, options);

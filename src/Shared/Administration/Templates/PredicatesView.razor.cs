@@ -1,7 +1,6 @@
 using System.Net.Http;
 using Blazored.LocalStorage;
 using MediatR;
-using AutoMapper;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Localization;
@@ -10,7 +9,6 @@ using Welvevex.Matchreporting.Client.Extensions;
 using Welvevex.Matchreporting.Client.Infrastructure.Managers.Files;
 using Welvevex.Matchreporting.Client.Infrastructure.Managers.Preferences;
 using Microsoft.JSInterop;
-using Welvevex.Matchreporting.Application.Features.Administration.Documents.Models;
 using Microsoft.AspNetCore.Components.Web;
 using Welvevex.Matchreporting.Application.Features.Administration.Templates.Models.Predicates;
 using System.Collections.Generic;
@@ -54,7 +52,23 @@ namespace Welvevex.Matchreporting.Client.Shared.Administration.Templates
         /// The tree shows exactly one root, the current Model; a new set is built on each render,
         /// so replacing Model is picked up without extra state.
         /// </summary>
-        private HashSet<PredicateModel> Items => new() { Model };
+        private IReadOnlyCollection<TreeItemData<PredicateModel>> Items => new List<TreeItemData<PredicateModel>> { ToNode(Model) };
+
+        /// <summary>
+        /// A node with the predicate's children below it: the members of All and Any, and the one
+        /// predicate of Not once it has one.
+        /// </summary>
+        private static TreeItemData<PredicateModel> ToNode(PredicateModel predicate)
+        {
+            IEnumerable<PredicateModel> children = predicate switch
+            {
+                AllModel all => all.Predicates,
+                AnyModel any => any.Predicates,
+                NotModel { Predicate: not null } not => new[] { not.Predicate },
+                _ => Enumerable.Empty<PredicateModel>()
+            };
+            return new TreeItemData<PredicateModel> { Value = predicate, Expanded = true, Children = children.Select(ToNode).ToList() };
+        }
 
         private string GetFieldLabel(Guid fieldId)
         {

@@ -1,6 +1,5 @@
 using Blazored.FluentValidation;
 using Blazored.LocalStorage;
-using Blazored.SessionStorage;
 using FluentValidation;
 using FluentValidation.Results;
 using Microsoft.AspNetCore.Authorization;
@@ -11,21 +10,14 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.AspNetCore.Components.WebAssembly.Http;
 using Microsoft.JSInterop;
 using MudBlazor;
-using Welvevex.Matchreporting.Application.Extensions;
-using Welvevex.Matchreporting.Application.Features.Administration.Game.Commands;
 using Welvevex.Matchreporting.Application.Features.Administration.Templates.Models;
 using Welvevex.Matchreporting.Application.Features.Administration.Templates.Models.Fields;
-using Welvevex.Matchreporting.Client.Infrastructure.Extensions;
-using Welvevex.Matchreporting.Client.Infrastructure.Managers.Identity.Users;
 using Welvevex.Matchreporting.Client.Infrastructure.Managers.PageHistory;
 using Welvevex.Matchreporting.Client.Infrastructure.Managers.Preferences;
-using Welvevex.Matchreporting.Client.Shared.Components.Dialogs;
-using Welvevex.Matchreporting.Shared.Constants.App;
 using System.Net.Http;
 using System.Net.Http.Json;
 using MediatR;
 using Microsoft.Extensions.Localization;
-using Welvevex.Matchreporting.Client.Shared.Components.Forms;
 using Welvevex.Matchreporting.Client.Infrastructure.Managers.Files;
 using static System.Net.WebRequestMethods;
 

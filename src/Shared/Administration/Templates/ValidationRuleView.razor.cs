@@ -1,6 +1,5 @@
 using Blazored.FluentValidation;
 using Blazored.LocalStorage;
-using Blazored.SessionStorage;
 using FluentValidation;
 using FluentValidation.Results;
 using Microsoft.AspNetCore.Authorization;
@@ -11,20 +10,12 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.AspNetCore.Components.WebAssembly.Http;
 using Microsoft.JSInterop;
 using MudBlazor;
-using Welvevex.Matchreporting.Application.Extensions;
-using Welvevex.Matchreporting.Application.Features.Administration.Game.Commands;
 using Welvevex.Matchreporting.Application.Features.Administration.Templates.Models;
 using Welvevex.Matchreporting.Application.Features.Administration.Templates.Models.Fields;
 using Welvevex.Matchreporting.Application.Features.Administration.Templates.Models.Predicates;
 using Welvevex.Matchreporting.Application.Features.Administration.Templates.Models.Rules;
-using Welvevex.Matchreporting.Client.Infrastructure.Extensions;
-using Welvevex.Matchreporting.Client.Infrastructure.Managers.Identity.Users;
 using Welvevex.Matchreporting.Client.Infrastructure.Managers.PageHistory;
 using Welvevex.Matchreporting.Client.Infrastructure.Managers.Preferences;
-using Welvevex.Matchreporting.Client.Shared.Administration.Templates.Fields;
-using Welvevex.Matchreporting.Client.Shared.Components.Dialogs;
-using Welvevex.Matchreporting.Client.Shared.Components.Forms;
-using Welvevex.Matchreporting.Shared.Constants.App;
 using System;
 using System.Linq;
 using System.Net.Http;
@@ -34,8 +25,6 @@ using Microsoft.Extensions.Localization;
 using System.Threading.Tasks;
 using Welvevex.Matchreporting.Client.Infrastructure.Managers.Files;
 using System.Collections.Generic;
-using Welvevex.Matchreporting.Shared.Wrapper;
-using Welvevex.Matchreporting.Shared.Requests.QuestionTemplate;
 using static System.Net.WebRequestMethods;
 
 namespace Welvevex.Matchreporting.Client.Shared.Administration.Templates;
@@ -145,7 +134,7 @@ public partial class ValidationRuleView
             CloseButton = true,
             MaxWidth = MaxWidth.ExtraLarge,
             FullWidth = true,
-            DisableBackdropClick = true
+            BackdropClick = false
         };
 
         var dialog = await _dialogService.Show<EditPredicateModal>(title, parameters, options).Result;

@@ -95,8 +95,8 @@ namespace Welvevex.Matchreporting.Client.Shared.Administration.Templates
             {
                 builder.OpenComponent<MudCheckBox<bool>>(25);
                 builder.AddAttribute(26, "Label", (string)_localizer["Value"]);
-                builder.AddAttribute(27, "Checked", (object)boolModel);
-                builder.AddAttribute(28, "CheckedChanged", EventCallback.Factory.Create<bool>(this, value => OnValueChanged(value)));
+                builder.AddAttribute(27, "Value", (object)boolModel);
+                builder.AddAttribute(28, "ValueChanged", EventCallback.Factory.Create<bool>(this, value => OnValueChanged(value)));
                 builder.AddAttribute(29, "For", (Expression<Func<bool>>)(() => boolModel));
                 builder.CloseComponent();
                 return;
@@ -104,9 +104,9 @@ namespace Welvevex.Matchreporting.Client.Shared.Administration.Templates
 
             if (Type == ObjectValueType.List && Model is IList listModel)
             {
-                builder.OpenComponent<MudList>(30);
+                builder.OpenComponent<MudList<object>>(30);
                 builder.AddAttribute(31, "Dense", (object)true);
-                builder.AddAttribute(32, "DisableGutters", (object)true);
+                builder.AddAttribute(32, "Gutters", (object)false);
                 builder.AddAttribute(33, "ChildContent", (RenderFragment)(listBuilder =>
                 {
                     listBuilder.OpenComponent<MudToolBar>(34);
@@ -145,7 +145,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Administration.Templates
                     // to 66 repeat for every entry, which the renderer accepts inside a loop.
                     foreach (var item in listModel)
                     {
-                        listBuilder.OpenComponent<MudListItem>(52);
+                        listBuilder.OpenComponent<MudListItem<object>>(52);
                         listBuilder.AddAttribute(53, "ChildContent", (RenderFragment)(itemBuilder =>
                         {
                             itemBuilder.OpenElement(54, "div");

@@ -84,7 +84,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Dialogs.Pickers
 		/// Server-side data source for the template table. MudTable calls it on first render, on
 		/// paging and sorting, and after ReloadServerData.
 		/// </summary>
-		private async Task<TableData<TemplateResponseItem>> LoadTemplatesAsync(TableState state)
+		private async Task<TableData<TemplateResponseItem>> LoadTemplatesAsync(TableState state, CancellationToken cancellationToken)
         {
             GetPagedTemplatesQuery query = new()
             {
@@ -98,7 +98,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Dialogs.Pickers
             // the raw _searchString.
             if (!string.IsNullOrWhiteSpace(_searchString)) query.SearchString = _searchString;
 
-            PaginatedResult<TemplateResponseItem> response = await _mediator.Send(query);
+            PaginatedResult<TemplateResponseItem> response = await _mediator.Send(query, cancellationToken);
 
             // TotalItems comes from the server's total count rather than the page size, so the
             // pager can show every page. For example, 45 matches with a page size of 10 give 5
@@ -161,7 +161,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Dialogs.Pickers
         /// a null check. That table is rendered only while a template is selected, so the field is
         /// set whenever MudTable calls this.
         /// </summary>
-        private async Task<TableData<SnapshotResponseItem>> LoadSnapshotsAsync(TableState state)
+        private async Task<TableData<SnapshotResponseItem>> LoadSnapshotsAsync(TableState state, CancellationToken cancellationToken)
         {
             // All snapshots of the template are fetched in one call with no page number or size.
             // Only the sort order and the shared search text are passed.
@@ -174,7 +174,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Dialogs.Pickers
             // to both levels.
             if (!string.IsNullOrWhiteSpace(_searchString)) query.SearchString = _searchString;
 
-            IResult<IEnumerable<SnapshotResponseItem>> response = await _mediator.Send(query);
+            IResult<IEnumerable<SnapshotResponseItem>> response = await _mediator.Send(query, cancellationToken);
 
             // Without server paging the total is simply the number of items returned. For example,
             // 7 snapshots give TotalItems 7.
@@ -268,7 +268,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Dialogs.Pickers
                         // SnapshotResponseItem one.
                         item.AddAttribute(22, "RowClassFunc", new Func<TemplateResponseItem, int, string>(RowClass));
                         item.AddAttribute(23, "OnRowClick", EventCallback.Factory.Create<TableRowClickEventArgs<TemplateResponseItem>>(this, OnTemplateClicked));
-                        item.AddAttribute(24, "ServerData", new Func<TableState, Task<TableData<TemplateResponseItem>>>(LoadTemplatesAsync));
+                        item.AddAttribute(24, "ServerData", new Func<TableState, CancellationToken, Task<TableData<TemplateResponseItem>>>(LoadTemplatesAsync));
 
                         item.AddAttribute(25, "ToolBarContent", (RenderFragment)(toolBar =>
                         {
@@ -407,7 +407,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Dialogs.Pickers
                                             // overload of RowClass.
                                             cardContent.AddAttribute(107, "RowClassFunc", new Func<SnapshotResponseItem, int, string>(RowClass));
                                             cardContent.AddAttribute(108, "OnRowClick", EventCallback.Factory.Create<TableRowClickEventArgs<SnapshotResponseItem>>(this, OnSnapshotClicked));
-                                            cardContent.AddAttribute(109, "ServerData", new Func<TableState, Task<TableData<SnapshotResponseItem>>>(LoadSnapshotsAsync));
+                                            cardContent.AddAttribute(109, "ServerData", new Func<TableState, CancellationToken, Task<TableData<SnapshotResponseItem>>>(LoadSnapshotsAsync));
 
                                             cardContent.AddAttribute(110, "HeaderContent", (RenderFragment)(snapshotHeader =>
                                             {
@@ -532,14 +532,14 @@ namespace Welvevex.Matchreporting.Client.Shared.Dialogs.Pickers
             builder.AddAttribute(172, "DialogActions", (RenderFragment)(actions =>
             {
                 actions.OpenComponent<MudButton>(173);
-                actions.AddAttribute(174, "DisableElevation", true);
+                actions.AddAttribute(174, "DropShadow", false);
                 actions.AddAttribute(175, "Variant", Variant.Filled);
                 actions.AddAttribute(176, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, Cancel));
                 actions.AddAttribute(177, "ChildContent", (RenderFragment)(button => button.AddContent(178, _localizer["Cancel"].Value)));
                 actions.CloseComponent();
 
                 actions.OpenComponent<MudButton>(180);
-                actions.AddAttribute(181, "DisableElevation", true);
+                actions.AddAttribute(181, "DropShadow", false);
                 actions.AddAttribute(182, "Variant", Variant.Filled);
                 // Re-evaluated on every render. The button becomes enabled as soon as a snapshot
                 // click triggers a re-render.

@@ -15,6 +15,8 @@ namespace Welvevex.Matchreporting.Client.Shared.Dialogs.Pickers;
 
 public partial class SnapshotVersionPicker
 {
+    [Inject] private MediatR.IMediator _mediator { get; set; } = default!;
+    [Inject] private ISnackbar _snackBar { get; set; } = default!;
     [Inject] private IStringLocalizer<SnapshotPicker> _localizer { get; set; } = default!;
 
     [CascadingParameter] private MudDialogInstance MudDialog { get; set; } = default!;
@@ -33,7 +35,7 @@ public partial class SnapshotVersionPicker
     /// Called by the table as its server data source whenever sorting changes. A failed query shows
     /// each message as an error and yields an empty table.
     /// </summary>
-    private async Task<TableData<SnapshotResponseItem>> LoadSnapshotsAsync(TableState state)
+    private async Task<TableData<SnapshotResponseItem>> LoadSnapshotsAsync(TableState state, CancellationToken cancellationToken)
     {
         var request = new GetSnapshotsForTemplateQuery(TemplateId)
         {
@@ -45,7 +47,7 @@ public partial class SnapshotVersionPicker
             request.SearchString = _searchString;
         }
 
-        IResult<IEnumerable<SnapshotResponseItem>> response = await _mediator.Send(request);
+        IResult<IEnumerable<SnapshotResponseItem>> response = await _mediator.Send(request, cancellationToken);
 
         if (response.Succeeded)
         {

@@ -1,0 +1,16 @@
+namespace Welvevex.Matchreporting.Application.Features.Administration.Templates.Models;
+
+public class SectionModel
+{
+    public Guid SectionId { get; set; }
+
+    public string Title { get; set; }
+
+    public string Description { get; set; }
+
+    public List<QuestionModel> Questions { get; set; } = new();
+
+    public static SectionModel CreateDefault() => new() { SectionId = Guid.NewGuid(), Title = "Section" };
+
+    public SectionModel DeepCopy() => TemplateJson.Copy(this);
+}

@@ -10,6 +10,7 @@ using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
+using Blazored.FluentValidation;
 using Blazored.LocalStorage;
 using MediatR;
 using MudBlazor;
@@ -68,7 +69,7 @@ namespace Welvevex.Matchreporting.Client.Pages.Administration.Templates
                         _command.TemplateId = response.Data;
                         // Moves the address from the create route to the new template's route.
                         // Only the URL changes; no forced reload and no new history entry.
-                        _navigationManager.NavigateTo($"administration/templates/{TemplateId}", false, false);
+                        _navigationManager.NavigateTo($"administration/templates/{TemplateId}", false, true);
                     }
 
                     // Re-baselines the original to a copy of what was just saved, so Undo reverts
@@ -304,6 +305,9 @@ namespace Welvevex.Matchreporting.Client.Pages.Administration.Templates
                 builder.AddAttribute(41, "id", "templateform");
                 builder.AddAttribute(42, "ChildContent", (RenderFragment<EditContext>)(context => form =>
                 {
+                    // Runs the command's validators, so an empty title is refused with its message.
+                    form.OpenComponent<FluentValidationValidator>(88);
+                    form.CloseComponent();
                     form.OpenComponent<MudGrid>(43);
                     form.AddAttribute(44, "ChildContent", (RenderFragment)(grid =>
                     {

@@ -1,146 +1,162 @@
-// Stand-in for the package Blazored.FluentValidation, which no registry here serves: the
-// FluentValidationValidator component, placed inside an EditForm, runs the FluentValidation
-// validator of the form model's runtime type and shows its failures through the EditContext.
+// Replacement for the Blazored.FluentValidation package: runs the FluentValidation validators
+// found for the EditContext model's runtime type and reports their messages to the EditContext.
 using System.Collections;
 using System.Collections.Concurrent;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using FluentValidation;
 using FluentValidation.Internal;
+using FluentValidation.Results;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
 
 namespace Blazored.FluentValidation;
 
+/// <summary>
+/// Placed inside an EditForm: validating the EditContext (and every field change) runs the
+/// validators for the model's runtime type. A validator is taken from the service container
+/// (IValidator&lt;T&gt;) or else found in the loaded assemblies.
+/// </summary>
 public class FluentValidationValidator : ComponentBase, IDisposable
 {
-    /// <summary>Validator types found by scanning a model's assembly, by model type (null: none).</summary>
-    private static readonly ConcurrentDictionary<Type, Type?> ScannedValidators = new();
-
-    [Inject] private IServiceProvider ServiceProvider { get; set; } = default!;
+    private static readonly ConcurrentDictionary<Type, Type[]> ValidatorTypes = new();
 
     [CascadingParameter] private EditContext? CurrentEditContext { get; set; }
 
-    private EditContext? _editContext;
+    [Inject] private IServiceProvider ServiceProvider { get; set; } = default!;
+
+    private EditContext? _attached;
     private ValidationMessageStore? _messages;
 
     protected override void OnParametersSet()
     {
         if (CurrentEditContext is null)
         {
-            throw new InvalidOperationException($"{nameof(FluentValidationValidator)} requires a cascading EditContext; put it inside an EditForm.");
+            throw new InvalidOperationException($"{nameof(FluentValidationValidator)} must be placed inside an EditForm.");
         }
-        if (ReferenceEquals(CurrentEditContext, _editContext))
+        if (ReferenceEquals(_attached, CurrentEditContext))
         {
             return;
         }
         Detach();
-        _editContext = CurrentEditContext;
-        _messages = new ValidationMessageStore(_editContext);
-        _editContext.OnValidationRequested += ValidationRequested;
-        _editContext.OnFieldChanged += FieldChanged;
+        _attached = CurrentEditContext;
+        _messages = new ValidationMessageStore(_attached);
+        _attached.OnValidationRequested += OnValidationRequested;
+        _attached.OnFieldChanged += OnFieldChanged;
     }
 
-    /// <summary>Validates the whole model with the given options (rule sets, properties) and shows the failures.</summary>
+    /// <summary>Validates the whole model now; true when no rule fails.</summary>
     public bool Validate(Action<ValidationStrategy<object>>? options = null)
     {
-        if (_editContext is null)
+        if (_attached is null || _messages is null)
         {
-            throw new InvalidOperationException($"{nameof(FluentValidationValidator)} has not been rendered inside an EditForm yet.");
+            return true;
         }
-        ValidateModel(options);
-        return !_editContext.GetValidationMessages().Any();
+        ValidationResult result = Run(_attached.Model, options);
+        Publish(result);
+        return result.IsValid;
     }
 
-    private void ValidationRequested(object? sender, ValidationRequestedEventArgs args) => ValidateModel(null);
+    private void OnValidationRequested(object? sender, ValidationRequestedEventArgs args) => Validate();
 
-    private void ValidateModel(Action<ValidationStrategy<object>>? options)
-    {
-        IEnumerable<(FieldIdentifier Field, string Message)> failures = Run(options);
-        _messages!.Clear();
-        foreach ((FieldIdentifier field, string message) in failures)
-        {
-            _messages.Add(field, message);
-        }
-        _editContext!.NotifyValidationStateChanged();
-    }
+    /// <summary>A field change re-checks the whole model, so every message is current.</summary>
+    private void OnFieldChanged(object? sender, FieldChangedEventArgs args) => Validate();
 
-    /// <summary>A changed field is re-checked: the model is validated and only that field's messages are replaced.</summary>
-    private void FieldChanged(object? sender, FieldChangedEventArgs args)
+    private ValidationResult Run(object model, Action<ValidationStrategy<object>>? options)
     {
-        FieldIdentifier changed = args.FieldIdentifier;
-        List<(FieldIdentifier Field, string Message)> failures = Run(null).Where(failure => failure.Field.Equals(changed)).ToList();
-        _messages!.Clear(changed);
-        foreach ((FieldIdentifier field, string message) in failures)
-        {
-            _messages.Add(field, message);
-        }
-        _editContext!.NotifyValidationStateChanged();
-    }
-
-    private List<(FieldIdentifier Field, string Message)> Run(Action<ValidationStrategy<object>>? options)
-    {
-        object model = _editContext!.Model;
-        IValidator? validator = FindValidator(model.GetType());
-        if (validator is null)
-        {
-            return new();
-        }
         ValidationContext<object> context = options is null
             ? new ValidationContext<object>(model)
             : ValidationContext<object>.CreateWithOptions(model, options);
-        return validator.Validate(context).Errors
-            .Select(failure => (ToFieldIdentifier(model, failure.PropertyName), failure.ErrorMessage))
-            .ToList();
+        List<ValidationFailure> failures = new();
+        foreach (IValidator validator in FindValidators(model.GetType()))
+        {
+            failures.AddRange(validator.Validate(context).Errors);
+        }
+        return new ValidationResult(failures);
     }
 
-    /// <summary>The validator registered for the type, else one with a parameterless constructor in the type's assembly.</summary>
-    private IValidator? FindValidator(Type modelType)
+    private IEnumerable<IValidator> FindValidators(Type modelType)
     {
-        Type validatorInterface = typeof(IValidator<>).MakeGenericType(modelType);
-        if (ServiceProvider.GetService(validatorInterface) is IValidator registered)
+        Type serviceType = typeof(IValidator<>).MakeGenericType(modelType);
+        if (ServiceProvider.GetService(serviceType) is IValidator registered)
         {
-            return registered;
+            return new[] { registered };
         }
-        Type? scanned = ScannedValidators.GetOrAdd(modelType, _ => modelType.Assembly.GetTypes().FirstOrDefault(type =>
-            !type.IsAbstract && !type.IsGenericTypeDefinition && validatorInterface.IsAssignableFrom(type)
-            && type.GetConstructor(Type.EmptyTypes) is not null));
-        return scanned is null ? null : (IValidator)Activator.CreateInstance(scanned)!;
+        return ValidatorTypes.GetOrAdd(modelType, FindValidatorTypes).Select(type => (IValidator)Activator.CreateInstance(type)!);
+    }
+
+    private static Type[] FindValidatorTypes(Type modelType)
+    {
+        Type serviceType = typeof(IValidator<>).MakeGenericType(modelType);
+        return AppDomain.CurrentDomain.GetAssemblies()
+            .Where(assembly => !assembly.IsDynamic && assembly.GetReferencedAssemblies().Any(name => name.Name == "FluentValidation"))
+            .SelectMany(LoadableTypes)
+            .Where(type => type is { IsAbstract: false, IsGenericTypeDefinition: false } && serviceType.IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null)
+            .ToArray();
+    }
+
+    private static IEnumerable<Type> LoadableTypes(Assembly assembly)
+    {
+        try
+        {
+            return assembly.GetTypes();
+        }
+        catch (ReflectionTypeLoadException exception)
+        {
+            return exception.Types.OfType<Type>();
+        }
+    }
+
+    private void Publish(ValidationResult result)
+    {
+        _messages!.Clear();
+        foreach (ValidationFailure failure in result.Errors)
+        {
+            _messages.Add(ToFieldIdentifier(_attached!.Model, failure.PropertyName), failure.ErrorMessage);
+        }
+        _attached!.NotifyValidationStateChanged();
     }
 
     /// <summary>
-    /// Maps a failure's property path ("Title", "Options.AutoSubmit", "Items[2].Name") to the
-    /// object and property a field's For expression names.
+    /// "Title" names a property of the model, "Fields[0].Label" one of a nested object: the
+    /// message goes to the object that holds the last property, where a For expression finds it.
     /// </summary>
     private static FieldIdentifier ToFieldIdentifier(object model, string propertyPath)
     {
         object current = model;
-        string[] segments = propertyPath.Split('.');
-        for (int i = 0; i < segments.Length - 1 && current is not null; i++)
+        string[] parts = propertyPath.Split('.');
+        for (int i = 0; i < parts.Length - 1; i++)
         {
-            current = Step(current, segments[i]);
+            object? next = Step(current, parts[i]);
+            if (next is null)
+            {
+                return new FieldIdentifier(model, propertyPath);
+            }
+            current = next;
         }
-        return new FieldIdentifier(current ?? model, segments[^1]);
+        string last = Regex.Replace(parts[^1], @"\[\d+\]$", "");
+        return new FieldIdentifier(current, last);
     }
 
-    private static object? Step(object owner, string segment)
+    private static object? Step(object owner, string part)
     {
-        int bracket = segment.IndexOf('[');
-        string name = bracket < 0 ? segment : segment[..bracket];
-        object? value = owner.GetType().GetProperty(name, BindingFlags.Public | BindingFlags.Instance)?.GetValue(owner);
-        if (bracket < 0 || value is not IEnumerable items)
+        Match indexed = Regex.Match(part, @"^(\w+)\[(\d+)\]$");
+        string name = indexed.Success ? indexed.Groups[1].Value : part;
+        object? value = owner.GetType().GetProperty(name)?.GetValue(owner);
+        if (indexed.Success && value is IEnumerable items)
         {
-            return value;
+            return items.Cast<object>().ElementAtOrDefault(int.Parse(indexed.Groups[2].Value));
         }
-        int index = int.Parse(segment[(bracket + 1)..segment.IndexOf(']')]);
-        return items.Cast<object?>().ElementAtOrDefault(index);
+        return value;
     }
 
     private void Detach()
     {
-        if (_editContext is not null)
+        if (_attached is not null)
         {
-            _editContext.OnValidationRequested -= ValidationRequested;
-            _editContext.OnFieldChanged -= FieldChanged;
+            _attached.OnValidationRequested -= OnValidationRequested;
+            _attached.OnFieldChanged -= OnFieldChanged;
+            _messages?.Clear();
         }
     }
 

@@ -10,6 +10,8 @@ internal static class TemplateListing
 {
     public static bool Contains(string? text, string search) => text?.Contains(search, StringComparison.OrdinalIgnoreCase) == true;
 
+    public static bool Matches(StoredTemplate template, string search) => Contains(template.Title, search) || Contains(template.Description, search);
+
     /// <summary>Sorts by the first "Label Direction" entry whose label has a key; unsorted otherwise.</summary>
     public static IEnumerable<T> Sort<T>(IEnumerable<T> items, string[]? orderBy, IReadOnlyDictionary<string, Func<T, IComparable?>> keys)
     {
@@ -53,7 +55,7 @@ public class GetPagedTemplatesHandler : IRequestHandler<GetPagedTemplatesQuery, 
             }
             if (!string.IsNullOrWhiteSpace(request.SearchString))
             {
-                templates = templates.Where(t => TemplateListing.Contains(t.Title, request.SearchString) || TemplateListing.Contains(t.Description, request.SearchString));
+                templates = templates.Where(t => TemplateListing.Matches(t, request.SearchString));
             }
             List<StoredTemplate> matching = TemplateListing.Sort(templates, request.OrderBy, Keys).ToList();
             int pageSize = request.PageSize > 0 ? request.PageSize : Math.Max(matching.Count, 1);
@@ -90,7 +92,9 @@ public class GetSnapshotsForTemplateHandler : IRequestHandler<GetSnapshotsForTem
                 return Task.FromResult<IResult<IEnumerable<SnapshotResponseItem>>>(Result<IEnumerable<SnapshotResponseItem>>.Fail("The template does not exist."));
             }
             IEnumerable<StoredSnapshot> snapshots = template.Snapshots;
-            if (!string.IsNullOrWhiteSpace(request.SearchString))
+            // The template list's search: a template it found shows all its snapshots, any other
+            // only those whose own texts match.
+            if (!string.IsNullOrWhiteSpace(request.SearchString) && !TemplateListing.Matches(template, request.SearchString))
             {
                 snapshots = snapshots.Where(s => TemplateListing.Contains(s.Title, request.SearchString) || TemplateListing.Contains(s.Description, request.SearchString));
             }

@@ -84,17 +84,8 @@ public class GetTemplateSnapshotByIdQuery : IRequest<IResult<GetTemplateSnapshot
     public int Version { get; set; }
 }
 
-public class GetTemplateSnapshotByIdResponse
+/// <summary>A snapshot: the template's texts and form as they were when it was taken.</summary>
+public class GetTemplateSnapshotByIdResponse : GetTemplateByIdResponse
 {
-    public Guid TemplateId { get; set; }
-
     public int Version { get; set; }
-
-    public string Title { get; set; }
-
-    public string Description { get; set; }
-
-    public string Prefix { get; set; }
-
-    public FormModel Form { get; set; }
 }

@@ -37,7 +37,7 @@ public class TemplatePageTests : IClassFixture<StandInFactory>
         Guid id = await _factory.CreateAsync(TemplateSamples.Rich(title));
         await _factory.Send("admin", new MakeSnapshotCommand { TemplateId = id });
         await using BunitContext context = _factory.PageContext("admin");
-        Providers(context);
+        IRenderedComponent<MudDialogProvider> dialogs = Providers(context);
 
         IRenderedComponent<TemplateList> page = context.Render<TemplateList>();
         page.Find("input").Change(title);
@@ -46,6 +46,11 @@ public class TemplatePageTests : IClassFixture<StandInFactory>
         Assert.Contains(title, page.Markup);
         Assert.NotNull(page.Find($"a[href='/administration/templates/{id}']"));
         Assert.NotNull(page.Find($"a[href='/administration/templates/{id}/snapshot/1']"));
+
+        // The row's snapshot button asks first, then makes the next version and reloads.
+        page.Find(".make-snapshot").Click();
+        dialogs.WaitForAssertion(() => dialogs.FindAll("button").First(b => b.TextContent.Contains("Confirm")).Click());
+        page.WaitForAssertion(() => page.Find($"a[href='/administration/templates/{id}/snapshot/2']"), TimeSpan.FromSeconds(5));
     }
 
     [Fact]

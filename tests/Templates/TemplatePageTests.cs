@@ -42,8 +42,11 @@ public class TemplatePageTests : IClassFixture<StandInFactory>
         IRenderedComponent<TemplateList> page = context.Render<TemplateList>();
         page.Find("input").Change(title);
 
-        page.WaitForAssertion(() => Assert.Single(page.FindAll("tbody tr")), TimeSpan.FromSeconds(5));
-        Assert.Contains(title, page.Markup);
+        page.WaitForAssertion(() =>
+        {
+            Assert.Single(page.FindAll("tbody tr"));
+            Assert.Contains(title, page.Find("tbody tr").TextContent);
+        }, TimeSpan.FromSeconds(5));
         Assert.NotNull(page.Find($"a[href='/administration/templates/{id}']"));
         Assert.NotNull(page.Find($"a[href='/administration/templates/{id}/snapshot/1']"));
 

@@ -129,6 +129,9 @@ namespace Welvevex.Matchreporting.Client.Pages.Administration.Automations
                 }
 
                 _selectedSnapshot = selectedSnapshot;
+                // The picker sets the model directly; this re-runs validation and the snapshot
+                // error text as a field edit would.
+                _editContext.NotifyFieldChanged(FieldIdentifier.Create(() => Model.TemplateId));
             }
         }
 
@@ -139,6 +142,7 @@ namespace Welvevex.Matchreporting.Client.Pages.Administration.Automations
             if (defaultOffset is not null)
             {
                 Model.SyncDueDateFromMatchWithOffset = defaultOffset;
+                _editContext.NotifyFieldChanged(FieldIdentifier.Create(() => Model.SyncDueDateFromMatchWithOffset));
             }
         }
 
@@ -160,6 +164,7 @@ namespace Welvevex.Matchreporting.Client.Pages.Administration.Automations
             }
 
             _enableOffset = enableOffset;
+            _editContext.NotifyFieldChanged(FieldIdentifier.Create(() => Model.FixedDueDateUTC));
         }
         #endregion
     }

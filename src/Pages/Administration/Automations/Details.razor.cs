@@ -171,7 +171,7 @@ public class Details : ComponentBase
         // With DisableBackdropClick set, a click outside the dialog does not close it. The dialog
         // ends only through the close button or its own actions. The same options are used for
         // every dialog on this page.
-        var options = new DialogOptions { CloseButton = true, MaxWidth = MaxWidth.Large, FullWidth = true, DisableBackdropClick = true };
+        var options = new DialogOptions { CloseButton = true, MaxWidth = MaxWidth.Large, FullWidth = true, BackdropClick = false };
         var dialog = _dialogService.Show<ExecuteAutomationModal>(_localizer["Execute automation update"], parameters, options);
         var result = await dialog.Result;
     }
@@ -189,6 +189,11 @@ public class Details : ComponentBase
 
         // Uses Contains on the model's list, so whether a lookup item counts as already linked
         // depends on how TournamentResponseItem compares for equality.
+        if (_tournamentLookups == null)
+        {
+            return;
+        }
+
         var filteredLookups = _tournamentLookups!.Where(p => !_model!.Tournaments.Contains(p)).ToArray();
 
         if (!filteredLookups.Any())
@@ -200,15 +205,15 @@ public class Details : ComponentBase
         var parameters = new DialogParameters();
         parameters.Add("Tournaments", filteredLookups);
 
-        var options = new DialogOptions { CloseButton = true, MaxWidth = MaxWidth.Large, FullWidth = true, DisableBackdropClick = true };
+        var options = new DialogOptions { CloseButton = true, MaxWidth = MaxWidth.Large, FullWidth = true, BackdropClick = false };
         var dialog = _dialogService.Show<AddTournamentModal>(_localizer["Select a tournament"], parameters, options);
         var result = await dialog.Result;
 
-        if (!result.Canceled)
+        // Confirming without a selection gives Ok with no data, which is treated as a cancel.
+        if (!result.Canceled && result.Data is TournamentResponseItem selectedTournament)
         {
             // When the dialog is not canceled, its result data is the selected lookup item. Only
             // its TournamentId is sent to the server.
-            var selectedTournament = (TournamentResponseItem)result.Data!;
             var createdTournament = await AddTournamentAsync(selectedTournament.TournamentId);
 
             if (createdTournament is not null)
@@ -228,7 +233,7 @@ public class Details : ComponentBase
         var parameters = new DialogParameters();
         parameters.Add("Model", new ChangeDescriptionCommand { AutomationId = AutomationId, Name = _model!.Name, Description = _model!.Description });
 
-        var options = new DialogOptions { CloseButton = true, MaxWidth = MaxWidth.Large, FullWidth = true, DisableBackdropClick = true };
+        var options = new DialogOptions { CloseButton = true, MaxWidth = MaxWidth.Large, FullWidth = true, BackdropClick = false };
         var dialog = _dialogService.Show<ChangeDescriptionModal>(_localizer["Change description"], parameters, options);
         var result = await dialog.Result;
 
@@ -266,7 +271,7 @@ public class Details : ComponentBase
         // together with the template choice.
         parameters.Add("SnapshotTitle", _model!.SnapshotTitle);
 
-        var options = new DialogOptions { CloseButton = true, MaxWidth = MaxWidth.Large, FullWidth = true, DisableBackdropClick = true };
+        var options = new DialogOptions { CloseButton = true, MaxWidth = MaxWidth.Large, FullWidth = true, BackdropClick = false };
         var dialog = _dialogService.Show<UpdateOptionsModal>(_localizer["Update options"], parameters, options);
         var result = await dialog.Result;
 
@@ -354,7 +359,7 @@ public class Details : ComponentBase
         var parameters = new DialogParameters();
         parameters.Add("Model", new GiveAccessToPersonCommand { AutomationId = AutomationId });
 
-        var options = new DialogOptions { CloseButton = true, MaxWidth = MaxWidth.Large, FullWidth = true, DisableBackdropClick = true };
+        var options = new DialogOptions { CloseButton = true, MaxWidth = MaxWidth.Large, FullWidth = true, BackdropClick = false };
         var dialog = _dialogService.Show<AddPersonalAccessModal>(_localizer["Add access"], parameters, options);
         var result = await dialog.Result;
 
@@ -378,7 +383,7 @@ public class Details : ComponentBase
         var parameters = new DialogParameters();
         parameters.Add("Model", new GiveAccessToRoleCommand { AutomationId = AutomationId });
 
-        var options = new DialogOptions { CloseButton = true, MaxWidth = MaxWidth.Large, FullWidth = true, DisableBackdropClick = true };
+        var options = new DialogOptions { CloseButton = true, MaxWidth = MaxWidth.Large, FullWidth = true, BackdropClick = false };
         var dialog = _dialogService.Show<AddRoleAccessModal>(_localizer["Add access"], parameters, options);
         var result = await dialog.Result;
 
@@ -669,8 +674,8 @@ public class Details : ComponentBase
                 // Read-only display. AutoSubmit is changed through the options dialog, not this
                 // switch.
                 item.AddAttribute(136, "ReadOnly", true);
-                item.AddAttribute(137, "Checked", _model!.AutoSubmit);
-                item.AddAttribute(138, "CheckedChanged", EventCallback.Factory.Create<bool>(this, value => _model!.AutoSubmit = value));
+                item.AddAttribute(137, "Value", _model!.AutoSubmit);
+                item.AddAttribute(138, "ValueChanged", EventCallback.Factory.Create<bool>(this, value => _model!.AutoSubmit = value));
                 item.CloseComponent();
             }));
             grid.CloseComponent();
@@ -1045,7 +1050,7 @@ public class Details : ComponentBase
                     row.CloseComponent();
 
                     row.OpenComponent<MudTd>(395);
-                    row.AddAttribute(396, "DataLabel", "Name");
+                    row.AddAttribute(396, "DataLabel", "Access");
                     // The access level's enum name is the localization key. Renaming an enum
                     // member requires updating the resource key to match.
                     row.AddAttribute(397, "ChildContent", (RenderFragment)(td => td.AddContent(398, (string)_localizer[context.Access.ToString()])));

@@ -48,7 +48,7 @@ namespace Welvevex.Matchreporting.Client.Pages.Administration.Automations
 
         private string _searchString = "";
 
-        private async Task<TableData<AutomationResponseItem>> LoadAsync(TableState state)
+        private async Task<TableData<AutomationResponseItem>> LoadAsync(TableState state, CancellationToken cancellationToken)
         {
             // Sorting is sent as one "Label Direction" string, for example "Name Ascending". When
             // the table is unsorted, the list is empty. The sort labels set on the header cells
@@ -67,7 +67,7 @@ namespace Welvevex.Matchreporting.Client.Pages.Administration.Automations
                 query.SearchString = _searchString;
             }
 
-            PaginatedResult<AutomationResponseItem> result = await _mediator.Send(query);
+            PaginatedResult<AutomationResponseItem> result = await _mediator.Send(query, cancellationToken);
 
             if (result.Succeeded)
             {
@@ -134,7 +134,7 @@ namespace Welvevex.Matchreporting.Client.Pages.Administration.Automations
             builder.AddAttribute(10, "Bordered", true);
             builder.AddAttribute(11, "Striped", true);
             // The table pulls each page through LoadAsync instead of holding all items.
-            builder.AddAttribute(12, "ServerData", new Func<TableState, Task<TableData<AutomationResponseItem>>>(LoadAsync));
+            builder.AddAttribute(12, "ServerData", new Func<TableState, CancellationToken, Task<TableData<AutomationResponseItem>>>(LoadAsync));
             builder.AddAttribute(13, "ToolBarContent", new RenderFragment(toolbar =>
             {
                 toolbar.OpenElement(14, "div");
@@ -144,7 +144,7 @@ namespace Welvevex.Matchreporting.Client.Pages.Administration.Automations
                 toolbar.AddAttribute(18, "Color", Color.Primary);
                 toolbar.AddAttribute(19, "StartIcon", "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M19 13h-6v6h-2v-6H5v-2h6V5h2v6h6v2z\"/>");
                 toolbar.AddAttribute(20, "IconColor", Color.Surface);
-                toolbar.AddAttribute(21, "Link", "/administration/automations/create");
+                toolbar.AddAttribute(21, "Href", "/administration/automations/create");
                 toolbar.AddAttribute(22, "ChildContent", new RenderFragment(content =>
                 {
                     content.AddContent(23, _localizer["Create"].Value);
@@ -194,6 +194,10 @@ namespace Welvevex.Matchreporting.Client.Pages.Administration.Automations
                     cell.CloseComponent();
                 }));
                 header.CloseComponent();
+
+                header.OpenComponent<MudTh>(80);
+                header.AddAttribute(81, "ChildContent", new RenderFragment(cell => cell.AddContent(82, _localizer["Actions"].Value)));
+                header.CloseComponent();
             }));
             builder.AddAttribute(48, "RowTemplate", new RenderFragment<AutomationResponseItem>(context => row =>
             {
@@ -207,7 +211,7 @@ namespace Welvevex.Matchreporting.Client.Pages.Administration.Automations
                     cell.AddAttribute(55, "StartIcon", "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M19 19H5V5h7V3H5c-1.11 0-2 .9-2 2v14c0 1.1.89 2 2 2h14c1.1 0 2-.9 2-2v-7h-2v7zM14 3v2h3.59l-9.83 9.83 1.41 1.41L19 6.41V10h2V3h-7z\"/>");
                     cell.AddAttribute(56, "Color", Color.Primary);
                     // Each row links to its automation by AutomationId.
-                    cell.AddAttribute(57, "Link", $"/administration/automations/{context.AutomationId}");
+                    cell.AddAttribute(57, "Href", $"/administration/automations/{context.AutomationId}");
                     cell.AddAttribute(58, "ChildContent", new RenderFragment(content =>
                     {
                         content.AddContent(59, context.Name);
@@ -225,6 +229,21 @@ namespace Welvevex.Matchreporting.Client.Pages.Administration.Automations
                     cell.AddAttribute(66, "Text", context.Description);
                     // Matches of the current search text are highlighted in the description.
                     cell.AddAttribute(67, "HighlightedText", _searchString);
+                    cell.CloseComponent();
+                }));
+                row.CloseComponent();
+
+                row.OpenComponent<MudTd>(83);
+                row.AddAttribute(84, "DataLabel", "Actions");
+                row.AddAttribute(85, "ChildContent", new RenderFragment(cell =>
+                {
+                    // Asks first; the list reloads after the automation is deleted.
+                    cell.OpenComponent<MudIconButton>(86);
+                    cell.AddAttribute(87, "Size", Size.Small);
+                    cell.AddAttribute(88, "Icon", Icons.Material.Filled.Delete);
+                    cell.AddAttribute(89, "Color", Color.Error);
+                    cell.AddAttribute(90, "Class", "delete-automation");
+                    cell.AddAttribute(91, "OnClick", EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => Delete(context.AutomationId)));
                     cell.CloseComponent();
                 }));
                 row.CloseComponent();

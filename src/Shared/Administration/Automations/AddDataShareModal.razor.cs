@@ -53,9 +53,9 @@ public partial class AddDataShareModal
 
     protected override void OnInitialized()
     {
-        // Preselects the first question of the current form, so Form must have at least one
-        // section and its first section at least one question, or First() throws.
-        Model.QuestionId = Form.Sections.First().Questions.First().QuestionId;
+        // Preselects the first question of the current form; a form without questions leaves
+        // it unset.
+        Model.QuestionId = Form.Sections.SelectMany(p => p.Questions).FirstOrDefault()?.QuestionId;
         _context = new EditContext(Model);
         // Validates once before any edit so the confirm button starts disabled when the initial
         // model is invalid.
@@ -109,10 +109,12 @@ public partial class AddDataShareModal
             if (_snackBar.PublishResult(snapResult))
             {
                 _selectedSnapshotForm = snapResult.Data.Form;
-                // Defaults the source question to the first question of the snapshot, which needs
-                // a non-empty first section.
-                Model.SourceQuestionId = _selectedSnapshotForm.Sections.First().Questions.First().QuestionId;
+                // Defaults the source question to the first question of the snapshot; none when
+                // it has no questions.
+                Model.SourceQuestionId = _selectedSnapshotForm.Sections.SelectMany(p => p.Questions).FirstOrDefault()?.QuestionId ?? Guid.Empty;
             }
+            // The picker sets the model directly; this re-runs validation as a field edit would.
+            _context.NotifyFieldChanged(FieldIdentifier.Create(() => Model.SourceTemplateId));
         }
     }
 }

@@ -3,7 +3,6 @@ using System.Linq.Expressions;
 using System.Net.Http;
 using Blazored.FluentValidation;
 using Blazored.LocalStorage;
-using FluentValidation;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
@@ -133,7 +132,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Administration.Automations
 
         private void Cancel() => MudDialog.Cancel();
 
-        [Inject] private IStringLocalizer<AddTournamentModal> _localizer { get; set; }
+        [Inject] private IStringLocalizer<ChangeDescriptionModal> _localizer { get; set; }
         [Inject] private PageHistoryManager _pageHistory { get; set; }
         [Inject] private IJSRuntime _jsRuntime { get; set; }
         [Inject] private ILocalStorageService _localStorage { get; set; }

@@ -171,8 +171,8 @@ namespace Welvevex.Matchreporting.Client.Shared.Administration.Automations
         }
 
         /// <summary>
-        /// Async void because it is wired as a click handler. An exception from Send, including
-        /// cancellation, is not caught here and leaves IsRunning set.
+        /// Async void because it is wired as a click handler. A cancellation ends the run without
+        /// messages and clears IsRunning.
         /// </summary>
         public async void Run()
         {
@@ -180,10 +180,19 @@ namespace Welvevex.Matchreporting.Client.Shared.Administration.Automations
             // shows the spinner.
             IsRunning = true;
 
-            _result = await _mediator.Send(Model, _source.Token);
-
-            IsCompleted = true;
-            IsRunning = false;
+            try
+            {
+                _result = await _mediator.Send(Model, _source.Token);
+                IsCompleted = true;
+            }
+            catch (OperationCanceledException)
+            {
+                // Cancel closed the dialog; nothing is left to show.
+            }
+            finally
+            {
+                IsRunning = false;
+            }
 
             // Needed because the continuation runs outside the callback's own render cycle once
             // the await resumes.

@@ -8,7 +8,6 @@ using Microsoft.AspNetCore.Components.Web;
 using System.Net.Http;
 using System;
 using Blazored.LocalStorage;
-using Blazored.SessionStorage;
 using Microsoft.Extensions.Localization;
 using Welvevex.Matchreporting.Client.Extensions;
 using Welvevex.Matchreporting.Client.Infrastructure.Managers.Files;
@@ -96,8 +95,14 @@ public partial class UpdateOptionsModal
         Validate();
         // Revalidates the whole model on every field change, so _isValid follows rules that span
         // fields.
-        _context.OnFieldChanged += (_, _) => Validate();
+        _context.OnFieldChanged += (_, _) =>
+        {
+            Validate();
+            UpdateErrorMessagesForSnapshot();
+        };
         UpdateErrorMessagesForSnapshot();
+        // Opens in the mode the automation uses: fixed when it has a fixed date.
+        _enableOffset = Model.FixedDueDateUTC is null;
     }
 
     private void Validate() => _isValid = _context.Validate();
@@ -123,6 +128,7 @@ public partial class UpdateOptionsModal
         }
 
         _enableOffset = enableOffset;
+        _context.NotifyFieldChanged(FieldIdentifier.Create(() => Model.FixedDueDateUTC));
     }
 
     /// <summary>
@@ -151,6 +157,7 @@ public partial class UpdateOptionsModal
             Model.TemplateId = selection.TemplateId;
             Model.Version = selection.Version;
             SnapshotTitle = selection.Title;
+            _context.NotifyFieldChanged(FieldIdentifier.Create(() => Model.TemplateId));
         }
     }
 
@@ -162,6 +169,7 @@ public partial class UpdateOptionsModal
         if (result.HasValue)
         {
             Model.SyncDueDateFromMatchWithOffset = result;
+            _context.NotifyFieldChanged(FieldIdentifier.Create(() => Model.SyncDueDateFromMatchWithOffset));
         }
     }
 

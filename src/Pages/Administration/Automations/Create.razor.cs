@@ -64,6 +64,8 @@ namespace Welvevex.Matchreporting.Client.Pages.Administration.Automations
                 _isValid = this._editContext.Validate();
                 _isModified = this._editContext.IsModified();
                 UpdateErrorMessagesForSnapshot();
+                // A field reports its change after its ValueChanged has re-rendered the page.
+                StateHasChanged();
             };
             // Validates once up front so required-field messages exist before the user edits
             // anything; the result is not stored, so _isValid stays false until the first field

@@ -95,17 +95,34 @@ public partial class UpdateOptionsModal
         Validate();
         // Revalidates the whole model on every field change, so _isValid follows rules that span
         // fields.
-        _context.OnFieldChanged += (_, _) =>
-        {
-            Validate();
-            UpdateErrorMessagesForSnapshot();
-        };
+        _context.OnFieldChanged += (_, _) => Validate();
         UpdateErrorMessagesForSnapshot();
         // Opens in the mode the automation uses: fixed when it has a fixed date.
         _enableOffset = Model.FixedDueDateUTC is null;
     }
 
-    private void Validate() => _isValid = _context.Validate();
+    /// <summary>
+    /// Re-renders after validating: a field reports its change after its ValueChanged has already
+    /// re-rendered the dialog, so the Confirm state would otherwise lag one edit behind.
+    /// </summary>
+    private void Validate()
+    {
+        _isValid = _context.Validate();
+        UpdateErrorMessagesForSnapshot();
+        StateHasChanged();
+    }
+
+    /// <summary>
+    /// The validator attaches to the EditContext while the form first renders, so the up-front
+    /// validation in OnInitialized finds no rules; this one sets the Confirm state and messages.
+    /// </summary>
+    protected override void OnAfterRender(bool firstRender)
+    {
+        if (firstRender)
+        {
+            Validate();
+        }
+    }
 
     private string FormatSnapshotErrors => string.Join(" ", _snapshotErrors);
 

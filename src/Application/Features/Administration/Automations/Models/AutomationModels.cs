@@ -19,8 +19,8 @@ public record TournamentResponseItem
     /// <summary>The league's name.</summary>
     public string League { get; set; } = "";
 
-    /// <summary>"Premier Cup 2025/26 (First League)".</summary>
-    public override string ToString() => $"{Name} {Season} ({League})";
+    /// <summary>"Regionalliga West 2025/26 (Regionalliga West)": the name and the league.</summary>
+    public override string ToString() => $"{Name} ({League})";
 }
 
 /// <summary>A data share every report of a run gets (the report's DataShareModel).</summary>

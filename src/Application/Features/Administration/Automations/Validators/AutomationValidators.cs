@@ -12,7 +12,7 @@ public abstract class AutomationOptionsValidator<T> : AbstractValidator<T> where
     protected AutomationOptionsValidator()
     {
         RuleFor(p => p.TemplateId).NotEmpty().WithMessage("Pick a snapshot.");
-        RuleFor(p => p.Version).GreaterThan(0).WithMessage("Pick a snapshot.");
+        RuleFor(p => p.Version).GreaterThan(0).When(p => p.TemplateId != Guid.Empty).WithMessage("Pick a version of the snapshot.");
         RuleFor(p => p.PublishDaysBeforeDueDate).GreaterThanOrEqualTo(0).WithMessage("Publish days must be 0 or more.");
         RuleFor(p => p.SyncDueDateFromMatchWithOffset)
             .NotNull().When(p => p.FixedDueDateUTC is null)
@@ -51,7 +51,7 @@ public class AddDataShareCommandValidator : AbstractValidator<AddDataShareComman
     public AddDataShareCommandValidator()
     {
         RuleFor(p => p.SourceTemplateId).NotEmpty().WithMessage("Pick a snapshot.");
-        RuleFor(p => p.SourceVersion).GreaterThan(0).WithMessage("Pick a snapshot.");
+        RuleFor(p => p.SourceVersion).GreaterThan(0).When(p => p.SourceTemplateId != Guid.Empty).WithMessage("Pick a version of the snapshot.");
         RuleFor(p => p.SourceQuestionId).NotEmpty().WithMessage("Pick a source question.");
     }
 }

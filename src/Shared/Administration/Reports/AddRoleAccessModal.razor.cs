@@ -170,7 +170,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Administration.Reports
             // Only the home team, away team and referee roles can be picked here.
             RenderSelect(builder, () => Model.Role, _localizer["Role"].Value, Model.Role,
                 value => Model.Role = value,
-                new[] { MatchRole.HomeTeam, MatchRole.AwayTeam, MatchRole.Referee });
+                new[] { MatchRole.Home, MatchRole.Away, MatchRole.Referee });
         }
 
         private void RenderDescriptionField(RenderTreeBuilder builder)

@@ -2,10 +2,7 @@ using Welvevex.Matchreporting.Client.Infrastructure.Managers.Files;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Localization;
 using MudBlazor;
-using Welvevex.Matchreporting.Client.Models;
-using Welvevex.Matchreporting.Client.Services;
 using Welvevex.Matchreporting.Core.Enums;
-using Welvevex.Matchreporting.Application.Features.Reporting.Models;
 using MediatR;
 using Welvevex.Matchreporting.Client.Extensions.Reports;
 using System.Net.Http;
@@ -43,7 +40,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Reports
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
-            builder.OpenComponent<MudChip>(0);
+            builder.OpenComponent<MudChip<string>>(0);
             builder.AddAttribute(1, "Size", Size);
             builder.AddAttribute(2, "Variant", Variant);
             builder.AddAttribute(3, "Color", Status.GetColor());

@@ -6,7 +6,6 @@ using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Localization;
-using Microsoft.Extensions.Logging;
 using Welvevex.Matchreporting.Application.Features.Administration.Reports.Commands;
 using Welvevex.Matchreporting.Application.Features.Administration.Templates.Queries;
 using Welvevex.Matchreporting.Application.Features.Models;
@@ -79,6 +78,18 @@ public class Create : ComponentBase
                 date += value.Value;
             }
             _model.FixedDueDateUTC = date;
+        }
+    }
+
+    /// <summary>
+    /// The validator reference is captured during the first render, so a second render is forced
+    /// to show the save button.
+    /// </summary>
+    protected override void OnAfterRender(bool firstRender)
+    {
+        if (firstRender)
+        {
+            StateHasChanged();
         }
     }
 
@@ -250,7 +261,7 @@ public class Create : ComponentBase
                     {
                         item.OpenComponent<MudBlazor.MudField>(54);
                         item.AddAttribute(55, "Label", (string)_localizer["SnapshotId"]);
-                        item.AddAttribute(56, "ReadOnly", "true");
+                        item.AddAttribute(56, "Error", context.GetValidationMessages(() => _model.TemplateId).Any());
                         item.AddAttribute(57, "Adornment", MudBlazor.Adornment.End);
                         item.AddAttribute(58, "AdornmentIcon", SearchIcon);
                         item.AddAttribute(59, "OnAdornmentClick", EventCallback.Factory.Create<MouseEventArgs>(this, InvokeSnapshotPicker));
@@ -260,6 +271,7 @@ public class Create : ComponentBase
                             // so default values are never shown as an identifier.
                             field.AddContent(61, _selectedSnapshot is not null ? $"{_model.TemplateId}/{_model.Version}" : "");
                         }));
+                        item.AddAttribute(62, "ErrorText", string.Join(" ", context.GetValidationMessages(() => _model.TemplateId)));
                         item.CloseComponent();
                     }));
                     grid.CloseComponent();
@@ -270,7 +282,6 @@ public class Create : ComponentBase
                     {
                         item.OpenComponent<MudBlazor.MudField>(66);
                         item.AddAttribute(67, "Label", (string)_localizer["Snapshot"]);
-                        item.AddAttribute(68, "ReadOnly", "true");
                         item.AddAttribute(69, "ChildContent", (RenderFragment)(field =>
                         {
                             field.AddContent(70, _selectedSnapshot?.Title);
@@ -398,8 +409,8 @@ public class Create : ComponentBase
                         item.OpenComponent<MudBlazor.MudCheckBox<bool>>(148);
                         item.AddAttribute(149, "For", (System.Linq.Expressions.Expression<Func<bool>>)(() => _model.AutoSubmit));
                         item.AddAttribute(150, "Label", (string)_localizer["AutoSubmit"]);
-                        item.AddAttribute(151, "Checked", _model.AutoSubmit);
-                        item.AddAttribute(152, "CheckedChanged", EventCallback.Factory.Create<bool>(this, value => _model.AutoSubmit = value));
+                        item.AddAttribute(151, "Value", _model.AutoSubmit);
+                        item.AddAttribute(152, "ValueChanged", EventCallback.Factory.Create<bool>(this, value => _model.AutoSubmit = value));
                         item.CloseComponent();
                     }));
                     grid.CloseComponent();

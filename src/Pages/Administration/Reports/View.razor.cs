@@ -41,7 +41,7 @@ public partial class View
     /// MudTable's server-data callback: runs on first render, on paging or sorting, and on every
     /// reload. A failed query yields an empty page rather than throwing.
     /// </summary>
-    private async Task<TableData<GetPagedReportsResponse>> LoadAsync(TableState state)
+    private async Task<TableData<GetPagedReportsResponse>> LoadAsync(TableState state, CancellationToken token)
     {
         var request = new GetPagedReportsQuery()
         {
@@ -56,7 +56,7 @@ public partial class View
             request.SearchString = _searchString;
         }
 
-        var response = await _mediator.Send(request);
+        var response = await _mediator.Send(request, token);
         if (response.Succeeded)
         {
             return new TableData<GetPagedReportsResponse>

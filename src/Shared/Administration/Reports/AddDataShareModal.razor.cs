@@ -244,7 +244,7 @@ public class AddDataShareModal : ComponentBase
     private void Submit()
     {
         // The dialog result carries the same Model instance the fields edited.
-        MudDialog.Close(DialogResult.Ok(value: Model));
+        MudDialog.Close(DialogResult.Ok(Model));
     }
 
     /// <summary>

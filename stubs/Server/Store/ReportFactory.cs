@@ -35,7 +35,7 @@ public static class ReportFactory
             Form = snapshot.Form.DeepCopy(),
             Status = ReportStatus.InProgress,
             DueDateUTC = dueDate.Data,
-            Options = Copy(options),
+            Options = options.Copy(),
             AccessList = (accessList ?? Enumerable.Empty<AccessEntry>())
                 .Select(a => new AccessEntry { PersonId = a.PersonId, Role = a.Role, Access = a.Access, Description = a.Description }).ToList(),
             DataShares = (dataShares ?? Enumerable.Empty<DataShareModel>()).Select(Copy).ToList(),
@@ -61,14 +61,6 @@ public static class ReportFactory
             ? Result<DateTime>.Success(DateTime.SpecifyKind(fixedDate, DateTimeKind.Utc))
             : Result<DateTime>.Fail("Set an offset from the match or a fixed due date.");
     }
-
-    public static ReportOptions Copy(ReportOptions options) => new()
-    {
-        PublishDaysBeforeDueDate = options.PublishDaysBeforeDueDate,
-        SyncDueDateFromMatchWithOffset = options.SyncDueDateFromMatchWithOffset,
-        FixedDueDateUTC = options.FixedDueDateUTC,
-        AutoSubmit = options.AutoSubmit
-    };
 
     private static DataShareModel Copy(DataShareModel share) => new()
     {

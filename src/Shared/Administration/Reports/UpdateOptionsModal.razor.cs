@@ -48,9 +48,9 @@ public partial class UpdateOptionsModal
 
     protected override void OnInitialized()
     {
-        // Offset mode is the default only when a match is supplied; the markup hides the Offset
+        // Offset mode is the default only when a match is supplied and no fixed date is set; the markup hides the Offset
         // choice when MatchModel is null, so fixed date is the only reachable mode then.
-        _enableOffset = MatchModel != null;
+        _enableOffset = MatchModel != null && Model.Options.FixedDueDateUTC is null;
 
         _context = new EditContext(Model);
         // Validate once up front so Confirm starts disabled when the incoming model is already

@@ -170,7 +170,7 @@ public class SetOptionsHandler : IRequestHandler<SetOptionsCommand, IResult>
             {
                 return Task.FromResult<IResult>(Result.Fail(dueDate.Messages.ToArray()));
             }
-            report.Options = ReportFactory.Copy(request.Options);
+            report.Options = request.Options.Copy();
             report.DueDateUTC = dueDate.Data;
             return Task.FromResult<IResult>(Result.Success("Options saved."));
         }

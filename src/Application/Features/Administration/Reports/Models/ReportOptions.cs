@@ -16,4 +16,6 @@ public class ReportOptions
 
     /// <summary>A report still in progress is submitted once its due date has passed.</summary>
     public bool AutoSubmit { get; set; }
+
+    public ReportOptions Copy() => (ReportOptions)MemberwiseClone();
 }

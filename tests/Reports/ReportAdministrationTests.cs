@@ -32,12 +32,13 @@ public class ReportAdministrationTests : IClassFixture<StandInFactory>
 
     private static string Unique(string title) => $"{title} {Guid.NewGuid().ToString("N")[..6]}";
 
+    /// <summary>A template with one snapshot; the snapshot's title is the template's plus " v1".</summary>
     private async Task<(Guid TemplateId, string Title)> SnapshotAsync()
     {
-        string title = Unique("Snapshot");
+        string title = Unique("Template");
         Guid templateId = await _factory.CreateAsync(TemplateSamples.Rich(title));
-        await _factory.Send("admin", new MakeSnapshotCommand { TemplateId = templateId, Title = title });
-        return (templateId, title);
+        await _factory.Send("admin", new MakeSnapshotCommand { TemplateId = templateId, Title = title + " v1" });
+        return (templateId, title + " v1");
     }
 
     private async Task<ReportEntity> ReportAsync(Action<CreateReportFromSnapshotCommand>? change = null)
@@ -61,10 +62,21 @@ public class ReportAdministrationTests : IClassFixture<StandInFactory>
     private static void Click(IRenderedComponent<MudDialogProvider> dialogs, string text)
         => dialogs.WaitForAssertion(() => dialogs.FindAll("button").Last(b => b.TextContent.Contains(text)).Click(), Slow);
 
+    /// <summary>Searches in the topmost dialog and clicks the first row with the text.</summary>
     private static void PickRow(IRenderedComponent<MudDialogProvider> dialogs, string search, string rowText)
     {
-        dialogs.WaitForAssertion(() => dialogs.Find(".mud-dialog input").Input(search), Slow);
+        dialogs.WaitForAssertion(() => dialogs.FindAll(".mud-dialog").Last().QuerySelector("input")!.Input(search), Slow);
         dialogs.WaitForAssertion(() => dialogs.FindAll("tbody tr").First(row => row.TextContent.Contains(rowText)).Click(), Slow);
+    }
+
+    /// <summary>In the SnapshotPicker: the template by its title, then its snapshot "v1".</summary>
+    private static void PickSnapshot(IRenderedComponent<MudDialogProvider> dialogs, string snapshotTitle)
+    {
+        string templateTitle = snapshotTitle[..^3];
+        PickRow(dialogs, templateTitle, templateTitle);
+        // The snapshots are a table nested in the template's row: the innermost row is the last.
+        dialogs.WaitForAssertion(() => dialogs.FindAll("tbody tr").Last(row => row.TextContent.Contains(snapshotTitle)).Click(), Slow);
+        Click(dialogs, "Select");
     }
 
     [Fact]
@@ -91,9 +103,7 @@ public class ReportAdministrationTests : IClassFixture<StandInFactory>
         IRenderedComponent<ReportCreate> page = context.Render<ReportCreate>();
 
         page.FindComponents<MudField>()[0].Find("button").Click();
-        PickRow(dialogs, title, title);
-        dialogs.WaitForAssertion(() => dialogs.FindAll("tbody tr").Last(row => row.TextContent.Contains(title)).Click(), Slow);
-        Click(dialogs, "Select");
+        PickSnapshot(dialogs, title);
         page.FindComponent<MudTextField<int?>>().Find("button").Click();
         PickRow(dialogs, MatchId.ToString(), MatchId.ToString());
         Click(dialogs, "Select");
@@ -194,9 +204,7 @@ public class ReportAdministrationTests : IClassFixture<StandInFactory>
 
         IRenderedComponent<AddDataShareModal> modal = dialogs.WaitForComponent<AddDataShareModal>(Slow);
         modal.Find(".mud-input-adornment button").Click();
-        PickRow(dialogs, report.SnapshotTitle, report.SnapshotTitle);
-        dialogs.WaitForAssertion(() => dialogs.FindAll("tbody tr").Last(row => row.TextContent.Contains(report.SnapshotTitle)).Click(), Slow);
-        Click(dialogs, "Select");
+        PickSnapshot(dialogs, report.SnapshotTitle);
         var source = report.Form.Sections[1].Questions[0];
         var target = report.Form.Sections[0].Questions[0];
         modal.WaitForComponent<MudSelect<Guid>>(Slow);

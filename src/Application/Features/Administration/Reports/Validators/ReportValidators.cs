@@ -1,3 +1,4 @@
+using System.Linq.Expressions;
 using FluentValidation;
 using Welvevex.Matchreporting.Application.Features.Administration.Reports.Commands;
 using Welvevex.Matchreporting.Application.Features.Administration.Reports.Models;
@@ -26,12 +27,7 @@ public class CreateReportFromSnapshotCommandValidator : AbstractValidator<Create
         {
             RuleFor(p => p.SyncDueDateFromMatchWithOffset)
                 .Null().When(p => p.MatchId is null).WithMessage("An offset needs a match.");
-            RuleFor(p => p.FixedDueDateUTC)
-                .NotNull().When(p => p.SyncDueDateFromMatchWithOffset is null)
-                .WithMessage("Set an offset from the match or a fixed due date.");
-            RuleFor(p => p.FixedDueDateUTC)
-                .Null().When(p => p.SyncDueDateFromMatchWithOffset is not null)
-                .WithMessage("Set either an offset or a fixed due date, not both.");
+            DueDateRules.Add(this, p => p.SyncDueDateFromMatchWithOffset, p => p.FixedDueDateUTC);
         });
     }
 }
@@ -50,11 +46,21 @@ public class ReportOptionsValidator : AbstractValidator<ReportOptions>
     public ReportOptionsValidator()
     {
         RuleFor(p => p.PublishDaysBeforeDueDate).GreaterThanOrEqualTo(0).WithMessage("Publish days must be 0 or more.");
-        RuleFor(p => p.FixedDueDateUTC)
-            .NotNull().When(p => p.SyncDueDateFromMatchWithOffset is null)
+        DueDateRules.Add(this, p => p.SyncDueDateFromMatchWithOffset, p => p.FixedDueDateUTC);
+    }
+}
+
+/// <summary>Exactly one due-date source: an offset from the match or a fixed date; messages on the fixed date.</summary>
+internal static class DueDateRules
+{
+    public static void Add<T>(AbstractValidator<T> validator, Expression<Func<T, TimeSpan?>> offset, Expression<Func<T, DateTime?>> fixedDate)
+    {
+        Func<T, TimeSpan?> readOffset = offset.Compile();
+        validator.RuleFor(fixedDate)
+            .NotNull().When(p => readOffset(p) is null)
             .WithMessage("Set an offset from the match or a fixed due date.");
-        RuleFor(p => p.FixedDueDateUTC)
-            .Null().When(p => p.SyncDueDateFromMatchWithOffset is not null)
+        validator.RuleFor(fixedDate)
+            .Null().When(p => readOffset(p) is not null)
             .WithMessage("Set either an offset or a fixed due date, not both.");
     }
 }

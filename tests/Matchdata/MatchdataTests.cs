@@ -98,7 +98,7 @@ public class MatchdataTests : IClassFixture<StandInFactory>
         IRenderedComponent<IComponent> cut = context.Render<MudDialogProvider>();
         IDialogService dialogs = context.Services.GetRequiredService<IDialogService>();
         Task<MatchModel?> picked = null!;
-        await cut.InvokeAsync(() => picked = dialogs.InvokeMatchPickerModal());
+        await cut.InvokeAsync(() => { picked = dialogs.InvokeMatchPickerModal(); });
 
         // All tournaments, newest first.
         cut.WaitForAssertion(() => Assert.Equal(10, cut.FindAll("tbody tr").Count), Wait);
@@ -129,7 +129,7 @@ public class MatchdataTests : IClassFixture<StandInFactory>
         DateTime kickOff = new(2027, 3, 6, 13, 0, 0, DateTimeKind.Utc);
 
         Task<TimeSpan?> offset = null!;
-        await cut.InvokeAsync(() => offset = dialogs.InvokeOffsetPickerModal(kickOff, true));
+        await cut.InvokeAsync(() => { offset = dialogs.InvokeOffsetPickerModal(kickOff, true); });
         cut.WaitForAssertion(() => Assert.Contains("future offset", cut.Markup), Wait);
         cut.Find("input[type=checkbox]").Change(false);
         IReadOnlyList<IElement> numbers = cut.FindAll("input:not([type=checkbox])");
@@ -142,7 +142,7 @@ public class MatchdataTests : IClassFixture<StandInFactory>
 
         // No date yet: the preview starts from now, and cancelling gives null.
         Task<TimeSpan?> cancelled = null!;
-        await cut.InvokeAsync(() => cancelled = dialogs.InvokeOffsetPickerModal(null));
+        await cut.InvokeAsync(() => { cancelled = dialogs.InvokeOffsetPickerModal(null); });
         cut.WaitForAssertion(() => Assert.Contains("preview", cut.Markup), Wait);
         Assert.Empty(cut.FindAll("input[type=checkbox]"));
         Click(cut, "button", "Cancel");

@@ -1,5 +1,6 @@
 using FluentValidation;
 using Welvevex.Matchreporting.Application.Features.Administration.Automations.Commands;
+using Welvevex.Matchreporting.Application.Features.Administration.Reports.Validators;
 
 namespace Welvevex.Matchreporting.Application.Features.Administration.Automations.Validators;
 
@@ -14,15 +15,11 @@ public abstract class AutomationOptionsValidator<T> : AbstractValidator<T> where
         RuleFor(p => p.TemplateId).NotEmpty().WithMessage("Pick a snapshot.");
         RuleFor(p => p.Version).GreaterThan(0).When(p => p.TemplateId != Guid.Empty).WithMessage("Pick a version of the snapshot.");
         RuleFor(p => p.PublishDaysBeforeDueDate).GreaterThanOrEqualTo(0).WithMessage("Publish days must be 0 or more.");
+        // The offset field shows the message too, since only one of the two fields is on screen.
         RuleFor(p => p.SyncDueDateFromMatchWithOffset)
             .NotNull().When(p => p.FixedDueDateUTC is null)
             .WithMessage("Set an offset from the match or a fixed due date.");
-        RuleFor(p => p.FixedDueDateUTC)
-            .NotNull().When(p => p.SyncDueDateFromMatchWithOffset is null)
-            .WithMessage("Set an offset from the match or a fixed due date.");
-        RuleFor(p => p.FixedDueDateUTC)
-            .Null().When(p => p.SyncDueDateFromMatchWithOffset is not null)
-            .WithMessage("Set either an offset or a fixed due date, not both.");
+        DueDateRules.Add(this, p => p.SyncDueDateFromMatchWithOffset, p => p.FixedDueDateUTC);
     }
 }
 

@@ -42,7 +42,7 @@ public class MatchdataTests : IClassFixture<StandInFactory>
 
         cut.Find("input").Input("2026/27");
         cut.WaitForAssertion(() => Assert.Equal(new[] { "OLN-2627", "RLW-2627" }, Column(cut, 0)), Wait);
-        Assert.Contains("mud-highlighter", cut.FindAll("tbody tr")[0].InnerHtml);
+        Assert.Contains("<mark>2026/27</mark>", cut.FindAll("tbody tr")[0].InnerHtml);
 
         cut.FindAll("tbody tr")[1].QuerySelector("button")!.Click();
         cut.WaitForAssertion(() => Assert.EndsWith("/Administration/tournaments/RLW-2627/matches", context.Services.GetRequiredService<NavigationManager>().Uri), Wait);
@@ -102,7 +102,7 @@ public class MatchdataTests : IClassFixture<StandInFactory>
 
         // All tournaments, newest first.
         cut.WaitForAssertion(() => Assert.Equal(10, cut.FindAll("tbody tr").Count), Wait);
-        Assert.Equal("2028", Column(cut, 0)[0]);
+        Assert.Equal("2030", Column(cut, 0)[0]);
 
         Click(cut, "button", "All tournaments");
         cut.WaitForAssertion(() => Assert.Contains("Select a tournament", cut.Markup), Wait);

@@ -20,6 +20,14 @@ public class MatchdataTests : IClassFixture<StandInFactory>
 
     public MatchdataTests(StandInFactory factory) => _factory = factory;
 
+    /// <summary>Signed in as the administrator, with the popover host MudTable's pager needs.</summary>
+    private BunitContext AdminContext()
+    {
+        BunitContext context = _factory.PageContext("admin");
+        context.Render<MudPopoverProvider>();
+        return context;
+    }
+
     private static string[] Column(IRenderedComponent<IComponent> cut, int column)
         => cut.FindAll("tbody tr").Select(row => row.Children[column].TextContent.Trim()).ToArray();
 
@@ -29,7 +37,7 @@ public class MatchdataTests : IClassFixture<StandInFactory>
     [Fact]
     public async Task The_tournament_list_sorts_searches_and_opens_a_tournament()
     {
-        await using BunitContext context = _factory.PageContext("admin");
+        await using BunitContext context = AdminContext();
         IRenderedComponent<IComponent> cut = context.Render<Tournaments>();
 
         // First load: sorted by TournamentId, descending; the status chip follows the status.
@@ -42,7 +50,7 @@ public class MatchdataTests : IClassFixture<StandInFactory>
 
         cut.Find("input").Input("2026/27");
         cut.WaitForAssertion(() => Assert.Equal(new[] { "OLN-2627", "RLW-2627" }, Column(cut, 0)), Wait);
-        Assert.Contains("mud-highlighter", cut.FindAll("tbody tr")[0].InnerHtml);
+        Assert.Contains("<mark>2026/27</mark>", cut.FindAll("tbody tr")[0].InnerHtml);
 
         cut.FindAll("tbody tr")[1].QuerySelector("button")!.Click();
         cut.WaitForAssertion(() => Assert.EndsWith("/Administration/tournaments/RLW-2627/matches", context.Services.GetRequiredService<NavigationManager>().Uri), Wait);
@@ -51,8 +59,7 @@ public class MatchdataTests : IClassFixture<StandInFactory>
     [Fact]
     public async Task A_tournament_lists_only_its_matches_sorted_by_any_column()
     {
-        await using BunitContext context = _factory.PageContext("admin");
-        context.Render<MudPopoverProvider>();
+        await using BunitContext context = AdminContext();
         IRenderedComponent<IComponent> cut = context.Render<Matches>(p => p.Add(x => x.TournamentId, "OLN-2627"));
 
         // Oberliga Nord: 15 matches of teams T7..T12, first by matchday; the canceled one is red.
@@ -74,7 +81,7 @@ public class MatchdataTests : IClassFixture<StandInFactory>
     [Fact]
     public async Task A_match_shows_its_details_and_personnel_and_copies_a_phone_number()
     {
-        await using BunitContext context = _factory.PageContext("admin");
+        await using BunitContext context = AdminContext();
         IRenderedComponent<IComponent> cut = context.Render<Match>(p => p
             .Add(x => x.TournamentId, "RLW-2627").Add(x => x.MatchId, 2013));
 
@@ -94,15 +101,15 @@ public class MatchdataTests : IClassFixture<StandInFactory>
     [Fact]
     public async Task The_match_picker_lists_all_matches_narrows_to_a_picked_tournament_and_returns_a_match()
     {
-        await using BunitContext context = _factory.PageContext("admin");
+        await using BunitContext context = AdminContext();
         IRenderedComponent<IComponent> cut = context.Render<MudDialogProvider>();
         IDialogService dialogs = context.Services.GetRequiredService<IDialogService>();
         Task<MatchModel?> picked = null!;
-        await cut.InvokeAsync(() => picked = dialogs.InvokeMatchPickerModal());
+        await cut.InvokeAsync(() => { picked = dialogs.InvokeMatchPickerModal(); });
 
         // All tournaments, newest first.
         cut.WaitForAssertion(() => Assert.Equal(10, cut.FindAll("tbody tr").Count), Wait);
-        Assert.Equal("2028", Column(cut, 0)[0]);
+        Assert.Equal("2030", Column(cut, 0)[0]);
 
         Click(cut, "button", "All tournaments");
         cut.WaitForAssertion(() => Assert.Contains("Select a tournament", cut.Markup), Wait);
@@ -123,13 +130,13 @@ public class MatchdataTests : IClassFixture<StandInFactory>
     [Fact]
     public async Task The_offset_picker_returns_a_signed_offset_or_null_when_cancelled()
     {
-        await using BunitContext context = _factory.PageContext("admin");
+        await using BunitContext context = AdminContext();
         IRenderedComponent<IComponent> cut = context.Render<MudDialogProvider>();
         IDialogService dialogs = context.Services.GetRequiredService<IDialogService>();
         DateTime kickOff = new(2027, 3, 6, 13, 0, 0, DateTimeKind.Utc);
 
         Task<TimeSpan?> offset = null!;
-        await cut.InvokeAsync(() => offset = dialogs.InvokeOffsetPickerModal(kickOff, true));
+        await cut.InvokeAsync(() => { offset = dialogs.InvokeOffsetPickerModal(kickOff, true); });
         cut.WaitForAssertion(() => Assert.Contains("future offset", cut.Markup), Wait);
         cut.Find("input[type=checkbox]").Change(false);
         IReadOnlyList<IElement> numbers = cut.FindAll("input:not([type=checkbox])");
@@ -142,7 +149,7 @@ public class MatchdataTests : IClassFixture<StandInFactory>
 
         // No date yet: the preview starts from now, and cancelling gives null.
         Task<TimeSpan?> cancelled = null!;
-        await cut.InvokeAsync(() => cancelled = dialogs.InvokeOffsetPickerModal(null));
+        await cut.InvokeAsync(() => { cancelled = dialogs.InvokeOffsetPickerModal(null); });
         cut.WaitForAssertion(() => Assert.Contains("preview", cut.Markup), Wait);
         Assert.Empty(cut.FindAll("input[type=checkbox]"));
         Click(cut, "button", "Cancel");
@@ -152,7 +159,7 @@ public class MatchdataTests : IClassFixture<StandInFactory>
     [Fact]
     public async Task The_match_panel_starts_open_and_flips_its_header_and_preference_when_toggled()
     {
-        await using BunitContext context = _factory.PageContext("admin");
+        await using BunitContext context = AdminContext();
         IResult<GetMatchByIdResponse> match = await _factory.Send("admin", new GetMatchByIdQuery { MatchId = 2013 });
         IRenderedComponent<IComponent> cut = context.Render<ViewMatchComponent>(p => p
             .Add(x => x.Model, match.Data.Match).Add(x => x.Personnel, match.Data.Personnel));

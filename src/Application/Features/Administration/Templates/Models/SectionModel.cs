@@ -1,3 +1,5 @@
+using Welvevex.Matchreporting.Forms.FieldSets;
+
 namespace Welvevex.Matchreporting.Application.Features.Administration.Templates.Models;
 
 public class SectionModel
@@ -9,6 +11,9 @@ public class SectionModel
     public string Description { get; set; }
 
     public List<QuestionModel> Questions { get; set; } = new();
+
+    /// <summary>How the answer rows of the section's questions are laid out.</summary>
+    public FieldSet FieldSet { get; set; } = new SimpleFieldSet();
 
     public static SectionModel CreateDefault() => new() { SectionId = Guid.NewGuid(), Title = "Section" };
 

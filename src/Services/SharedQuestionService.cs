@@ -10,6 +10,8 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using Microsoft.AspNetCore.Components.Forms;
+using Welvevex.Matchreporting.Application.Wrapper;
+using Welvevex.Matchreporting.Client.Infrastructure.Exceptions;
 
 namespace Welvevex.Matchreporting.Client.Services
 {
@@ -83,5 +85,25 @@ namespace Welvevex.Matchreporting.Client.Services
             // queries again.
             return Enumerable.Empty<AnswerResponseItem>();
         }
+
+        // A shared question is shown read-only: nothing is saved, deleted, uploaded or reviewed
+        // through it, and it shows no previous answers or reviews.
+
+        public Task<AnswerResponseItem?> SaveAnswer(Guid? answerId, AnswerRowModel answerRowModel, CancellationToken cancellationToken = default)
+            => Task.FromResult<AnswerResponseItem?>(null);
+
+        public Task DeleteAnswer(Guid answerId, CancellationToken cancellationToken = default) => Task.CompletedTask;
+
+        public Task<CreateNewFileSASResponse> CreateUploadSAS(FileField field, IBrowserFile browserFile, CancellationToken cancellationToken = default)
+            => throw new APICallException(Result.Fail("A shared question is read-only."), null);
+
+        public Task<IEnumerable<PreviousAnswerResponseItem>> LoadPreviousAnswers(CancellationToken cancellationToken = default)
+            => Task.FromResult(Enumerable.Empty<PreviousAnswerResponseItem>());
+
+        public Task<IEnumerable<ReviewRowResponse>> LoadReviews(CancellationToken cancellationToken = default)
+            => Task.FromResult(Enumerable.Empty<ReviewRowResponse>());
+
+        public Task<ReviewRowResponse?> SaveReview(Guid answerId, ReviewModel review, CancellationToken cancellationToken = default)
+            => Task.FromResult<ReviewRowResponse?>(null);
     }
 }

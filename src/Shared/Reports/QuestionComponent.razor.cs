@@ -252,7 +252,13 @@ public class QuestionComponent : ComponentBase
     /// </summary>
     private async Task RemoveAnswerRowItem(AnswerRowItem answerRowItem)
     {
-        _rows.Remove(answerRowItem);
+        // Removed by reference: rows compare by AnswerId, so every unsaved row equals the others.
+        var index = _rows.ToList().FindIndex(row => ReferenceEquals(row, answerRowItem));
+        if (index >= 0)
+        {
+            _rows.RemoveAt(index);
+        }
+        StateHasChanged();
         await AnswersChanged.InvokeAsync();
     }
 
@@ -261,9 +267,17 @@ public class QuestionComponent : ComponentBase
     /// </summary>
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
-        builder.OpenComponent<MudCard>(0);
-        builder.AddAttribute(1, "Elevation", 2);
-        builder.AddAttribute(2, "ChildContent", (RenderFragment)RenderCardContent);
+        // The fields read the report their files belong to from the named cascade "ReportId".
+        builder.OpenComponent<CascadingValue<Guid>>(3);
+        builder.AddAttribute(4, "Name", "ReportId");
+        builder.AddAttribute(5, "Value", ReportId);
+        builder.AddAttribute(6, "ChildContent", (RenderFragment)(card =>
+        {
+            card.OpenComponent<MudCard>(0);
+            card.AddAttribute(1, "Elevation", 2);
+            card.AddAttribute(2, "ChildContent", (RenderFragment)RenderCardContent);
+            card.CloseComponent();
+        }));
         builder.CloseComponent();
     }
 
@@ -449,6 +463,8 @@ public class QuestionComponent : ComponentBase
     private void RenderTableRow(RenderTreeBuilder builder, AnswerRowItem row, TableFieldSet tableFieldSet)
     {
         builder.OpenComponent<AnswerRowComponent>(0);
+        // Keyed by the row's answer, so a deleted row takes its component with it.
+        builder.SetKey(row.Answer);
         builder.AddAttribute(1, "AnswerRow", row);
         builder.AddAttribute(2, "AnswerDeleted", EventCallback.Factory.Create(this, () => RemoveAnswerRowItem(row)));
         builder.AddAttribute(3, "Class", "mud-table-row");
@@ -585,8 +601,7 @@ public class QuestionComponent : ComponentBase
     /// <summary>
     /// A row in the answer list, holding the saved answer id (null until the answer is stored) and
     /// its field data. Equality looks only at AnswerId, so all unsaved rows count as equal to one
-    /// another. _rows.Remove in RemoveAnswerRowItem therefore takes out the first row whose
-    /// AnswerId matches.
+    /// another; RemoveAnswerRowItem therefore finds the row to remove by reference.
     /// </summary>
     public class AnswerRowItem : IEquatable<AnswerRowItem?>
     {

@@ -7,13 +7,11 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Localization;
 using Microsoft.JSInterop;
 using MudBlazor;
-using Welvevex.Matchreporting.Client.Infrastructure.Extensions;
 using Welvevex.Matchreporting.Client.Infrastructure.Managers.Files;
 using Welvevex.Matchreporting.Client.Infrastructure.Managers.PageHistory;
 using Welvevex.Matchreporting.Client.Infrastructure.Managers.Preferences;
 using Welvevex.Matchreporting.Client.Infrastructure.Routes;
 using Welvevex.Matchreporting.Forms.Fields;
-using Welvevex.Matchreporting.Shared.Constants.Localization;
 
 namespace Welvevex.Matchreporting.Client.Shared.Reports.Fields;
 

@@ -99,7 +99,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Reports
                 builder.AddAttribute(11, "ChildContent", (RenderFragment)(content =>
                 {
                     // The button text is the localized side prefix followed by the short score
-                    // symbol, e.g. prefix plus "+" for FavorH.
+                    // symbol, e.g. prefix plus "+" for Positive.
                     content.AddContent(12, _localizer["H"].Value);
                     content.AddContent(13, GetShortText(Review.Rating.HomeTeam));
                 }));
@@ -142,7 +142,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Reports
         }
 
         /// <summary>
-        /// Only Negative, Zero and FavorH have full text. Any other value, including null, gives
+        /// Only Negative, Neutral and Positive have full text. Any other value, including null, gives
         /// the prompt text.
         /// </summary>
         private string GetFullText(RatingScore? rating)
@@ -150,22 +150,22 @@ namespace Welvevex.Matchreporting.Client.Shared.Reports
             return rating switch
             {
                 RatingScore.Negative => "Bad",
-                RatingScore.Zero => "Normal",
-                RatingScore.FavorH => "Good",
+                RatingScore.Neutral => "Normal",
+                RatingScore.Positive => "Good",
                 _ => "Enter rating"
             };
         }
 
         private string GetShortText(RatingScore? rating)
         {
-            // FavorAw has a short form here but not in GetFullText. Null or any unlisted value
+            // NegativeAdditional has a short form here but not in GetFullText. Null or any unlisted value
             // gives the prompt.
             return rating switch
             {
-                RatingScore.FavorAw => "-(+A)",
+                RatingScore.NegativeAdditional => "-(+A)",
                 RatingScore.Negative => "-",
-                RatingScore.Zero => "~",
-                RatingScore.FavorH => "+",
+                RatingScore.Neutral => "~",
+                RatingScore.Positive => "+",
                 _ => "Enter rating"
             };
         }
@@ -175,7 +175,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Reports
             var parameters = new DialogParameters { { "Model", review } };
             // Backdrop clicks do not close the dialog. It closes only through the close button or
             // the dialog's own actions, so a stray click cannot lose unsaved edits.
-            var options = new DialogOptions { CloseButton = true, MaxWidth = MaxWidth.Large, FullWidth = true, DisableBackdropClick = true};
+            var options = new DialogOptions { CloseButton = true, MaxWidth = MaxWidth.Large, FullWidth = true, BackdropClick = false};
             var dialog = await _dialogService.Show<RatingModalComponent>(_localizer["Review question"], parameters, options).Result;
             // On cancel nothing is raised, and the parent keeps its current model.
             if (!dialog.Canceled)

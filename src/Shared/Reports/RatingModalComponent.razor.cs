@@ -97,7 +97,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Reports
             builder.OpenComponent<MudTextField<string>>(7);
             builder.AddAttribute(8, "Label", (string)_localizer["Comment"]);
             builder.AddAttribute(9, "Variant", Variant.Text);
-            builder.AddAttribute(10, "OnKeyPress", EventCallback.Factory.Create<KeyboardEventArgs>(this, OnKeyPress_Enter));
+            builder.AddAttribute(10, "OnKeyDown", EventCallback.Factory.Create<KeyboardEventArgs>(this, OnKeyPress_Enter));
             builder.AddAttribute(11, "Value", Model.Comment);
             builder.AddAttribute(12, "ValueChanged", EventCallback.Factory.Create<string>(this, value => Model.Comment = value));
             builder.CloseComponent();
@@ -110,8 +110,8 @@ namespace Welvevex.Matchreporting.Client.Shared.Reports
         private RenderFragment RatingOptions(string side, RatingScore? selected, Action<RatingScore?> setSelected) => builder =>
         {
             builder.OpenComponent<MudRadioGroup<RatingScore?>>(0);
-            builder.AddAttribute(1, "SelectedOption", selected);
-            builder.AddAttribute(2, "SelectedOptionChanged", EventCallback.Factory.Create<RatingScore?>(this, setSelected));
+            builder.AddAttribute(1, "Value", selected);
+            builder.AddAttribute(2, "ValueChanged", EventCallback.Factory.Create<RatingScore?>(this, setSelected));
             builder.AddAttribute(3, "ChildContent", (RenderFragment)(options =>
             {
                 RenderOption(options, RatingScore.Positive, Color.Success, side, "+");
@@ -128,7 +128,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Reports
         private static void RenderOption(RenderTreeBuilder builder, RatingScore? option, Color? color, string text, string mark)
         {
             builder.OpenComponent<MudRadio<RatingScore?>>(0);
-            builder.AddAttribute(1, "Option", option);
+            builder.AddAttribute(1, "Value", option);
             // Colour is set only when given, so the null option keeps MudBlazor's default instead
             // of receiving a null value.
             if (color.HasValue)

@@ -78,10 +78,10 @@ namespace Welvevex.Matchreporting.Client.Shared.Reports.Fields
                 content.AddAttribute(9, "Class", IsFieldVisible() ? "" : "d-none");
                 content.AddAttribute(10, "Error", Errors.Any());
                 content.AddAttribute(11, "ErrorText", string.Join(" ", Errors));
-                content.AddAttribute(12, "Checked", GetValue<bool?>());
+                content.AddAttribute(12, "Value", GetValue<bool?>());
                 // The new value goes to the answer row. The next render reads it back through
                 // GetValue, so the checkbox shows the stored value, not a local copy.
-                content.AddAttribute(13, "CheckedChanged", EventCallback.Factory.Create<bool?>(this, value => SetValue(value)));
+                content.AddAttribute(13, "ValueChanged", EventCallback.Factory.Create<bool?>(this, value => SetValue(value)));
                 // The value passed in is ignored; the stored answer is validated as a whole. This
                 // relies on SetValue having stored the new value first.
                 content.AddAttribute(14, "Validation", (Func<bool?, IEnumerable<string>>)(value => OnValidateField()));

@@ -56,8 +56,8 @@ public class ToggleInputField : BaseInputField
     {
         builder.OpenComponent<MudSwitch<string>>(0);
         builder.AddAttribute(1, "Class", IsFieldVisible() ? "" : "d-none");
-        builder.AddAttribute(2, "Checked", GetValue<string>());
-        builder.AddAttribute(3, "CheckedChanged", EventCallback.Factory.Create<string>(this, new Action<string>(value => SetValue(value))));
+        builder.AddAttribute(2, "Value", GetValue<string>());
+        builder.AddAttribute(3, "ValueChanged", EventCallback.Factory.Create<string>(this, new Action<string>(value => SetValue(value))));
         // Converts between the stored string and the switch's checked state.
         builder.AddAttribute(4, "Converter", (object)new FieldOptionConverter(Field));
         builder.AddAttribute(5, "Color", (object)Color.Primary);

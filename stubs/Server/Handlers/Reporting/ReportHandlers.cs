@@ -8,6 +8,7 @@ using Welvevex.Matchreporting.Application.Features.Reporting.Models;
 using Welvevex.Matchreporting.Application.Features.Reporting.Models.Answers;
 using Welvevex.Matchreporting.Application.Features.Reporting.Queries;
 using Welvevex.Matchreporting.Application.Wrapper;
+using IResult = Welvevex.Matchreporting.Application.Wrapper.IResult;
 using Welvevex.Matchreporting.Client.Extensions;
 using Welvevex.Matchreporting.Core.Enums;
 using Welvevex.Matchreporting.Forms;

@@ -79,6 +79,10 @@ public partial class FileInputField
 
     protected override object DefaultValue => new FileDescriptorModel[] { };
 
+    /// <summary>No callback where the field is read-only, so the viewer offers no Delete there.</summary>
+    private EventCallback<FileDescriptorModel> DeleteCallback
+        => IsFieldDisabled() ? default : EventCallback.Factory.Create<FileDescriptorModel>(this, OnDeleteClicked);
+
     private void OnDeleteClicked(FileDescriptorModel fileDescriptorModel)
     {
         _fileDescriptors.Remove(fileDescriptorModel);
@@ -110,7 +114,17 @@ public partial class FileInputField
     {
         // Without a configured limit, up to 100 files are accepted. GetMultipleFiles throws if the
         // user picks more files than this limit.
-        foreach (var file in args.GetMultipleFiles(Field.MaxAllowedFiles.GetValueOrDefault(100)))
+        IReadOnlyList<IBrowserFile> files;
+        try
+        {
+            files = args.GetMultipleFiles(Field.MaxAllowedFiles.GetValueOrDefault(100));
+        }
+        catch (InvalidOperationException)
+        {
+            _snackBar.Add(string.Format(_localizer["At most {0} files can be attached at once."], Field.MaxAllowedFiles.GetValueOrDefault(100)), Severity.Error);
+            return;
+        }
+        foreach (var file in files)
         {
             if (file.Size > GetMaxAllowedFileSize(file))
             {
@@ -166,13 +180,21 @@ public partial class FileInputField
             await _fileManager.UploadAsync(new Uri(createSasResponse.UriWithSAS), browserFile, GetMaxAllowedFileSize(browserFile), metadataDictionary, progress, cancellationToken);
 
             uploadProgress.Success = true;
-            _uploadsInProgress.Remove(uploadProgress);
             return fileDescriptor;
         }
-        catch (APICallException ex)
+        catch (Exception ex)
         {
+            // Any failure (the SAS refused, the storage unreachable, the file unreadable) ends
+            // this upload with a message; the handler is async void, so nothing may escape.
             Console.WriteLine("Error file " + browserFile.Name + " not uploaded. " + ex.Message);
             uploadProgress.Success = false;
+            _snackBar.Add(string.Format(_localizer["File {0} was not uploaded. {1}"], browserFile.Name, ex.Message), Severity.Error);
+        }
+        finally
+        {
+            // A finished upload, failed or not, is no longer listed as uploading.
+            _uploadsInProgress.Remove(uploadProgress);
+            StateHasChanged();
         }
 
         // Null tells the caller that nothing should be added to the field value.

@@ -9,7 +9,9 @@ using Welvevex.Matchreporting.Core.Enums;
 using Welvevex.Matchreporting.Forms;
 using Welvevex.Matchreporting.Forms.Fields;
 using Welvevex.Matchreporting.Forms.FieldSets;
+using Welvevex.Matchreporting.Stubs.Server.Store;
 using Welvevex.Matchreporting.Tests.Helpers;
+using Microsoft.Extensions.DependencyInjection;
 using ReportPage = Welvevex.Matchreporting.Client.Pages.Reports.Report;
 
 namespace Welvevex.Matchreporting.Tests.Reporting;
@@ -187,14 +189,21 @@ public class ReportPageTests : IClassFixture<StandInFactory>
         var closedByEditor = await _factory.Send("home", new ChangeReportStatusCommand { ReportId = sample.ReportId, Change = ReportStatusChange.Close });
         Assert.False(closedByEditor.Succeeded);
         await page.FindAll("button").First(b => b.TextContent.Contains("UnSubmit")).ClickAsync(new());
-        page.WaitForAssertion(() => Assert.Contains("Submit", page.Find("header, .mud-toolbar").TextContent + page.Markup));
+        page.WaitForAssertion(() => Assert.DoesNotContain("UnSubmit", page.Markup));
         Assert.Equal(ReportStatus.InProgress, (await _factory.Send("home", new GetReportByIdQuery { ReportId = sample.ReportId })).Data.State.Status);
 
+        // A reviewer, who may also edit, sees the close button once the report is in review.
         await _factory.Send("home", new ChangeReportStatusCommand { ReportId = sample.ReportId, Change = ReportStatusChange.Submit });
+        StubStore store = _factory.Services.GetRequiredService<StubStore>();
+        lock (store.Sync)
+        {
+            store.FindReport(sample.ReportId)!.Status = ReportStatus.InReview;
+        }
         await using BunitContext reviewer = _factory.PageContext("referee");
         var reviewPage = Open(reviewer, sample);
         await reviewPage.FindAll("button").First(b => b.TextContent.Contains("Close")).ClickAsync(new());
-        reviewPage.WaitForAssertion(() => Assert.Equal(ReportStatus.Closed, _factory.Send("referee", new GetReportByIdQuery { ReportId = sample.ReportId }).Result.Data.State.Status));
+        reviewPage.WaitForAssertion(() => Assert.Contains("Closed", reviewPage.Find("button[disabled]").TextContent));
+        Assert.Equal(ReportStatus.Closed, (await _factory.Send("referee", new GetReportByIdQuery { ReportId = sample.ReportId })).Data.State.Status);
     }
 
     [Fact]

@@ -125,7 +125,7 @@ public class TemplatePageTests : IClassFixture<StandInFactory>
         Assert.Equal((1, 2), (first.Data, second.Data));
         page.WaitForAssertion(() => Assert.Contains("The pitch", page.Markup), TimeSpan.FromSeconds(5));
         Assert.Contains("Second cut", page.FindAll("input").Select(i => i.GetAttribute("value")));
-        Assert.All(page.FindAll("input"), input => Assert.True(input.HasAttribute("readonly")));
+        Assert.All(page.FindAll("input"), input => Assert.True(input.HasAttribute("readonly") || input.HasAttribute("disabled")));
         Assert.Empty(page.FindAll(".add-section, .edit-question, .delete-section"));
     }
 

@@ -4,15 +4,11 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Localization;
 using MediatR;
 using MudBlazor;
-using Welvevex.Matchreporting.Application.Constants;
-using Welvevex.Matchreporting.Application.Extensions;
-using Welvevex.Matchreporting.Shared.Constants.Role;
 using Welvevex.Matchreporting.Application.Features.Reporting.Queries;
 using Welvevex.Matchreporting.Client.Extensions.Query;
 using Welvevex.Matchreporting.Client.Infrastructure.Managers.PageHistory;
 using Welvevex.Matchreporting.Client.Infrastructure.Managers.Preferences;
 using Welvevex.Matchreporting.Client.Shared.Common;
-using Welvevex.Matchreporting.Application.Features.Reporting.Models;
 using Welvevex.Matchreporting.Client.Extensions.Reports;
 
 namespace Welvevex.Matchreporting.Client.Pages.Reports
@@ -314,7 +310,7 @@ namespace Welvevex.Matchreporting.Client.Pages.Reports
         /// Called by the table on every page change, sort change or reload. state.Page and
         /// state.PageSize are passed through unchanged.
         /// </summary>
-        private async Task<TableData<GetPagedMatchesResponse>> LoadAsync(TableState state)
+        private async Task<TableData<GetPagedMatchesResponse>> LoadAsync(TableState state, CancellationToken cancellationToken)
         {
             // Only the active mode's fields are sent and the other mode's are nulled. Values still
             // shown in the disabled controls therefore never narrow the query.
@@ -335,7 +331,7 @@ namespace Welvevex.Matchreporting.Client.Pages.Reports
             {
                 request.SearchString = _matchesSearchString;
             }
-            var response = await _mediator.Send(request);
+            var response = await _mediator.Send(request, cancellationToken);
             if (response.Succeeded)
             {
                 // The filter is persisted only after a successful load, so a request that fails is

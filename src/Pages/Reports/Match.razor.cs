@@ -14,7 +14,6 @@ using Microsoft.JSInterop;
 using MudBlazor;
 using Welvevex.Matchreporting.Application.Features.Models;
 using Welvevex.Matchreporting.Application.Features.Models.Matches;
-using Welvevex.Matchreporting.Application.Features.Reporting.Models;
 using Welvevex.Matchreporting.Application.Features.Reporting.Queries;
 using Welvevex.Matchreporting.Client.Extensions;
 using Welvevex.Matchreporting.Client.Extensions.Reports;
@@ -350,7 +349,7 @@ public class Match : ComponentBase
                             actionGrid.AddAttribute(33, "ChildContent", (RenderFragment)(buttonItem =>
                             {
                                 buttonItem.OpenComponent<MudButton>(34);
-                                buttonItem.AddAttribute(35, "DisableRipple", true);
+                                buttonItem.AddAttribute(35, "Ripple", false);
                                 // The button and the card both go to the same route. The Edit or
                                 // View label only reflects the user's rights, and the report page
                                 // itself decides what can be changed.

@@ -12,7 +12,6 @@ using System.Net.Http;
 using System.Net.Http.Json;
 using Microsoft.AspNetCore.Components.Web;
 using MediatR;
-using Welvevex.Matchreporting.Forms;
 using Welvevex.Matchreporting.Client.Infrastructure.Managers.Documents;
 using System.Threading;
 using Welvevex.Matchreporting.Application.Features.Models;

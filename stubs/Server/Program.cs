@@ -2,6 +2,7 @@
 // MediatR handlers, and holds the sign-in stand-in.
 using Welvevex.Matchreporting.Stubs.Server;
 using Welvevex.Matchreporting.Stubs.Server.Handlers.Clubcenter;
+using Welvevex.Matchreporting.Stubs.Server.Handlers.Reporting;
 using Welvevex.Matchreporting.Stubs.Server.Identity;
 
 WebApplicationBuilder builder = WebApplication.CreateBuilder(args);
@@ -17,6 +18,7 @@ app.UseAuthorization();
 app.MapSignIn();
 app.MapRequests();
 app.MapDownloadItemUpload();
+app.MapDocuments();
 app.MapFallbackToFile("index.html");
 app.Run();
 

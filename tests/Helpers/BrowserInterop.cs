@@ -1,4 +1,5 @@
 using Microsoft.JSInterop;
+using Microsoft.JSInterop.Infrastructure;
 
 namespace Welvevex.Matchreporting.Tests.Helpers;
 
@@ -15,8 +16,8 @@ public static class BrowserInterop
         Dictionary<string, string> storage = new();
         interop.AddInvocationHandler(new Handler<string?>("localStorage.getItem", args => storage.GetValueOrDefault((string)args[0]!)));
         interop.AddInvocationHandler(new Handler<bool>("localStorage.hasOwnProperty", args => storage.ContainsKey((string)args[0]!)));
-        interop.AddInvocationHandler(new Handler<object>("localStorage.setItem", args => storage[(string)args[0]!] = (string)args[1]!));
-        interop.AddInvocationHandler(new Handler<object>("localStorage.removeItem", args => storage.Remove((string)args[0]!)));
+        interop.AddInvocationHandler(new Handler<IJSVoidResult>("localStorage.setItem", args => storage[(string)args[0]!] = (string)args[1]!));
+        interop.AddInvocationHandler(new Handler<IJSVoidResult>("localStorage.removeItem", args => storage.Remove((string)args[0]!)));
         return storage;
     }
 
@@ -27,7 +28,7 @@ public static class BrowserInterop
     public static Dictionary<string, byte[]> UseSaveAsFile(this BunitJSInterop interop, bool complete = true)
     {
         Dictionary<string, byte[]> files = new();
-        interop.AddInvocationHandler(new Handler<object>("saveAsFile", args =>
+        interop.AddInvocationHandler(new Handler<IJSVoidResult>("saveAsFile", args =>
         {
             using MemoryStream copy = new();
             ((DotNetStreamReference)args[1]!).Stream.CopyTo(copy);

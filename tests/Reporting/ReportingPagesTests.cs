@@ -1,7 +1,7 @@
 using System.Net;
 using System.Text.Json;
 using DocumentFormat.OpenXml.Packaging;
-using Microsoft.AspNetCore.Components;
+using Bunit.TestDoubles;
 using Microsoft.Extensions.DependencyInjection;
 using MudBlazor;
 using Welvevex.Matchreporting.Application.Features.Administration.Reports.Models;
@@ -86,7 +86,7 @@ public class ReportingPagesTests : IClassFixture<StandInFactory>
         IRenderedComponent<Dashboard> page = context.Render<Dashboard>();
 
         // The default range, saved after the first successful load: today -7 to +21 days.
-        page.WaitForAssertion(() => Assert.True(storage.ContainsKey(DateKey)), Slow);
+        page.WaitForAssertion(() => Assert.True(storage.ContainsKey(DateKey), string.Join(",", storage.Keys) + page.Markup), Slow);
         using (JsonDocument saved = JsonDocument.Parse(storage[DateKey]))
         {
             Assert.Equal(DateTime.UtcNow.Date.AddDays(-7), saved.RootElement.GetProperty("Start").GetDateTime());
@@ -104,7 +104,7 @@ public class ReportingPagesTests : IClassFixture<StandInFactory>
         page.FindAll("button").Single(b => b.TextContent.Contains("Apply Filter")).Click();
 
         WaitForRows(page, 3);
-        Assert.Contains("3013", string.Join(" ", page.FindAll("tbody tr.mud-table-row").Select(r => r.OuterHtml)) + " 3013");
+        Assert.All(page.FindAll("tbody tr.mud-table-row"), row => Assert.Equal("05", row.QuerySelectorAll("td")[1].TextContent.Trim()));
         page.WaitForAssertion(() => Assert.False(storage.ContainsKey(DateKey)), Slow);
         Assert.Contains("\"L2\"", storage[LeagueKey]);
         await page.InvokeAsync(() => Table(page).Instance.SetRowsPerPage(10));
@@ -188,17 +188,19 @@ public class ReportingPagesTests : IClassFixture<StandInFactory>
     public async Task Cancel_while_a_download_runs_cancels_it_and_closes_the_dialog()
     {
         await using BunitContext context = _factory.PageContext("admin");
-        context.JSInterop.UseSaveAsFile(complete: false);
+        Dictionary<string, byte[]> files = context.JSInterop.UseSaveAsFile(complete: false);
         IRenderedComponent<MudDialogProvider> dialogs = context.Render<MudDialogProvider>();
         AddReport(2008, "Report", DateTime.UtcNow.AddDays(1));
         IRenderedComponent<Match> page = context.Render<Match>(p => p.Add(m => m.MatchId, 2008));
         page.WaitForAssertion(() => page.Find("button.me-2").Click(), Slow);
 
         dialogs.WaitForAssertion(() => dialogs.FindAll("button").Single(b => b.TextContent.Contains("Match report")).Click(), Slow);
-        dialogs.WaitForAssertion(() => dialogs.FindAll("button").Single(b => b.TextContent == "Cancel").Click(), Slow);
+        // The document has arrived and the browser is still saving it.
+        Assert.True(SpinWait.SpinUntil(() => files.Count == 1, Slow));
+        dialogs.FindAll("button").Single(b => b.TextContent == "Cancel").Click();
 
         dialogs.WaitForAssertion(() => Assert.Empty(dialogs.FindAll(".mud-dialog")), Slow);
-        Assert.True(context.JSInterop.Invocations["saveAsFile"].Single().CancellationToken.IsCancellationRequested);
+        Assert.True(context.JSInterop.Invocations["saveAsFile"].Single().CancellationToken!.Value.IsCancellationRequested);
     }
 
     [Fact]

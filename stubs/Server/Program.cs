@@ -19,6 +19,8 @@ app.MapSignIn();
 app.MapRequests();
 app.MapDownloadItemUpload();
 app.MapDocuments();
+app.MapReportFiles();
+app.AllowStorageUploadsFromApp();
 app.MapFallbackToFile("index.html");
 app.Run();
 

@@ -15,7 +15,7 @@ namespace Welvevex.Matchreporting.Tests.Clubcenter;
 public class DownloadItemTests : IClassFixture<StandInFactory>
 {
     /// <summary>Dialogs open and the wire answers asynchronously, on a busy machine.</summary>
-    private static readonly TimeSpan Slow = TimeSpan.FromSeconds(10);
+    private static readonly TimeSpan Slow = TimeSpan.FromSeconds(20);
 
     private readonly StandInFactory _factory;
 

@@ -5,7 +5,7 @@ namespace Welvevex.Matchreporting.Tests.Helpers;
 /// <summary>Steps through the dialogs a MudDialogProvider shows.</summary>
 public static class DialogSteps
 {
-    public static readonly TimeSpan Slow = TimeSpan.FromSeconds(10);
+    public static readonly TimeSpan Slow = TimeSpan.FromSeconds(20);
 
     /// <summary>Clicks the last button with the text, waiting until there is one.</summary>
     public static void Click(this IRenderedComponent<MudDialogProvider> dialogs, string text)

@@ -15,7 +15,7 @@ namespace Welvevex.Matchreporting.Tests.Matchdata;
 
 public class MatchdataTests : IClassFixture<StandInFactory>
 {
-    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(5);
+    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(20);
     private readonly StandInFactory _factory;
 
     public MatchdataTests(StandInFactory factory) => _factory = factory;

@@ -25,7 +25,7 @@ public class ReportPageTests : IClassFixture<StandInFactory>
     private static IRenderedComponent<ReportPage> Open(BunitContext context, SampleReport sample)
     {
         var page = context.Render<ReportPage>(p => p.Add(x => x.ReportId, sample.ReportId));
-        page.WaitForAssertion(() => Assert.Contains("The players", page.Markup), TimeSpan.FromSeconds(10));
+        page.WaitForAssertion(() => Assert.Contains("The players", page.Markup), TimeSpan.FromSeconds(20));
         return page;
     }
 

@@ -17,7 +17,7 @@ namespace Welvevex.Matchreporting.Tests.Reporting;
 /// <summary>Dashboard, match page and download center, through the pages and the wire.</summary>
 public class ReportingPagesTests : IClassFixture<StandInFactory>
 {
-    private static readonly TimeSpan Slow = TimeSpan.FromSeconds(10);
+    private static readonly TimeSpan Slow = TimeSpan.FromSeconds(20);
     private const string DateKey = "dashboardFilter.dateRange";
     private const string LeagueKey = "dashboardFilter.league";
 

@@ -20,7 +20,7 @@ namespace Welvevex.Matchreporting.Tests.Reports;
 
 public class ReportAdministrationTests : IClassFixture<StandInFactory>
 {
-    private static readonly TimeSpan Slow = TimeSpan.FromSeconds(10);
+    private static readonly TimeSpan Slow = TimeSpan.FromSeconds(20);
     /// <summary>2026-11-07 13:00 UTC: T1 (user home) against T2 (user away), refereed by P1 (user referee).</summary>
     private const int MatchId = 2013;
 

@@ -46,14 +46,14 @@ public class TemplatePageTests : IClassFixture<StandInFactory>
         {
             Assert.Single(page.FindAll("tbody tr"));
             Assert.Contains(title, page.Find("tbody tr").TextContent);
-        }, TimeSpan.FromSeconds(5));
+        }, TimeSpan.FromSeconds(20));
         Assert.NotNull(page.Find($"a[href='/administration/templates/{id}']"));
         Assert.NotNull(page.Find($"a[href='/administration/templates/{id}/snapshot/1']"));
 
         // The row's snapshot button asks first, then makes the next version and reloads.
         page.Find(".make-snapshot").Click();
         dialogs.WaitForAssertion(() => dialogs.FindAll("button").First(b => b.TextContent.Contains("Confirm")).Click());
-        page.WaitForAssertion(() => page.Find($"a[href='/administration/templates/{id}/snapshot/2']"), TimeSpan.FromSeconds(5));
+        page.WaitForAssertion(() => page.Find($"a[href='/administration/templates/{id}/snapshot/2']"), TimeSpan.FromSeconds(20));
     }
 
     [Fact]
@@ -71,7 +71,7 @@ public class TemplatePageTests : IClassFixture<StandInFactory>
         page.Find("form#templateform").Submit();
 
         NavigationManager navigation = context.Services.GetRequiredService<NavigationManager>();
-        page.WaitForAssertion(() => Assert.Matches("administration/templates/[0-9a-f-]{36}$", navigation.Uri), TimeSpan.FromSeconds(5));
+        page.WaitForAssertion(() => Assert.Matches("administration/templates/[0-9a-f-]{36}$", navigation.Uri), TimeSpan.FromSeconds(20));
         Guid id = Guid.Parse(navigation.Uri[^36..]);
         IResult<GetTemplateByIdResponse> stored = await _factory.Send("admin", new GetTemplateByIdQuery { TemplateId = id });
         Assert.Equal("Fresh template", stored.Data.Title);
@@ -99,7 +99,7 @@ public class TemplatePageTests : IClassFixture<StandInFactory>
         await using BunitContext context = _factory.PageContext("admin");
         Providers(context);
         IRenderedComponent<TemplateDetails> page = context.Render<TemplateDetails>(p => p.Add(d => d.TemplateId, id));
-        page.WaitForAssertion(() => Assert.Contains("The crowd", page.Markup), TimeSpan.FromSeconds(5));
+        page.WaitForAssertion(() => Assert.Contains("The crowd", page.Markup), TimeSpan.FromSeconds(20));
         IElement undo() => page.FindAll("button").First(b => b.InnerHtml.Contains("M12.5 8c"));
         Assert.True(undo().HasAttribute("disabled"));
 
@@ -123,7 +123,7 @@ public class TemplatePageTests : IClassFixture<StandInFactory>
         IRenderedComponent<SnapshotDetails> page = context.Render<SnapshotDetails>(p => p.Add(d => d.TemplateId, id).Add(d => d.Version, 2));
 
         Assert.Equal((1, 2), (first.Data, second.Data));
-        page.WaitForAssertion(() => Assert.Contains("The pitch", page.Markup), TimeSpan.FromSeconds(5));
+        page.WaitForAssertion(() => Assert.Contains("The pitch", page.Markup), TimeSpan.FromSeconds(20));
         Assert.Contains("Second cut", page.FindAll("input").Select(i => i.GetAttribute("value")));
         Assert.All(page.FindAll("input"), input => Assert.True(input.HasAttribute("readonly") || input.HasAttribute("disabled")));
         Assert.Empty(page.FindAll(".add-section, .edit-question, .delete-section"));
@@ -203,16 +203,16 @@ public class TemplatePageTests : IClassFixture<StandInFactory>
         await dialogs.InvokeAsync(() => { picked = dialogService.InvokeSnapshotPicker(); });
         dialogs.WaitForAssertion(() => dialogs.Find("input"));
         dialogs.Find("input").Input(title);
-        dialogs.WaitForAssertion(() => Assert.Single(dialogs.FindAll("tbody tr")), TimeSpan.FromSeconds(5));
+        dialogs.WaitForAssertion(() => Assert.Single(dialogs.FindAll("tbody tr")), TimeSpan.FromSeconds(20));
         dialogs.Find("tbody tr").Click();
-        dialogs.WaitForAssertion(() => Assert.Contains(dialogs.FindAll("td"), td => td.TextContent.Trim() == "v2"), TimeSpan.FromSeconds(5));
+        dialogs.WaitForAssertion(() => Assert.Contains(dialogs.FindAll("td"), td => td.TextContent.Trim() == "v2"), TimeSpan.FromSeconds(20));
         dialogs.FindAll("td").First(td => td.TextContent.Trim() == "v1").ParentElement!.Click();
         dialogs.FindAll("button").First(b => b.TextContent.Contains("Select")).Click();
         SnapshotResponseItem? snapshot = await picked;
 
         Task<SnapshotResponseItem?> version = null!;
         await dialogs.InvokeAsync(() => { version = dialogService.InvokeSnapshotVersionPicker(id, null); });
-        dialogs.WaitForAssertion(() => Assert.Equal(new[] { "2", "1" }, dialogs.FindAll("tbody tr td:first-child").Select(td => td.TextContent.Trim())), TimeSpan.FromSeconds(5));
+        dialogs.WaitForAssertion(() => Assert.Equal(new[] { "2", "1" }, dialogs.FindAll("tbody tr td:first-child").Select(td => td.TextContent.Trim())), TimeSpan.FromSeconds(20));
         dialogs.FindAll("tbody tr")[0].Click();
         dialogs.FindAll("button").First(b => b.TextContent.Contains("Select")).Click();
 

@@ -29,7 +29,12 @@ public partial class Report
     private Dictionary<Guid, IQuestionService> _services = new();
     private bool _loading = true;
 
-    private bool IsReadOnly => !_report.Permissions.CanEdit || _report.State.Status != ReportStatus.InProgress;
+    /// <summary>
+    /// Editors change a report in progress; reviewers rate the answers of a submitted or reviewed
+    /// report, whose rating buttons QuestionComponent shows only outside read-only mode.
+    /// </summary>
+    private bool IsReadOnly => !(_report.Permissions.CanEdit && _report.State.Status == ReportStatus.InProgress)
+                               && !(_report.Permissions.CanReview && _report.State.Status is ReportStatus.Submitted or ReportStatus.InReview);
 
     protected override async Task OnParametersSetAsync()
     {

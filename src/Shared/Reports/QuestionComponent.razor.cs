@@ -161,6 +161,9 @@ public class QuestionComponent : ComponentBase
                 row.Answer.Apply(field.FieldId, field.GetValue());
             }
         }
+        // The rows change after the awaits above, when the render that follows the callback has
+        // already run.
+        StateHasChanged();
     }
 
     /// <summary>

@@ -121,7 +121,9 @@ public class PreviousAnswersReviewsSharesTests : IClassFixture<StandInFactory>
         dialogs.WaitForAssertion(() => Assert.Contains("Review answers", dialogs.Markup), DialogSteps.Slow);
         dialogs.FindAll(".mud-radio-group")[0].QuerySelectorAll("input[type=radio]")[0].Click();
         dialogs.FindAll(".mud-radio-group")[1].QuerySelectorAll("input[type=radio]")[2].Click();
-        dialogs.Click("Ok");
+        // Ok is a submit button outside the form, tied to it by its form attribute, which bunit does not follow.
+        Assert.Null(dialogs.FindAll("button").Last(b => b.TextContent.Contains("Ok")).GetAttribute("disabled"));
+        dialogs.Find("form").Submit();
 
         page.WaitForAssertion(() => Assert.Contains("H+", page.Markup), DialogSteps.Slow);
         await using BunitContext again = _factory.PageContext("referee");

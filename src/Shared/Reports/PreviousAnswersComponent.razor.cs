@@ -109,6 +109,8 @@ namespace Welvevex.Matchreporting.Client.Shared.Reports
             await Load();
 
             _isDialogOpen = true;
+            // The render after the click has run before the load finished.
+            StateHasChanged();
         }
 
         public void Close()

@@ -162,7 +162,7 @@ public class PreviousAnswersReviewsSharesTests : IClassFixture<StandInFactory>
         var popovers = context.Render<MudPopoverProvider>();
         var page = Open(context, reportId);
 
-        await page.FindAll(".mud-tooltip-root").Last().TriggerEventAsync("onpointerenter", new Microsoft.AspNetCore.Components.Web.PointerEventArgs());
+        await page.Find("h6 .mud-tooltip-root").TriggerEventAsync("onpointerenter", new Microsoft.AspNetCore.Components.Web.PointerEventArgs());
 
         popovers.WaitForAssertion(() => Assert.Contains("Referee report", popovers.Markup), DialogSteps.Slow);
         popovers.WaitForAssertion(() => Assert.Contains("soaked", popovers.Find(".mud-popover input").GetAttribute("value")), DialogSteps.Slow);

@@ -68,9 +68,12 @@ namespace Welvevex.Matchreporting.Client.Shared.Reports
         /// </summary>
         private async void ApplyAnswer(IEnumerable<AnswerResponseItem> answers)
         {
-            // The dialog closes only after the parent has finished handling the chosen answers.
-            await OnApplyAnswer.InvokeAsync(answers);
+            // The dialog closes, and that render runs, before the parent replaces its rows: that can
+            // take this component (and its inline dialog) out of the parent's render, after which
+            // nothing would close the dialog.
             Close();
+            await Task.Yield();
+            await OnApplyAnswer.InvokeAsync(answers);
         }
 
         private bool _isDialogOpen;

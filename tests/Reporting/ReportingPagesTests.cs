@@ -5,6 +5,10 @@ using Bunit.TestDoubles;
 using Microsoft.Extensions.DependencyInjection;
 using MudBlazor;
 using Welvevex.Matchreporting.Application.Features.Administration.Reports.Models;
+using Welvevex.Matchreporting.Application.Features.Administration.Templates.Models;
+using Welvevex.Matchreporting.Application.Features.Administration.Templates.Models.Fields;
+using Welvevex.Matchreporting.Application.Features.Reporting.Models;
+using Welvevex.Matchreporting.Application.Features.Reporting.Models.Answers;
 using Welvevex.Matchreporting.Application.Features.Reporting.Queries;
 using Welvevex.Matchreporting.Client.Infrastructure.Managers.Preferences;
 using Welvevex.Matchreporting.Client.Pages.Reports;
@@ -152,6 +156,16 @@ public class ReportingPagesTests : IClassFixture<StandInFactory>
         IRenderedComponent<MudDialogProvider> dialogs = context.Render<MudDialogProvider>();
         // 2007: FC Hafenstadt - VfR Muehlbach.
         ReportEntity home = AddReport(2007, "Home team report", DateTime.UtcNow.AddDays(1), (MatchRole.Home, AccessPolicy.Write));
+        TextFieldModel incident = new() { FieldId = Guid.NewGuid(), Label = "Incident" };
+        QuestionModel question = new() { QuestionId = Guid.NewGuid(), Text = "What happened?", Fields = { incident } };
+        lock (Store.Sync)
+        {
+            home.Form = new FormModel { Sections = { new SectionModel { SectionId = Guid.NewGuid(), Title = "Incidents", Questions = { question } } } };
+            home.AnswersOf(question.QuestionId).Add(new AnswerEntity
+            {
+                AnswerId = Guid.NewGuid(), Row = new AnswerRowModel(new AnswerModel[] { new TextAnswerModel(incident.FieldId, "Pyrotechnics in block C") })
+            });
+        }
         ReportEntity away = AddReport(2007, "Away team report", DateTime.UtcNow.AddDays(1), (MatchRole.Away, AccessPolicy.Write));
 
         IRenderedComponent<Match> page = context.Render<Match>(p => p.Add(m => m.MatchId, 2007));
@@ -179,6 +193,7 @@ public class ReportingPagesTests : IClassFixture<StandInFactory>
         Assert.Contains(home.Title, overview);
         Assert.Contains(away.Title, overview);
         Assert.Contains(home.Title, homeIndictment);
+        Assert.Contains("Incident: Pyrotechnics in block C", homeIndictment);
         Assert.DoesNotContain(away.Title, homeIndictment);
         Assert.Contains(away.Title, awayIndictment);
         Assert.DoesNotContain(home.Title, awayIndictment);

@@ -2,7 +2,7 @@
 // api/documents/matches/{matchId}/ return a Word document (.docx, made with DocumentFormat.OpenXml)
 // for a signed-in administrator; anyone else gets 403, an unknown match 404.
 // - matchoverview: the match's details and personnel, then every report of the match with its
-//   status and its questions by section.
+//   status, and each question by section with its answer rows ("Label: value; ...").
 // - indictment/home, indictment/away: the same for one team: only the reports that team's role
 //   (MatchRole Home or Away) has an access entry on.
 using DocumentFormat.OpenXml;
@@ -10,6 +10,7 @@ using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Wordprocessing;
 using Welvevex.Matchreporting.Application.Features.Models;
 using Welvevex.Matchreporting.Core.Enums;
+using Welvevex.Matchreporting.Forms;
 using Welvevex.Matchreporting.Stubs.Server.Identity;
 using Welvevex.Matchreporting.Stubs.Server.Store;
 
@@ -40,15 +41,6 @@ public static class DocumentEndpoints
         {
             return Results.NotFound();
         }
-        List<ReportEntity> reports;
-        lock (store.Sync)
-        {
-            reports = store.Reports
-                .Where(r => r.MatchId == matchId)
-                .Where(r => team is null || r.AccessList.Any(entry => entry.Role == team))
-                .OrderBy(r => r.Title, StringComparer.OrdinalIgnoreCase)
-                .ToList();
-        }
         TeamModel? indicted = team switch
         {
             MatchRole.Home => match.Match.HomeTeam,
@@ -57,7 +49,15 @@ public static class DocumentEndpoints
         };
         string title = indicted is null ? "Match report" : $"Indictment: {indicted.Name}";
         string fileName = indicted is null ? $"{matchId}_Matchreport.docx" : $"{matchId}_Indictment_{indicted.NameAbbr}.docx";
-        return Results.File(Write(store, match, title, reports), ContentType, fileName);
+        lock (store.Sync)
+        {
+            List<ReportEntity> reports = store.Reports
+                .Where(r => r.MatchId == matchId)
+                .Where(r => team is null || r.AccessList.Any(entry => entry.Role == team))
+                .OrderBy(r => r.Title, StringComparer.OrdinalIgnoreCase)
+                .ToList();
+            return Results.File(Write(store, match, title, reports), ContentType, fileName);
+        }
     }
 
     private static byte[] Write(StubStore store, MatchdataMatch match, string title, List<ReportEntity> reports)
@@ -91,12 +91,21 @@ public static class DocumentEndpoints
                 {
                     body.Append(Line(report.Description));
                 }
-                foreach (var section in report.Form.Sections)
+                foreach ((var section, List<Question> questions) in report.FormSections())
                 {
                     body.Append(Line(section.Title, 24, bold: true));
-                    foreach (var question in section.Questions)
+                    foreach (Question question in questions)
                     {
                         body.Append(Line(question.Text, bold: true));
+                        List<AnswerEntity> rows = report.Answers.GetValueOrDefault(question.QuestionId) ?? new();
+                        if (rows.Count == 0)
+                        {
+                            body.Append(Line("No answer."));
+                        }
+                        foreach (AnswerEntity row in rows)
+                        {
+                            body.Append(Line(string.Join("; ", question.Fields.Select(field => $"{field.Label}: {Format(row.Row.Retrieve(field.FieldId))}"))));
+                        }
                     }
                 }
             }
@@ -104,6 +113,18 @@ public static class DocumentEndpoints
         }
         return stream.ToArray();
     }
+
+    /// <summary>An answer's value as text: dates as yyyy-MM-dd, lists joined, nothing as "-".</summary>
+    private static string Format(object? value) => value switch
+    {
+        null => "-",
+        string text => string.IsNullOrEmpty(text) ? "-" : text,
+        bool flag => flag ? "Yes" : "No",
+        DateTime date => date.ToString("yyyy-MM-dd"),
+        TimeSpan time => time.ToString(@"hh\:mm"),
+        System.Collections.IEnumerable items => string.Join(", ", items.Cast<object?>().Select(Format)),
+        _ => Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture) ?? "-"
+    };
 
     /// <summary>One paragraph; size in half-points.</summary>
     private static Paragraph Line(string text, int? size = null, bool bold = false)

@@ -98,7 +98,7 @@ public class ReportingPagesTests : IClassFixture<StandInFactory>
         }
 
         // League mode: Oberliga Nord 2026/27, round 5. The date range still set in the disabled
-        // picker would match none of these, so it must not be sent.
+        // picker holds other matches, so it must not be sent.
         await page.InvokeAsync(() => page.FindComponent<MudRadioGroup<bool>>().Instance.ValueChanged.InvokeAsync(false));
         page.WaitForAssertion(() => Assert.Equal(3, page.FindComponents<MudSelect<string>>().Count + page.FindComponents<MudSelect<int?>>().Count), Slow);
         page.WaitForAssertion(() => Assert.False(page.FindComponents<MudSelect<string>>()[0].Instance.Disabled), Slow);
@@ -107,8 +107,8 @@ public class ReportingPagesTests : IClassFixture<StandInFactory>
         await page.InvokeAsync(() => page.FindComponent<MudSelect<int?>>().Instance.ValueChanged.InvokeAsync(5));
         page.FindAll("button").Single(b => b.TextContent.Contains("Apply Filter")).Click();
 
+        page.WaitForAssertion(() => Assert.All(page.FindAll("tbody tr.mud-table-row"), row => Assert.Equal("05", row.QuerySelectorAll("td")[1].TextContent.Trim())), Slow);
         WaitForRows(page, 3);
-        Assert.All(page.FindAll("tbody tr.mud-table-row"), row => Assert.Equal("05", row.QuerySelectorAll("td")[1].TextContent.Trim()));
         page.WaitForAssertion(() => Assert.False(storage.ContainsKey(DateKey)), Slow);
         Assert.Contains("\"L2\"", storage[LeagueKey]);
         await page.InvokeAsync(() => Table(page).Instance.SetRowsPerPage(10));

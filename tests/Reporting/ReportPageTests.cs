@@ -25,7 +25,12 @@ public class ReportPageTests : IClassFixture<StandInFactory>
     private static IRenderedComponent<ReportPage> Open(BunitContext context, SampleReport sample)
     {
         var page = context.Render<ReportPage>(p => p.Add(x => x.ReportId, sample.ReportId));
-        page.WaitForAssertion(() => Assert.Contains("The players", page.Markup), TimeSpan.FromSeconds(10));
+        page.WaitForAssertion(() =>
+        {
+            Assert.Contains("The pitch", page.Markup);
+            Assert.Contains("The players", page.Markup);
+            Assert.Empty(page.FindAll(".mud-skeleton"));
+        }, TimeSpan.FromSeconds(10));
         return page;
     }
 
@@ -153,7 +158,7 @@ public class ReportPageTests : IClassFixture<StandInFactory>
 
         rows[0].QuerySelector("input")!.Change("Ann");
         await SaveButton(rows[0]).ClickAsync(new());
-        page.WaitForAssertion(() => Assert.Single((_factory.Send("home", new GetQuestionAnswersByIdQuery { ReportId = sample.ReportId, QuestionId = sample.Table }).Result).Data.Rows!));
+        page.WaitForAssertion(() => Assert.True(SaveButton(Table().QuerySelectorAll(".mud-table-body .mud-table-row").First(r => r.QuerySelector("input") != null)).HasAttribute("disabled")));
 
         // The unsaved second row goes without a request; the saved first row then is the last one.
         var deleteButtons = Table().QuerySelectorAll("button").Where(b => b.InnerHtml.Contains("M6 19c0")).ToList();

@@ -49,6 +49,23 @@ public abstract class ReportHandlerBase
         return report;
     }
 
+    /// <summary>The report in progress the user may edit and its question, else null and the message why.</summary>
+    protected (ReportEntity Report, Question Question)? FindAnswerable(Guid reportId, Guid questionId, out string message)
+    {
+        ReportEntity? report = Find(reportId, AccessPolicy.Write, out message);
+        Question? question = report?.FindQuestion(questionId);
+        if (report is not null && question is null)
+        {
+            message = $"Question {questionId} was not found.";
+        }
+        else if (report is not null && report.Status != ReportStatus.InProgress)
+        {
+            message = "Only a report in progress can be answered.";
+            return null;
+        }
+        return report is null || question is null ? null : (report, question);
+    }
+
     /// <summary>The report of the same match made from the share's source template and version.</summary>
     protected ReportEntity? SourceOf(ReportEntity report, Application.Features.Administration.Reports.Models.DataShareModel share)
         => Store.Reports.FirstOrDefault(r => r.MatchId == report.MatchId && r.TemplateId == share.SourceTemplateId && r.Version == share.SourceVersion && r.ReportId != report.ReportId);
@@ -151,15 +168,9 @@ public class AddOrEditAnswerHandler : ReportHandlerBase, IRequestHandler<AddOrEd
     {
         lock (Store.Sync)
         {
-            ReportEntity? report = Find(request.ReportId, AccessPolicy.Write, out string message);
-            Question? question = report?.FindQuestion(request.QuestionId);
-            if (report is null || question is null)
+            if (FindAnswerable(request.ReportId, request.QuestionId, out string message) is not ({ } report, { } question))
             {
-                return Result<AnswerResponseItem>.Fail(report is null ? message : $"Question {request.QuestionId} was not found.");
-            }
-            if (report.Status != ReportStatus.InProgress)
-            {
-                return Result<AnswerResponseItem>.Fail("Only a report in progress can be answered.");
+                return Result<AnswerResponseItem>.Fail(message);
             }
             AnswerRowModel row = question.CreateAnswerRow();
             foreach (AnswerModel answer in request.Answer?.Fields ?? new())
@@ -212,15 +223,9 @@ public class DeleteAnswerHandler : ReportHandlerBase, IRequestHandler<DeleteAnsw
     {
         lock (Store.Sync)
         {
-            ReportEntity? report = Find(request.ReportId, AccessPolicy.Write, out string message);
-            Question? question = report?.FindQuestion(request.QuestionId);
-            if (report is null || question is null)
+            if (FindAnswerable(request.ReportId, request.QuestionId, out string message) is not ({ } report, { } question))
             {
-                return Result.Fail(report is null ? message : $"Question {request.QuestionId} was not found.");
-            }
-            if (report.Status != ReportStatus.InProgress)
-            {
-                return Result.Fail("Only a report in progress can be answered.");
+                return Result.Fail(message);
             }
             List<AnswerEntity> rows = report.AnswersOf(question.QuestionId);
             AnswerEntity? entity = rows.FirstOrDefault(a => a.AnswerId == request.AnswerId);

@@ -1,3 +1,4 @@
+using Welvevex.Matchreporting.Application.Features.Administration.Templates.Models;
 using Welvevex.Matchreporting.Application.Features.Reporting.Models.Answers;
 
 namespace Welvevex.Matchreporting.Application.Features.Reporting.Models;
@@ -17,5 +18,5 @@ public class AnswerRowModel
     /// <summary>The value of fieldId's answer, or null when the row has none.</summary>
     public object? Retrieve(Guid fieldId) => Fields.FirstOrDefault(p => p.FieldId == fieldId)?.GetValue();
 
-    public AnswerRowModel DeepCopy() => ReportingJson.Copy(this);
+    public AnswerRowModel DeepCopy() => TemplateJson.Copy(this);
 }

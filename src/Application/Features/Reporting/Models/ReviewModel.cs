@@ -1,3 +1,4 @@
+using Welvevex.Matchreporting.Application.Features.Administration.Templates.Models;
 using Welvevex.Matchreporting.Core.Enums;
 
 namespace Welvevex.Matchreporting.Application.Features.Reporting.Models;
@@ -9,7 +10,7 @@ public class ReviewModel
 
     public string Comment { get; set; }
 
-    public ReviewModel DeepCopy() => ReportingJson.Copy(this);
+    public ReviewModel DeepCopy() => TemplateJson.Copy(this);
 }
 
 public class RatingModel

@@ -1,3 +1,4 @@
+using Welvevex.Matchreporting.Application.Features.Administration.Templates.Models;
 using System.Text.Json.Serialization;
 
 namespace Welvevex.Matchreporting.Application.Features.Reporting.Models.Answers;
@@ -22,7 +23,7 @@ public abstract class AnswerModel
     /// <summary>Stores value, which must be of the type GetValue returns (null where that type allows it).</summary>
     public abstract void SetValue(object? value);
 
-    public AnswerModel DeepCopy() => ReportingJson.Copy(this);
+    public AnswerModel DeepCopy() => TemplateJson.Copy(this);
 }
 
 public abstract class AnswerModel<T> : AnswerModel

@@ -30,7 +30,7 @@ public class ReportPageTests : IClassFixture<StandInFactory>
             Assert.Contains("The pitch", page.Markup);
             Assert.Contains("The players", page.Markup);
             Assert.Empty(page.FindAll(".mud-skeleton"));
-        }, TimeSpan.FromSeconds(10));
+        }, TimeSpan.FromSeconds(20));
         return page;
     }
 

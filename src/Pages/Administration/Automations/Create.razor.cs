@@ -64,6 +64,8 @@ namespace Welvevex.Matchreporting.Client.Pages.Administration.Automations
                 _isValid = this._editContext.Validate();
                 _isModified = this._editContext.IsModified();
                 UpdateErrorMessagesForSnapshot();
+                // A field reports its change after its ValueChanged has re-rendered the page.
+                StateHasChanged();
             };
             // Validates once up front so required-field messages exist before the user edits
             // anything; the result is not stored, so _isValid stays false until the first field
@@ -129,6 +131,9 @@ namespace Welvevex.Matchreporting.Client.Pages.Administration.Automations
                 }
 
                 _selectedSnapshot = selectedSnapshot;
+                // The picker sets the model directly; this re-runs validation and the snapshot
+                // error text as a field edit would.
+                _editContext.NotifyFieldChanged(FieldIdentifier.Create(() => Model.TemplateId));
             }
         }
 
@@ -139,6 +144,7 @@ namespace Welvevex.Matchreporting.Client.Pages.Administration.Automations
             if (defaultOffset is not null)
             {
                 Model.SyncDueDateFromMatchWithOffset = defaultOffset;
+                _editContext.NotifyFieldChanged(FieldIdentifier.Create(() => Model.SyncDueDateFromMatchWithOffset));
             }
         }
 
@@ -160,6 +166,7 @@ namespace Welvevex.Matchreporting.Client.Pages.Administration.Automations
             }
 
             _enableOffset = enableOffset;
+            _editContext.NotifyFieldChanged(FieldIdentifier.Create(() => Model.FixedDueDateUTC));
         }
         #endregion
     }

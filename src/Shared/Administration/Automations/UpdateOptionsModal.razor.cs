@@ -8,7 +8,6 @@ using Microsoft.AspNetCore.Components.Web;
 using System.Net.Http;
 using System;
 using Blazored.LocalStorage;
-using Blazored.SessionStorage;
 using Microsoft.Extensions.Localization;
 using Welvevex.Matchreporting.Client.Extensions;
 using Welvevex.Matchreporting.Client.Infrastructure.Managers.Files;
@@ -98,9 +97,32 @@ public partial class UpdateOptionsModal
         // fields.
         _context.OnFieldChanged += (_, _) => Validate();
         UpdateErrorMessagesForSnapshot();
+        // Opens in the mode the automation uses: fixed when it has a fixed date.
+        _enableOffset = Model.FixedDueDateUTC is null;
     }
 
-    private void Validate() => _isValid = _context.Validate();
+    /// <summary>
+    /// Re-renders after validating: a field reports its change after its ValueChanged has already
+    /// re-rendered the dialog, so the Confirm state would otherwise lag one edit behind.
+    /// </summary>
+    private void Validate()
+    {
+        _isValid = _context.Validate();
+        UpdateErrorMessagesForSnapshot();
+        StateHasChanged();
+    }
+
+    /// <summary>
+    /// The validator attaches to the EditContext while the form first renders, so the up-front
+    /// validation in OnInitialized finds no rules; this one sets the Confirm state and messages.
+    /// </summary>
+    protected override void OnAfterRender(bool firstRender)
+    {
+        if (firstRender)
+        {
+            Validate();
+        }
+    }
 
     private string FormatSnapshotErrors => string.Join(" ", _snapshotErrors);
 
@@ -123,6 +145,7 @@ public partial class UpdateOptionsModal
         }
 
         _enableOffset = enableOffset;
+        _context.NotifyFieldChanged(FieldIdentifier.Create(() => Model.FixedDueDateUTC));
     }
 
     /// <summary>
@@ -151,6 +174,7 @@ public partial class UpdateOptionsModal
             Model.TemplateId = selection.TemplateId;
             Model.Version = selection.Version;
             SnapshotTitle = selection.Title;
+            _context.NotifyFieldChanged(FieldIdentifier.Create(() => Model.TemplateId));
         }
     }
 
@@ -162,6 +186,7 @@ public partial class UpdateOptionsModal
         if (result.HasValue)
         {
             Model.SyncDueDateFromMatchWithOffset = result;
+            _context.NotifyFieldChanged(FieldIdentifier.Create(() => Model.SyncDueDateFromMatchWithOffset));
         }
     }
 

@@ -70,6 +70,8 @@ public class ReportingPagesTests : IClassFixture<StandInFactory>
 
         IRenderedComponent<Dashboard> page = context.Render<Dashboard>();
 
+        // The default range also holds three matches: wait for the restored range's report icon.
+        page.WaitForAssertion(() => Assert.Single(page.FindAll("tbody tr.mud-table-row")[0].QuerySelectorAll("button")), Slow);
         WaitForRows(page, 3);
         var rows = page.FindAll("tbody tr.mud-table-row");
         Assert.Single(rows[0].QuerySelectorAll("button"));

@@ -18,6 +18,7 @@ app.UseAuthorization();
 app.MapSignIn();
 app.MapRequests();
 app.MapDownloadItemUpload();
+app.MapDocuments();
 app.MapReportFiles();
 app.AllowStorageUploadsFromApp();
 app.MapFallbackToFile("index.html");

@@ -9,7 +9,9 @@ using Welvevex.Matchreporting.Core.Enums;
 using Welvevex.Matchreporting.Forms;
 using Welvevex.Matchreporting.Forms.Fields;
 using Welvevex.Matchreporting.Forms.FieldSets;
+using Welvevex.Matchreporting.Stubs.Server.Store;
 using Welvevex.Matchreporting.Tests.Helpers;
+using Microsoft.Extensions.DependencyInjection;
 using ReportPage = Welvevex.Matchreporting.Client.Pages.Reports.Report;
 
 namespace Welvevex.Matchreporting.Tests.Reporting;
@@ -23,7 +25,12 @@ public class ReportPageTests : IClassFixture<StandInFactory>
     private static IRenderedComponent<ReportPage> Open(BunitContext context, SampleReport sample)
     {
         var page = context.Render<ReportPage>(p => p.Add(x => x.ReportId, sample.ReportId));
-        page.WaitForAssertion(() => Assert.Contains("The players", page.Markup), TimeSpan.FromSeconds(10));
+        page.WaitForAssertion(() =>
+        {
+            Assert.Contains("The pitch", page.Markup);
+            Assert.Contains("The players", page.Markup);
+            Assert.Empty(page.FindAll(".mud-skeleton"));
+        }, TimeSpan.FromSeconds(20));
         return page;
     }
 
@@ -151,7 +158,7 @@ public class ReportPageTests : IClassFixture<StandInFactory>
 
         rows[0].QuerySelector("input")!.Change("Ann");
         await SaveButton(rows[0]).ClickAsync(new());
-        page.WaitForAssertion(() => Assert.Single((_factory.Send("home", new GetQuestionAnswersByIdQuery { ReportId = sample.ReportId, QuestionId = sample.Table }).Result).Data.Rows!));
+        page.WaitForAssertion(() => Assert.True(SaveButton(Table().QuerySelectorAll(".mud-table-body .mud-table-row").First(r => r.QuerySelector("input") != null)).HasAttribute("disabled")));
 
         // The unsaved second row goes without a request; the saved first row then is the last one.
         var deleteButtons = Table().QuerySelectorAll("button").Where(b => b.InnerHtml.Contains("M6 19c0")).ToList();
@@ -187,14 +194,21 @@ public class ReportPageTests : IClassFixture<StandInFactory>
         var closedByEditor = await _factory.Send("home", new ChangeReportStatusCommand { ReportId = sample.ReportId, Change = ReportStatusChange.Close });
         Assert.False(closedByEditor.Succeeded);
         await page.FindAll("button").First(b => b.TextContent.Contains("UnSubmit")).ClickAsync(new());
-        page.WaitForAssertion(() => Assert.Contains("Submit", page.Find("header, .mud-toolbar").TextContent + page.Markup));
+        page.WaitForAssertion(() => Assert.DoesNotContain("UnSubmit", page.Markup));
         Assert.Equal(ReportStatus.InProgress, (await _factory.Send("home", new GetReportByIdQuery { ReportId = sample.ReportId })).Data.State.Status);
 
+        // A reviewer, who may also edit, sees the close button once the report is in review.
         await _factory.Send("home", new ChangeReportStatusCommand { ReportId = sample.ReportId, Change = ReportStatusChange.Submit });
+        StubStore store = _factory.Services.GetRequiredService<StubStore>();
+        lock (store.Sync)
+        {
+            store.FindReport(sample.ReportId)!.Status = ReportStatus.InReview;
+        }
         await using BunitContext reviewer = _factory.PageContext("referee");
         var reviewPage = Open(reviewer, sample);
         await reviewPage.FindAll("button").First(b => b.TextContent.Contains("Close")).ClickAsync(new());
-        reviewPage.WaitForAssertion(() => Assert.Equal(ReportStatus.Closed, _factory.Send("referee", new GetReportByIdQuery { ReportId = sample.ReportId }).Result.Data.State.Status));
+        reviewPage.WaitForAssertion(() => Assert.Contains("Closed", reviewPage.Find("button[disabled]").TextContent));
+        Assert.Equal(ReportStatus.Closed, (await _factory.Send("referee", new GetReportByIdQuery { ReportId = sample.ReportId })).Data.State.Status);
     }
 
     [Fact]

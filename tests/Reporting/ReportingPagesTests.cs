@@ -12,6 +12,7 @@ using Welvevex.Matchreporting.Application.Features.Reporting.Models.Answers;
 using Welvevex.Matchreporting.Application.Features.Reporting.Queries;
 using Welvevex.Matchreporting.Client.Infrastructure.Managers.Preferences;
 using Welvevex.Matchreporting.Client.Pages.Reports;
+using Welvevex.Matchreporting.Client.Shared.Matches;
 using Welvevex.Matchreporting.Core.Enums;
 using Welvevex.Matchreporting.Stubs.Server.Store;
 using Welvevex.Matchreporting.Tests.Helpers;
@@ -151,6 +152,24 @@ public class ReportingPagesTests : IClassFixture<StandInFactory>
     }
 
     [Fact]
+    public async Task After_a_restored_league_the_date_option_with_no_range_loads_all_matches()
+    {
+        await using BunitContext context = _factory.PageContext("referee");
+        Dictionary<string, string> storage = context.JSInterop.UseLocalStorage();
+        storage[LeagueKey] = "{\"LeagueId\":\"L2\",\"Season\":\"2026/27\",\"Round\":5}";
+        IRenderedComponent<Dashboard> page = context.Render<Dashboard>();
+        WaitForRows(page, 3);
+
+        await page.InvokeAsync(() => page.FindComponent<MudRadioGroup<bool>>().Instance.ValueChanged.InvokeAsync(true));
+        page.FindAll("button").Single(b => b.TextContent.Contains("Apply Filter")).Click();
+
+        // No dates are sent, so the first page is full.
+        WaitForRows(page, 25);
+        page.WaitForAssertion(() => Assert.False(storage.ContainsKey(LeagueKey)), Slow);
+        Assert.Equal("{\"Start\":null,\"End\":null}", storage[DateKey]);
+    }
+
+    [Fact]
     public async Task An_administrator_sees_the_match_and_downloads_three_word_documents()
     {
         await using BunitContext context = _factory.PageContext("admin");
@@ -218,6 +237,19 @@ public class ReportingPagesTests : IClassFixture<StandInFactory>
 
         dialogs.WaitForAssertion(() => Assert.Empty(dialogs.FindAll(".mud-dialog")), Slow);
         Assert.True(context.JSInterop.Invocations["saveAsFile"].Single().CancellationToken!.Value.IsCancellationRequested);
+    }
+
+    [Fact]
+    public async Task A_match_that_does_not_exist_shows_no_data_found()
+    {
+        await using BunitContext context = _factory.PageContext("admin");
+
+        IRenderedComponent<Match> page = context.Render<Match>(p => p.Add(m => m.MatchId, 999999));
+
+        // Without a match there is no match panel, only the generic title and the empty text.
+        page.WaitForAssertion(() => Assert.Contains("No data found.", page.Markup), Slow);
+        Assert.Empty(page.FindComponents<ViewMatchComponent>());
+        Assert.Contains("Matchreports", page.Markup);
     }
 
     [Fact]

@@ -65,7 +65,7 @@ namespace Welvevex.Matchreporting.Client.Pages.Reports
         private string _matchesSearchString = null!;
 
         private MudDateRangePicker _picker = null!;
-        private DateRange _dateRange = null!;
+        private DateRange _dateRange = new();
 
         private string? _selectedLeagueId;
         private string? _selectedSeason;
@@ -125,7 +125,7 @@ namespace Welvevex.Matchreporting.Client.Pages.Reports
             LoadLookupDataAsync();
             _render = true;
             // This runs after _render is set, so the saved filter replaces the field defaults:
-            // date mode and a null range.
+            // date mode and an empty range.
             await LoadQuery();
         }
 

@@ -291,16 +291,19 @@ public class Match : ComponentBase
 
     private void BuildReportsContent(RenderTreeBuilder grid)
     {
-        grid.OpenComponent<MudItem>(0);
-        grid.AddAttribute(1, "xs", 12);
-        grid.AddAttribute(2, "ChildContent", (RenderFragment)(item =>
+        if (_match != null)
         {
-            item.OpenComponent<ViewMatchComponent>(3);
-            item.AddAttribute(4, "Model", _match);
-            item.AddAttribute(5, "Personnel", _personnel);
-            item.CloseComponent();
-        }));
-        grid.CloseComponent();
+            grid.OpenComponent<MudItem>(0);
+            grid.AddAttribute(1, "xs", 12);
+            grid.AddAttribute(2, "ChildContent", (RenderFragment)(item =>
+            {
+                item.OpenComponent<ViewMatchComponent>(3);
+                item.AddAttribute(4, "Model", _match);
+                item.AddAttribute(5, "Personnel", _personnel);
+                item.CloseComponent();
+            }));
+            grid.CloseComponent();
+        }
 
         // The same sequence numbers repeat on every iteration. This is the normal pattern for
         // loops in a render tree, and Blazor matches the items by position.
@@ -373,8 +376,8 @@ public class Match : ComponentBase
             grid.CloseComponent();
         }
 
-        // Placed after the loop so the message appears below the match summary, which is always
-        // rendered even when there are no reports.
+        // Placed after the loop so the message appears below the match summary, which is rendered
+        // whenever a match was loaded, even when there are no reports.
         if (!_items.Any())
         {
             grid.OpenComponent<MudItem>(41);

@@ -8,6 +8,11 @@ using Welvevex.Matchreporting.Application.Features.Administration.Automations.Qu
 using Welvevex.Matchreporting.Application.Features.Administration.Automations.Validators;
 using Welvevex.Matchreporting.Application.Features.Administration.Templates.Commands;
 using Welvevex.Matchreporting.Application.Features.Administration.Templates.Models;
+using Welvevex.Matchreporting.Application.Features.Administration.Templates.Models.Predicates;
+using Welvevex.Matchreporting.Application.Features.Reporting.Commands;
+using Welvevex.Matchreporting.Application.Features.Reporting.Models;
+using Welvevex.Matchreporting.Application.Features.Reporting.Models.Answers;
+using Welvevex.Matchreporting.Application.Features.Reporting.Queries;
 using Welvevex.Matchreporting.Application.Wrapper;
 using Welvevex.Matchreporting.Client.Infrastructure.Managers.PageHistory;
 using Welvevex.Matchreporting.Client.Shared.Administration.Automations;
@@ -268,6 +273,52 @@ public class AutomationTests : IClassFixture<StandInFactory>
         Assert.Equal(matches, ReportsOf(id).Select(r => r.MatchId).Order());
         Run("0 reports created.", $"{matches.Length} reports already existed.");
         Assert.Equal(matches.Length, ReportsOf(id).Count);
+    }
+
+    [Fact]
+    public async Task A_run_after_a_version_change_moves_the_reports_in_progress_and_drops_the_answers_the_version_no_longer_takes()
+    {
+        (Guid templateId, string title, FormModel form) = await SnapshotAsync();
+        Guid id = await AutomationAsync(templateId, null, Tournament);
+        await _factory.Send("admin", new ExecuteAutomationCommand { AutomationId = id });
+        List<ReportEntity> reports = ReportsOf(id);
+        QuestionModel pitch = form.Sections[0].Questions[0], crowd = form.Sections[1].Questions[0];
+        async Task Answer(ReportEntity report, QuestionModel question, AnswerModel answer)
+            => Assert.True((await _factory.Send("admin", new AddOrEditAnswerCommand { ReportId = report.ReportId, QuestionId = question.QuestionId, Answer = new AnswerRowModel(new[] { answer }) })).Succeeded);
+        foreach ((ReportEntity report, int count) in reports.Take(3).Zip(new[] { 7, 3, 3 }))
+        {
+            await Answer(report, pitch, new IntAnswerModel(pitch.Fields[1].FieldId, count));
+            await Answer(report, crowd, new CheckboxAnswerModel(crowd.Fields[0].FieldId, true));
+        }
+        await _factory.Send("admin", new ChangeReportStatusCommand { ReportId = reports[2].ReportId, Change = ReportStatusChange.Submit });
+        // Version 2: "The crowd" is gone and "The pitch" takes a count from 5 up.
+        form.Sections.RemoveAt(1);
+        ((GreaterThanValueModel)((AllModel)pitch.ValidationRules[0].ValidWhen!).Predicates[1]).Value = 5;
+        await _factory.Send("admin", new CreateOrEditTemplateCommand { TemplateId = templateId, Title = title, Form = form });
+        await _factory.Send("admin", new MakeSnapshotCommand { TemplateId = templateId, Title = title + " v2" });
+        Assert.True((await _factory.Send("admin", new UpdateAutomationOptionsCommand { AutomationId = id, TemplateId = templateId, Version = 2, PublishDaysBeforeDueDate = 14, SyncDueDateFromMatchWithOffset = TimeSpan.FromDays(2) })).Succeeded);
+
+        await using BunitContext context = _factory.PageContext("admin");
+        IRenderedComponent<MudDialogProvider> dialogs = context.Render<MudDialogProvider>();
+        IRenderedComponent<AutomationDetails> page = Details(context, id);
+        page.FindAll("button").First(b => b.InnerHtml.Contains("M8 5v14l11-7z")).Click();
+        dialogs.Click("Run Automation");
+        dialogs.WaitForAssertion(() => Assert.Contains($"{reports.Count - 1} reports updated.", dialogs.Markup), Slow);
+
+        // Per report its version and, per question it opens with, the saved counts or ticks.
+        async Task<string> Opened(ReportEntity report)
+        {
+            List<string> questions = new();
+            foreach (ReportQuestionResponse question in (await _factory.Send("admin", new GetReportByIdQuery { ReportId = report.ReportId })).Data.Sections.SelectMany(s => s.Questions))
+            {
+                var rows = (await _factory.Send("admin", new GetQuestionAnswersByIdQuery { ReportId = report.ReportId, QuestionId = question.Question.QuestionId })).Data.Rows!;
+                questions.Add($"{question.Question.Text} {string.Join("+", rows.Select(r => r.Data.Retrieve(pitch.Fields[1].FieldId) ?? r.Data.Retrieve(crowd.Fields[0].FieldId)))}");
+            }
+            return $"{report.Version}: {string.Join(", ", questions)}";
+        }
+        Assert.Equal("2: The pitch 7", await Opened(reports[0]));
+        Assert.Equal("2: The pitch ", await Opened(reports[1]));
+        Assert.Equal("1: The pitch 3, The crowd True", await Opened(reports[2]));
     }
 
     [Fact]

@@ -8,6 +8,7 @@ using Welvevex.Matchreporting.Application.Features.Reporting.Models;
 using Welvevex.Matchreporting.Application.Features.Reporting.Models.Answers;
 using Welvevex.Matchreporting.Application.Features.Reporting.Queries;
 using Welvevex.Matchreporting.Core.Enums;
+using Welvevex.Matchreporting.Forms.FieldSets;
 using Welvevex.Matchreporting.Stubs.Server.Store;
 using Welvevex.Matchreporting.Tests.Helpers;
 using ReportPage = Welvevex.Matchreporting.Client.Pages.Reports.Report;
@@ -86,6 +87,30 @@ public class PreviousAnswersReviewsSharesTests : IClassFixture<StandInFactory>
     }
 
     [Fact]
+    public async Task Applying_the_earlier_rows_to_a_table_with_a_minimum_replaces_the_saved_rows()
+    {
+        Guid earlier = Report(2010, "muddy", new[] { Question(previous: 1) });
+        Guid later = Report(2013, "dry", new[] { Question(previous: 1) });
+        StubStore store = _factory.Services.GetRequiredService<StubStore>();
+        lock (store.Sync)
+        {
+            store.FindReport(earlier)!.Form.Sections[0].FieldSet = store.FindReport(later)!.Form.Sections[0].FieldSet = new TableFieldSet { MinRows = 1 };
+        }
+        await using BunitContext context = _factory.PageContext("home");
+        var dialogs = context.Render<MudDialogProvider>();
+        var page = Open(context, later);
+
+        page.Find(".mud-tooltip-root button").Click();
+        dialogs.Click("Apply");
+
+        page.WaitForAssertion(() => Assert.Equal(new[] { "muddy" }, page.FindAll(".mud-table-body input").Select(i => i.GetAttribute("value"))), DialogSteps.Slow);
+        await page.Find("button[aria-label=save]").ClickAsync(new());
+        page.WaitForAssertion(() => Assert.True(page.Find("button[aria-label=save]").HasAttribute("disabled")), DialogSteps.Slow);
+        var rows = await _factory.Send("home", new GetQuestionAnswersByIdQuery { ReportId = later, QuestionId = _question });
+        Assert.Equal(new object[] { "muddy" }, rows.Data.Rows!.Select(r => r.Data.Retrieve(_field)));
+    }
+
+    [Fact]
     public async Task Previous_answers_come_from_the_N_latest_earlier_reported_matches_of_the_target_team()
     {
         QuestionModel[] questions = { Question(previous: 2), Question(previous: 5, target: TargetMatch.Away, id: Guid.NewGuid()) };
@@ -132,6 +157,27 @@ public class PreviousAnswersReviewsSharesTests : IClassFixture<StandInFactory>
         Assert.Contains("A-", reloaded.Markup);
         var state = await _factory.Send("referee", new GetReportByIdQuery { ReportId = reportId });
         Assert.Equal(ReportStatus.InReview, state.Data.State.Status);
+    }
+
+    [Fact]
+    public async Task A_reviewer_changes_an_answer_of_a_submitted_report_and_it_is_there_after_reload()
+    {
+        Guid reportId = Report(2013, "dry", new[] { Question() });
+        await _factory.Send("home", new ChangeReportStatusCommand { ReportId = reportId, Change = ReportStatusChange.Submit });
+        await using BunitContext context = _factory.PageContext("referee");
+        var page = Open(context, reportId);
+
+        page.Find(".mud-card input").Change("soaked");
+        await page.Find("button[aria-label=save]").ClickAsync(new());
+
+        page.WaitForAssertion(() => Assert.True(page.Find("button[aria-label=save]").HasAttribute("disabled")), DialogSteps.Slow);
+        await using BunitContext again = _factory.PageContext("referee");
+        var reloaded = Open(again, reportId);
+        reloaded.WaitForAssertion(() => Assert.Equal("soaked", reloaded.Find(".mud-card input").GetAttribute("value")), DialogSteps.Slow);
+        // The editor, who may not review, stays refused.
+        var rows = await _factory.Send("home", new GetQuestionAnswersByIdQuery { ReportId = reportId, QuestionId = _question });
+        var refused = await _factory.Send("home", new AddOrEditAnswerCommand { ReportId = reportId, QuestionId = _question, AnswerId = rows.Data.Rows!.Single().AnswerId, Answer = rows.Data.Rows!.Single().Data });
+        Assert.False(refused.Succeeded);
     }
 
     [Fact]

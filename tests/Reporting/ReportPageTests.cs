@@ -165,12 +165,8 @@ public class ReportPageTests : IClassFixture<StandInFactory>
         await deleteButtons[1].ClickAsync(new());
         page.WaitForAssertion(() => Assert.Single(Table().QuerySelectorAll(".mud-table-body .mud-table-row input")));
         Assert.Contains("Ann", Table().InnerHtml);
-        var refused = await _factory.Send("home", new DeleteAnswerCommand
-        {
-            ReportId = sample.ReportId, QuestionId = sample.Table,
-            AnswerId = (await _factory.Send("home", new GetQuestionAnswersByIdQuery { ReportId = sample.ReportId, QuestionId = sample.Table })).Data.Rows!.Single().AnswerId
-        });
-        Assert.False(refused.Succeeded);
+        // MinRows holds on the page; the backend keeps it for submitting, not for deleting.
+        Assert.True(Table().QuerySelectorAll("button").Single(b => b.InnerHtml.Contains("M6 19c0")).HasAttribute("disabled"));
     }
 
     [Fact]

@@ -1,7 +1,9 @@
 // Stand-in for the backend: a report's answers, per question a list of rows, and the rules over
-// them (the runtime questions, validity, automatic submission). Read and change under StubStore.Sync.
+// them (the runtime questions, validity, automatic submission, the move to another snapshot). Read
+// and change under StubStore.Sync.
 using Welvevex.Matchreporting.Application.Features.Administration.Templates.Models;
 using Welvevex.Matchreporting.Application.Features.Reporting.Models;
+using Welvevex.Matchreporting.Application.Features.Reporting.Models.Answers;
 using Welvevex.Matchreporting.Client.Extensions;
 using Welvevex.Matchreporting.Core.Enums;
 using Welvevex.Matchreporting.Forms;
@@ -30,6 +32,46 @@ public partial class ReportEntity
             Answers[questionId] = rows;
         }
         return rows;
+    }
+
+    /// <summary>
+    /// The row the question takes from the answers: its defaults, with the value of every answer
+    /// whose field the question has with the same answer type.
+    /// </summary>
+    public static AnswerRowModel RowFor(Question question, IEnumerable<AnswerModel> answers)
+    {
+        AnswerRowModel row = question.CreateAnswerRow();
+        foreach (AnswerModel answer in answers)
+        {
+            if (row.Fields.FirstOrDefault(f => f.FieldId == answer.FieldId) is AnswerModel field && field.GetType() == answer.GetType())
+            {
+                field.SetValue(answer.GetValue());
+            }
+        }
+        return row;
+    }
+
+    /// <summary>
+    /// Moves the report to the snapshot's form. The rows of questions it no longer has are deleted;
+    /// every other row keeps the values its question still takes (RowFor) and is deleted when it
+    /// no longer passes the question's validation rules.
+    /// </summary>
+    public void MoveTo(StoredSnapshot snapshot)
+    {
+        TemplateId = snapshot.TemplateId;
+        Version = snapshot.Version;
+        SnapshotTitle = snapshot.Title;
+        Form = snapshot.Form.DeepCopy();
+        foreach (Guid questionId in Answers.Keys.ToList())
+        {
+            if (FindQuestion(questionId) is not { } question)
+            {
+                Answers.Remove(questionId);
+                continue;
+            }
+            Answers[questionId].ForEach(a => a.Row = RowFor(question, a.Row.Fields));
+            Answers[questionId].RemoveAll(a => !question.IsValid(a.Row));
+        }
     }
 
     /// <summary>

@@ -6,6 +6,7 @@ using Welvevex.Matchreporting.Application.Features.Administration.Automations.Mo
 using Welvevex.Matchreporting.Application.Features.Administration.Automations.Validators;
 using Welvevex.Matchreporting.Application.Features.Administration.Reports.Models;
 using Welvevex.Matchreporting.Application.Wrapper;
+using Welvevex.Matchreporting.Core.Enums;
 using Welvevex.Matchreporting.Stubs.Server.Store;
 using IResult = Welvevex.Matchreporting.Application.Wrapper.IResult;
 
@@ -176,7 +177,9 @@ public class RevokeAutomationAccessFromRoleHandler : IRequestHandler<RevokeAcces
 
 /// <summary>
 /// Makes, for every match of every linked tournament that has no report from this automation yet,
-/// a report from the automation's snapshot with its options, access list and data shares.
+/// a report from the automation's snapshot with its options, access list and data shares, and
+/// moves its reports still in progress made from another snapshot to the automation's
+/// (ReportEntity.MoveTo).
 /// </summary>
 public class ExecuteAutomationHandler : IRequestHandler<ExecuteAutomationCommand, IResult>
 {
@@ -194,7 +197,7 @@ public class ExecuteAutomationHandler : IRequestHandler<ExecuteAutomationCommand
             {
                 return Result.Fail("The automation's snapshot does not exist.");
             }
-            int created = 0, existed = 0;
+            int created = 0, existed = 0, updated = 0;
             List<string> failures = new();
             foreach (MatchdataMatch match in _store.Matches.Where(m => a.TournamentIds.Contains(m.Match.TournamentId)))
             {
@@ -215,7 +218,13 @@ public class ExecuteAutomationHandler : IRequestHandler<ExecuteAutomationCommand
                     failures.AddRange(report.Messages.Select(m => $"Match {match.Match.MatchId} ({match.Match.ToAbbrString()}): {m}"));
                 }
             }
-            List<string> messages = new() { $"{created} reports created.", $"{existed} reports already existed." };
+            foreach (ReportEntity report in _store.Reports.Where(r => r.AutomationId == a.AutomationId && r.Status == ReportStatus.InProgress
+                                                                      && (r.TemplateId != a.TemplateId || r.Version != a.Version)))
+            {
+                report.MoveTo(snapshot);
+                updated++;
+            }
+            List<string> messages = new() { $"{created} reports created.", $"{existed} reports already existed.", $"{updated} reports updated." };
             messages.AddRange(failures);
             return Result.Success(messages.ToArray());
         }));

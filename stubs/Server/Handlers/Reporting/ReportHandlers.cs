@@ -49,7 +49,10 @@ public abstract class ReportHandlerBase
         return report;
     }
 
-    /// <summary>The report in progress the user may edit and its question, else null and the message why.</summary>
+    /// <summary>
+    /// The report the user may answer and its question, else null and the message why: an editor
+    /// answers a report in progress, a reviewer also a submitted or reviewed one.
+    /// </summary>
     protected (ReportEntity Report, Question Question)? FindAnswerable(Guid reportId, Guid questionId, out string message)
     {
         ReportEntity? report = Find(reportId, AccessPolicy.Write, out message);
@@ -58,7 +61,8 @@ public abstract class ReportHandlerBase
         {
             message = $"Question {questionId} was not found.";
         }
-        else if (report is not null && report.Status != ReportStatus.InProgress)
+        else if (report is not null && report.Status != ReportStatus.InProgress
+                 && !(report.Status is ReportStatus.Submitted or ReportStatus.InReview && ReportAccess.Permissions(Store, report, User).CanReview))
         {
             message = "Only a report in progress can be answered.";
             return null;
@@ -153,7 +157,7 @@ public class GetQuestionAnswersByIdHandler : ReportHandlerBase, IRequestHandler<
 }
 
 /// <summary>
-/// Adds a row (AnswerId null) or replaces one, in a report in progress the user may edit. The row
+/// Adds a row (AnswerId null) or replaces one, in a report the user may answer. The row
 /// is rebuilt from the question's fields, must pass its validation rules, and a simple question
 /// has one row, a table question at most MaxRows.
 /// </summary>
@@ -172,14 +176,7 @@ public class AddOrEditAnswerHandler : ReportHandlerBase, IRequestHandler<AddOrEd
             {
                 return Result<AnswerResponseItem>.Fail(message);
             }
-            AnswerRowModel row = question.CreateAnswerRow();
-            foreach (AnswerModel answer in request.Answer?.Fields ?? new())
-            {
-                if (row.Fields.FirstOrDefault(f => f.FieldId == answer.FieldId) is AnswerModel field && field.GetType() == answer.GetType())
-                {
-                    field.SetValue(answer.GetValue());
-                }
-            }
+            AnswerRowModel row = ReportEntity.RowFor(question, request.Answer?.Fields ?? new());
             string[] errors = question.Fields.SelectMany(f => question.Validate(f.FieldId, row)).Distinct().ToArray();
             if (errors.Length > 0)
             {
@@ -211,7 +208,10 @@ public class AddOrEditAnswerHandler : ReportHandlerBase, IRequestHandler<AddOrEd
     }
 }
 
-/// <summary>Deletes a row of a report in progress the user may edit; a table keeps at least MinRows rows.</summary>
+/// <summary>
+/// Deletes a row of a report the user may answer. A table's MinRows holds for submitting the
+/// report (IsValid), not here: a row is replaced by deleting it and adding another.
+/// </summary>
 public class DeleteAnswerHandler : ReportHandlerBase, IRequestHandler<DeleteAnswerCommand, IResult>
 {
     public DeleteAnswerHandler(StubStore store, StandInUser user) : base(store, user) { }
@@ -232,10 +232,6 @@ public class DeleteAnswerHandler : ReportHandlerBase, IRequestHandler<DeleteAnsw
             if (entity is null)
             {
                 return Result.Fail($"Answer {request.AnswerId} was not found.");
-            }
-            if (question.FieldSet is TableFieldSet { MinRows: int minRows } && rows.Count <= minRows)
-            {
-                return Result.Fail($"The question needs at least {minRows} rows.");
             }
             rows.Remove(entity);
             return Result.Success();

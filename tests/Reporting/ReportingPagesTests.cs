@@ -137,7 +137,7 @@ public class ReportingPagesTests : IClassFixture<StandInFactory>
         WaitForRows(page, 25);
         Assert.False(page.FindComponent<MudRadioGroup<bool>>().Instance.Value);
 
-        // Back to the date mode: the picker still holds the default range; pick 1 to 6 September.
+        // Back to the date mode: the picker holds an empty range; pick 1 to 6 September.
         await page.InvokeAsync(() => page.FindComponent<MudRadioGroup<bool>>().Instance.ValueChanged.InvokeAsync(true));
         await page.InvokeAsync(() => page.FindComponent<MudDateRangePicker>().Instance.DateRangeChanged
             .InvokeAsync(new DateRange(new DateTime(2026, 9, 1), new DateTime(2026, 9, 6))));

@@ -147,7 +147,7 @@ public class PreviousAnswersReviewsSharesTests : IClassFixture<StandInFactory>
         dialogs.FindAll(".mud-radio-group")[0].QuerySelectorAll("input[type=radio]")[0].Click();
         dialogs.FindAll(".mud-radio-group")[1].QuerySelectorAll("input[type=radio]")[2].Click();
         // Ok is a submit button outside the form, tied to it by its form attribute, which bunit does not follow.
-        Assert.Null(dialogs.FindAll("button").Last(b => b.TextContent.Contains("Ok")).GetAttribute("disabled"));
+        dialogs.WaitForAssertion(() => Assert.Null(dialogs.FindAll("button").Last(b => b.TextContent.Contains("Ok")).GetAttribute("disabled")), DialogSteps.Slow);
         dialogs.Find("form").Submit();
 
         page.WaitForAssertion(() => Assert.Contains("H+", page.Markup), DialogSteps.Slow);

@@ -219,4 +219,50 @@ public class TemplatePageTests : IClassFixture<StandInFactory>
         Assert.Equal((id, 1, "v1"), (snapshot!.TemplateId, snapshot.Version, snapshot.Title));
         Assert.Equal(2, (await version)!.Version);
     }
+
+    [Fact]
+    public async Task The_mime_type_dialog_enables_confirm_as_soon_as_a_type_is_typed()
+    {
+        await using BunitContext context = _factory.PageContext("admin");
+        IRenderedComponent<MudDialogProvider> dialogs = Providers(context);
+        Task<string?> result = null!;
+        await dialogs.InvokeAsync(() => { result = context.Services.GetRequiredService<IDialogService>().InvokeModal<AddMimeTypeModal, string>("Add MimeType", new()); });
+
+        dialogs.WaitForAssertion(() => dialogs.Find("input"));
+        dialogs.Find("input").Change("image/*");
+
+        dialogs.WaitForAssertion(() => Assert.False(dialogs.FindAll("button").Last(b => b.TextContent.Contains("Confirm")).HasAttribute("disabled")));
+        dialogs.Click("Confirm");
+        Assert.Equal("image/*", await result);
+    }
+
+    [Fact]
+    public async Task A_saved_predicate_opens_with_its_value_type_and_value()
+    {
+        Guid id = await _factory.CreateAsync(TemplateSamples.Goals("Predicate"));
+        IResult<GetTemplateByIdResponse> stored = await _factory.Send("admin", new GetTemplateByIdQuery { TemplateId = id });
+        QuestionModel question = stored.Data.Form.Sections[0].Questions[0];
+        await using BunitContext context = _factory.PageContext("admin");
+        IRenderedComponent<MudDialogProvider> dialogs = Providers(context);
+
+        await dialogs.InvokeAsync(() => context.Services.GetRequiredService<IDialogService>().ShowAsync<EditPredicateModal>("Edit predicate", new DialogParameters { { "Model", question.ValidationRules[0].ValidWhen }, { "Question", question } }));
+
+        dialogs.WaitForAssertion(() => Assert.Contains("Number(int)", dialogs.Markup), DialogSteps.Slow);
+        Assert.Contains("15", dialogs.FindAll("input").Select(input => input.GetAttribute("value")));
+    }
+
+    [Fact]
+    public async Task The_preview_shows_the_message_of_a_broken_rule()
+    {
+        Guid id = await _factory.CreateAsync(TemplateSamples.Goals("Preview"));
+        await using BunitContext context = _factory.PageContext("admin");
+        Providers(context);
+        IRenderedComponent<TemplateDetails> page = context.Render<TemplateDetails>(p => p.Add(d => d.TemplateId, id));
+        page.WaitForAssertion(() => page.Find(".form-question input"), DialogSteps.Slow);
+
+        page.Find(".form-question input").Change("20");
+
+        page.WaitForAssertion(() => Assert.True(page.Find(".form-question button[aria-label=save]").HasAttribute("disabled")));
+        page.WaitForAssertion(() => Assert.Contains("Goals must be below 15", page.Find(".form-question").TextContent));
+    }
 }

@@ -55,6 +55,18 @@ public static class TemplateSamples
         };
     }
 
+    /// <summary>One question with an int field "Goals" and the rule "Goals must be below 15" (Goals &lt; 15).</summary>
+    public static CreateOrEditTemplateCommand Goals(string title)
+    {
+        IntFieldModel goals = new() { FieldId = Guid.NewGuid(), Label = "Goals", Step = 1 };
+        QuestionModel question = new()
+        {
+            QuestionId = Guid.NewGuid(), Text = "The score", Fields = { goals },
+            ValidationRules = { new ValidationRuleModel { ErrorMessage = "Goals must be below 15", InvalidFields = { goals.FieldId }, ValidWhen = new LesserThanValueModel { FieldId = goals.FieldId, Value = 15 } } }
+        };
+        return new CreateOrEditTemplateCommand { Title = title, Form = new FormModel { Sections = { new SectionModel { SectionId = Guid.NewGuid(), Title = "Match", Questions = { question } } } } };
+    }
+
     public static async Task<Guid> CreateAsync(this StandInFactory factory, CreateOrEditTemplateCommand command)
     {
         IResult<Guid> created = await factory.Send("admin", command);

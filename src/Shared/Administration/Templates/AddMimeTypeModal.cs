@@ -75,6 +75,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Administration.Templates
         private string FormId { get; set; } = Guid.NewGuid().ToString();
         
         private MudForm? _form;
+        private bool _isValid;
         
         public string? Model;
 
@@ -92,6 +93,10 @@ namespace Welvevex.Matchreporting.Client.Shared.Administration.Templates
                     // model only as it stands.
                     container.AddAttribute(6, "Model", (object?)Model);
                     container.AddAttribute(7, "id", FormId);
+                    // Bound to IsValid, so the form's own change of validity re-renders this
+                    // dialog and the confirm button follows the value as it is typed.
+                    container.AddAttribute(28, "IsValid", _isValid);
+                    container.AddAttribute(29, "IsValidChanged", EventCallback.Factory.Create<bool>(this, (bool value) => _isValid = value));
                     container.AddAttribute(8, "ChildContent", (RenderFragment)(form =>
                     {
                         form.OpenComponent<MudTextField<string>>(9);
@@ -103,8 +108,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Administration.Templates
                         form.AddAttribute(13, "ValueChanged", EventCallback.Factory.Create<string>(this, (string value) => Model = value));
                         form.CloseComponent();
                     }));
-                    // Captures the rendered MudForm so Submit and the Disabled check can query its
-                    // validation state.
+                    // Captures the rendered MudForm so Submit can query its validation state.
                     container.AddComponentReferenceCapture(14, value => _form = (MudForm)value);
                     container.CloseComponent();
                 }));
@@ -123,9 +127,9 @@ namespace Welvevex.Matchreporting.Client.Shared.Administration.Templates
                 actions.OpenComponent<MudButton>(21);
                 actions.AddAttribute(22, "Color", Color.Success);
                 actions.AddAttribute(23, "Variant", Variant.Filled);
-                // Before the first render _form is null, so the confirm button starts disabled and
-                // is enabled only once a later render sees the form valid.
-                actions.AddAttribute(24, "Disabled", _form?.IsValid != true);
+                // _isValid starts false, so the confirm button starts disabled until the form
+                // reports itself valid.
+                actions.AddAttribute(24, "Disabled", !_isValid);
                 actions.AddAttribute(25, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, Submit));
                 actions.AddAttribute(26, "ChildContent", (RenderFragment)(button =>
                 {

@@ -17,6 +17,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Administration.Templates
     using Client.Shared.Dialogs;
     using Application.Features.Administration.Templates.Models;
     using System.Threading.Tasks;
+    using System.Collections;
 
     /// <summary>
     /// Blazor snippet
@@ -42,6 +43,15 @@ namespace Welvevex.Matchreporting.Client.Shared.Administration.Templates
         {
             base.OnInitialized();
 
+            // An existing value keeps its runtime type, so the type (and a list's inner type)
+            // opens on it and ValueTypeView renders it.
+            var value = (Model as EqualsValueModel)?.Value ?? (Model as GreaterThanValueModel)?.Value ?? (Model as LesserThanValueModel)?.Value;
+            _selectedValueType = ValueTypeOf(value);
+            if (value is IList list && list.Count > 0)
+            {
+                _selectedInnerValueType = ValueTypeOf(list[0]);
+            }
+
             // A missing value gets the Text default so ValueTypeView always receives a non-null
             // model. An existing value is left as is.
             if (Model is EqualsValueModel e && e.Value is null)
@@ -57,6 +67,17 @@ namespace Welvevex.Matchreporting.Client.Shared.Administration.Templates
                 lt.Value = _selectedValueType.CreateDefault();
             }
         }
+
+        private static ObjectValueType ValueTypeOf(object value) => value switch
+        {
+            int => ObjectValueType.Integer,
+            decimal => ObjectValueType.Decimal,
+            TimeSpan => ObjectValueType.Time,
+            DateTime => ObjectValueType.Date,
+            bool => ObjectValueType.Bool,
+            IList => ObjectValueType.List,
+            _ => ObjectValueType.Text
+        };
         #endregion
 
         #region Event Handlers

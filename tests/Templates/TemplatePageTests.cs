@@ -229,7 +229,7 @@ public class TemplatePageTests : IClassFixture<StandInFactory>
         await dialogs.InvokeAsync(() => { result = context.Services.GetRequiredService<IDialogService>().InvokeModal<AddMimeTypeModal, string>("Add MimeType", new()); });
 
         dialogs.WaitForAssertion(() => dialogs.Find("input"));
-        dialogs.Find("input").Change("image/*");
+        dialogs.Find("input").Input("image/*");
 
         dialogs.WaitForAssertion(() => Assert.False(dialogs.FindAll("button").Last(b => b.TextContent.Contains("Confirm")).HasAttribute("disabled")));
         dialogs.Click("Confirm");

@@ -103,6 +103,8 @@ namespace Welvevex.Matchreporting.Client.Shared.Administration.Templates
                         form.AddAttribute(10, "Required", true);
                         form.AddAttribute(11, "Label", (string)_localizer["MimeType"]);
                         form.AddAttribute(12, "Value", Model);
+                        // Immediate, so the form validates each keystroke, not only on leaving the field.
+                        form.AddAttribute(30, "Immediate", true);
                         // Writes the typed value back to Model, so Submit returns what was last
                         // entered.
                         form.AddAttribute(13, "ValueChanged", EventCallback.Factory.Create<string>(this, (string value) => Model = value));

@@ -40,7 +40,7 @@ public static class SignInEndpoints
                 StandInUser? user = signIn.FindUser(request.Cookies[SessionCookie]);
                 return user is null ? Redirect(request, new() { ["error"] = "login_required" }) : IssueCode(request, signIn, user);
             }
-            StringBuilder page = new("<!DOCTYPE html><html><head><meta charset=\"utf-8\"><title>Sign in</title></head>"
+            StringBuilder page = new("<!DOCTYPE html><html><head><meta charset=\"utf-8\"><link rel=\"icon\" href=\"data:,\"><title>Sign in</title></head>"
                 + "<body style=\"font-family:sans-serif;margin:2rem\"><h1>Sign in (stand-in)</h1><p>Pick a user:</p><ul>");
             foreach (StandInUser user in signIn.Users)
             {

@@ -1,6 +1,8 @@
 // Stand-in for the backend: making a report from a snapshot for a match, used by the create
-// command and by automation runs. The caller adds the report to StubStore.Reports under Sync.
+// command and by automation runs (the caller adds the report to StubStore.Reports under Sync),
+// and the data shares added to an automation or a report.
 using Welvevex.Matchreporting.Application.Features.Administration.Reports.Models;
+using Welvevex.Matchreporting.Application.Features.Administration.Templates.Models;
 using Welvevex.Matchreporting.Application.Features.Models;
 using Welvevex.Matchreporting.Application.Wrapper;
 using Welvevex.Matchreporting.Core.Enums;
@@ -61,6 +63,44 @@ public static class ReportFactory
             ? Result<DateTime>.Success(DateTime.SpecifyKind(fixedDate, DateTimeKind.Utc))
             : Result<DateTime>.Fail("Set an offset from the match or a fixed due date.");
     }
+
+    /// <summary>
+    /// A data share for the shares of an automation or a report with the given form: the source
+    /// question must be in the source snapshot, the question (when set) in the form, and the same
+    /// share must not be there yet.
+    /// </summary>
+    public static IResult<DataShareModel> NewDataShare(StoredSnapshot? source, FormModel? form, IEnumerable<DataShareModel> shares,
+        Guid? questionId, Guid sourceTemplateId, int sourceVersion, Guid sourceQuestionId)
+    {
+        QuestionModel? sourceQuestion = source?.Form.Sections.SelectMany(s => s.Questions).FirstOrDefault(q => q.QuestionId == sourceQuestionId);
+        if (sourceQuestion is null)
+        {
+            return Result<DataShareModel>.Fail("The source question is not in the source snapshot.");
+        }
+        QuestionModel? question = form?.Sections.SelectMany(s => s.Questions).FirstOrDefault(q => q.QuestionId == questionId);
+        if (questionId is not null && question is null)
+        {
+            return Result<DataShareModel>.Fail("The question is not in the form it is shared to.");
+        }
+        if (shares.Any(s => SameShare(s, questionId, sourceTemplateId, sourceVersion, sourceQuestionId)))
+        {
+            return Result<DataShareModel>.Fail("This data share exists already.");
+        }
+        return Result<DataShareModel>.Success(new DataShareModel
+        {
+            QuestionId = questionId,
+            SourceTemplateId = sourceTemplateId,
+            SourceVersion = sourceVersion,
+            SourceQuestionId = sourceQuestionId,
+            SourceSnapshotTitle = source!.Title,
+            SourceQuestionText = sourceQuestion.Text,
+            QuestionText = question?.Text
+        });
+    }
+
+    public static bool SameShare(DataShareModel share, Guid? questionId, Guid sourceTemplateId, int sourceVersion, Guid sourceQuestionId)
+        => share.QuestionId == questionId && share.SourceTemplateId == sourceTemplateId
+           && share.SourceVersion == sourceVersion && share.SourceQuestionId == sourceQuestionId;
 
     private static DataShareModel Copy(DataShareModel share) => new()
     {

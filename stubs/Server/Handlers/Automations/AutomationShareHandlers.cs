@@ -24,10 +24,6 @@ internal static class AutomationDataShares
         SourceQuestionText = share.SourceQuestionText,
         QuestionText = share.QuestionText
     };
-
-    public static bool SameShare(DataShareModel share, Guid? questionId, Guid sourceTemplateId, int sourceVersion, Guid sourceQuestionId)
-        => share.QuestionId == questionId && share.SourceTemplateId == sourceTemplateId
-           && share.SourceVersion == sourceVersion && share.SourceQuestionId == sourceQuestionId;
 }
 
 internal static class AutomationAccess
@@ -70,34 +66,14 @@ public class AddAutomationDataShareHandler : IRequestHandler<AddDataShareCommand
         }
         return Task.FromResult(_store.ChangeAutomation<IResult<DataShareResponseItem>>(request.AutomationId, a =>
         {
-            StoredSnapshot? source = _store.FindSnapshot(request.SourceTemplateId, request.SourceVersion);
-            var sourceQuestion = source?.Form.Sections.SelectMany(s => s.Questions).FirstOrDefault(q => q.QuestionId == request.SourceQuestionId);
-            if (sourceQuestion is null)
+            IResult<DataShareModel> share = ReportFactory.NewDataShare(_store.FindSnapshot(request.SourceTemplateId, request.SourceVersion),
+                _store.FindSnapshot(a.TemplateId, a.Version)?.Form, a.DataShares, request.QuestionId, request.SourceTemplateId, request.SourceVersion, request.SourceQuestionId);
+            if (!share.Succeeded)
             {
-                return Result<DataShareResponseItem>.Fail("The source question is not in the source snapshot.");
+                return Result<DataShareResponseItem>.Fail(share.Messages.ToArray());
             }
-            var question = _store.FindSnapshot(a.TemplateId, a.Version)?.Form.Sections.SelectMany(s => s.Questions)
-                .FirstOrDefault(q => q.QuestionId == request.QuestionId);
-            if (request.QuestionId is not null && question is null)
-            {
-                return Result<DataShareResponseItem>.Fail("The question is not in the automation's snapshot.");
-            }
-            if (a.DataShares.Any(s => AutomationDataShares.SameShare(s, request.QuestionId, request.SourceTemplateId, request.SourceVersion, request.SourceQuestionId)))
-            {
-                return Result<DataShareResponseItem>.Fail("This data share exists already.");
-            }
-            DataShareModel share = new()
-            {
-                QuestionId = request.QuestionId,
-                SourceTemplateId = request.SourceTemplateId,
-                SourceVersion = request.SourceVersion,
-                SourceQuestionId = request.SourceQuestionId,
-                SourceSnapshotTitle = source!.Title,
-                SourceQuestionText = sourceQuestion.Text,
-                QuestionText = question?.Text
-            };
-            a.DataShares.Add(share);
-            return Result<DataShareResponseItem>.Success(AutomationDataShares.ToItem(share), "Data share added.");
+            a.DataShares.Add(share.Data);
+            return Result<DataShareResponseItem>.Success(AutomationDataShares.ToItem(share.Data), "Data share added.");
         }, message => Result<DataShareResponseItem>.Fail(message)));
     }
 }
@@ -110,7 +86,7 @@ public class RemoveAutomationDataShareHandler : IRequestHandler<RemoveDataShareC
 
     public Task<IResult> Handle(RemoveDataShareCommand request, CancellationToken cancellationToken)
         => Task.FromResult(_store.ChangeAutomation(request.AutomationId, a =>
-            a.DataShares.RemoveAll(s => AutomationDataShares.SameShare(s, request.QuestionId, request.SourceTemplateId, request.SourceVersion, request.SourceQuestionId)) > 0
+            a.DataShares.RemoveAll(s => ReportFactory.SameShare(s, request.QuestionId, request.SourceTemplateId, request.SourceVersion, request.SourceQuestionId)) > 0
                 ? Result.Success("Data share removed.")
                 : Result.Fail("No such data share.")));
 }

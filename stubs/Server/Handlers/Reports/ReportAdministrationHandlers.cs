@@ -25,9 +25,6 @@ internal static class ReportRequests
         ValidationResult result = validator.Validate(request, options => options.IncludeAllRuleSets());
         return result.Errors.Select(e => e.ErrorMessage).Distinct().ToArray();
     }
-
-    public static QuestionModel? FindQuestion(FormModel form, Guid questionId)
-        => form.Sections.SelectMany(s => s.Questions).FirstOrDefault(q => q.QuestionId == questionId);
 }
 
 public class CreateReportFromSnapshotHandler : IRequestHandler<CreateReportFromSnapshotCommand, IResult<Guid>>
@@ -200,34 +197,14 @@ public class AddReportDataShareHandler : IRequestHandler<AddDataShareCommand, IR
             {
                 return Result<DataShareModel>.Fail(ReportRequests.NotFound);
             }
-            StoredSnapshot? source = _store.FindSnapshot(request.SourceTemplateId, request.SourceVersion);
-            QuestionModel? sourceQuestion = source is null ? null : ReportRequests.FindQuestion(source.Form, request.SourceQuestionId);
-            if (sourceQuestion is null)
+            IResult<DataShareModel> share = ReportFactory.NewDataShare(_store.FindSnapshot(request.SourceTemplateId, request.SourceVersion),
+                report.Form, report.DataShares, request.QuestionId, request.SourceTemplateId, request.SourceVersion, request.SourceQuestionId);
+            if (!share.Succeeded)
             {
-                return Result<DataShareModel>.Fail("The source question was not found in that snapshot.");
+                return share;
             }
-            QuestionModel? question = request.QuestionId is Guid questionId ? ReportRequests.FindQuestion(report.Form, questionId) : null;
-            if (request.QuestionId.HasValue && question is null)
-            {
-                return Result<DataShareModel>.Fail("The question was not found in this report.");
-            }
-            if (report.DataShares.Any(s => s.QuestionId == request.QuestionId && s.SourceTemplateId == request.SourceTemplateId
-                                           && s.SourceVersion == request.SourceVersion && s.SourceQuestionId == request.SourceQuestionId))
-            {
-                return Result<DataShareModel>.Fail("This data share exists already.");
-            }
-            DataShareModel share = new()
-            {
-                QuestionId = request.QuestionId,
-                SourceTemplateId = request.SourceTemplateId,
-                SourceVersion = request.SourceVersion,
-                SourceQuestionId = request.SourceQuestionId,
-                SourceSnapshotTitle = source!.Title,
-                SourceQuestionText = sourceQuestion.Text,
-                QuestionText = question?.Text
-            };
-            report.DataShares.Add(share);
-            return Result<DataShareModel>.Success(share, "Data share added.");
+            report.DataShares.Add(share.Data);
+            return Result<DataShareModel>.Success(share.Data, "Data share added.");
         }
     }
 }

@@ -40,11 +40,19 @@ public class DownloadItemTests : IClassFixture<StandInFactory>
         page.WaitForAssertion(() => Assert.Contains(category, page.Markup), Slow);
         Assert.Contains("rules.txt", page.Markup);
         Assert.Contains("12 B", page.Markup);
-        Assert.Contains("Private, Public", page.Markup);
+        Assert.Contains("Club, Everyone", page.Markup);
         DownloadItemModel item = _factory.Services.GetRequiredService<StubStore>().DownloadItems.Single(stored => stored.Category == category);
         await using Stream stored = await _factory.Services.GetRequiredService<FileStorage>()
             .OpenReadAsync(StubStore.DownloadItemContainer, StubStore.BlobName(item));
         Assert.Equal("twelve bytes", await new StreamReader(stored).ReadToEndAsync());
+
+        // The change dialog offers every role the new item was given, so they can be taken away.
+        page.FindAll("tr").Single(row => row.TextContent.Contains(category)).QuerySelector("button")!.Click();
+        IRenderedComponent<ChangeDetailsModal> change = dialogs.WaitForComponent<ChangeDetailsModal>(Slow);
+        change.FindComponent<MudSelect<DownloadItemAccessRole>>().Find("div.mud-input-control").Click();
+        change.WaitForAssertion(() => Assert.Subset(
+            change.FindComponents<MudSelectItem<DownloadItemAccessRole>>().Select(offered => offered.Instance.Value).ToHashSet(),
+            item.AccessRoles.ToHashSet()), Slow);
     }
 
     [Fact]

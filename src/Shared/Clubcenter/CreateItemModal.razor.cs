@@ -114,9 +114,9 @@ namespace Welvevex.Matchreporting.Client.Shared.Clubcenter
                     form.AddAttribute(38, "SelectedValuesChanged", EventCallback.Factory.Create<IEnumerable<DownloadItemAccessRole>>(this, values => Model.AccessRoles = values));
                     form.AddAttribute(39, "ChildContent", new RenderFragment(items =>
                     {
-                        AddSelectItem(items, 40, DownloadItemAccessRole.Private);
-                        AddSelectItem(items, 43, DownloadItemAccessRole.Public);
-                        AddSelectItem(items, 46, DownloadItemAccessRole.Admin);
+                        AddSelectItem(items, 40, DownloadItemAccessRole.Club);
+                        AddSelectItem(items, 43, DownloadItemAccessRole.Everyone);
+                        AddSelectItem(items, 46, DownloadItemAccessRole.Association);
                     }));
                     form.CloseComponent();
 
@@ -210,7 +210,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Clubcenter
             // The default roles are set before the EditContext is built, so the first validation
             // already sees them. This replaces any AccessRoles already present on a Model passed
             // in as a parameter.
-            Model.AccessRoles = new[] { DownloadItemAccessRole.Private, DownloadItemAccessRole.Public };
+            Model.AccessRoles = new[] { DownloadItemAccessRole.Club, DownloadItemAccessRole.Everyone };
 
             _context = new EditContext(Model);
             // Validate once before any edits so the OK button starts out disabled or enabled to

@@ -155,6 +155,10 @@ public class PreviousAnswersReviewsSharesTests : IClassFixture<StandInFactory>
         var reloaded = Open(again, reportId);
         reloaded.WaitForAssertion(() => Assert.Contains("H+", reloaded.Markup), DialogSteps.Slow);
         Assert.Contains("A-", reloaded.Markup);
+        // Opened again, the saved review is valid as it stands: Ok is enabled before any change.
+        var againDialogs = again.Render<MudDialogProvider>();
+        reloaded.FindAll("button").First(b => b.TextContent.Contains("H+")).Click();
+        againDialogs.WaitForAssertion(() => Assert.Null(againDialogs.FindAll("button").Last(b => b.TextContent.Contains("Ok")).GetAttribute("disabled")), DialogSteps.Slow);
         var state = await _factory.Send("referee", new GetReportByIdQuery { ReportId = reportId });
         Assert.Equal(ReportStatus.InReview, state.Data.State.Status);
     }

@@ -5,6 +5,7 @@ using Welvevex.Matchreporting.Application.Features.Reporting.Models;
 using Welvevex.Matchreporting.Application.Features.Reporting.Models.Answers;
 using Welvevex.Matchreporting.Application.Features.Reporting.Queries;
 using Welvevex.Matchreporting.Client.Extensions;
+using Welvevex.Matchreporting.Client.Shared.Reports.Fields;
 using Welvevex.Matchreporting.Core.Enums;
 using Welvevex.Matchreporting.Forms;
 using Welvevex.Matchreporting.Forms.Fields;
@@ -86,9 +87,11 @@ public class ReportPageTests : IClassFixture<StandInFactory>
         Pitch(page).QuerySelectorAll("input")[1].Change("7");
         page.WaitForAssertion(() => Assert.Contains("At most five", Pitch(page).TextContent));
         Assert.True(SaveButton(Pitch(page)).HasAttribute("disabled"));
+        Assert.False(page.FindComponent<IntInputField>().Instance.IsValid);
 
         Pitch(page).QuerySelectorAll("input")[1].Change("4");
         page.WaitForAssertion(() => Assert.DoesNotContain("At most five", Pitch(page).TextContent));
+        Assert.True(page.FindComponent<IntInputField>().Instance.IsValid);
         await SaveButton(Pitch(page)).ClickAsync(new());
         page.WaitForAssertion(() => Assert.True(SaveButton(Pitch(page)).HasAttribute("disabled")));
 

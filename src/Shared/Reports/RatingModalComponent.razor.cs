@@ -84,8 +84,9 @@ namespace Welvevex.Matchreporting.Client.Shared.Reports
 
             builder.OpenComponent<MudField>(1);
             builder.AddAttribute(2, "Label", (string)_localizer["Home"]);
-            // The setter writes straight into Model.Rating, so a cancelled dialog still leaves the
-            // changes on the caller's object; Model.Rating must be non-null before render.
+            // The setter writes straight into Model.Rating, which is why RatingComponent passes a
+            // copy: a cancelled dialog leaves its review as it was. Model.Rating must be non-null
+            // before render.
             builder.AddAttribute(3, "ChildContent", RatingOptions(_localizer["H"], Model.Rating.HomeTeam, value => Model.Rating.HomeTeam = value));
             builder.CloseComponent();
 
@@ -159,8 +160,8 @@ namespace Welvevex.Matchreporting.Client.Shared.Reports
             builder.AddAttribute(5, "Color", Color.Primary);
             builder.AddAttribute(6, "ButtonType", ButtonType.Submit);
             // _form is only set by the reference capture after the first render, so on that render
-            // this is null and the button starts disabled; it tracks validity only as the dialog
-            // re-renders.
+            // this is null and the button starts disabled; OnAfterRender re-renders once, and then it
+            // tracks validity as the dialog re-renders.
             builder.AddAttribute(7, "Disabled", _form?.EditContext.Validate() != true);
             // The button lies outside the form element, so without this attribute its submit would
             // reach no form and OnValidSubmit would never run.
@@ -168,6 +169,18 @@ namespace Welvevex.Matchreporting.Client.Shared.Reports
             builder.AddAttribute(9, "Class", "px-10");
             builder.AddAttribute(10, "ChildContent", (RenderFragment)(text => text.AddContent(0, (string)_localizer["Ok"])));
             builder.CloseComponent();
+        }
+
+        /// <summary>
+        /// The first render only captured _form, so the Ok state is drawn again from a model that may
+        /// already be valid, such as a saved review opened again.
+        /// </summary>
+        protected override void OnAfterRender(bool firstRender)
+        {
+            if (firstRender)
+            {
+                StateHasChanged();
+            }
         }
 
         private void Submit()

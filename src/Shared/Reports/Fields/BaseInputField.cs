@@ -40,7 +40,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Reports.Fields
         
         public bool _isCurrentlyVisible = true;
         
-        public bool IsValid => Errors.Any();
+        public bool IsValid => !Errors.Any();
         
         public IEnumerable<string> Errors { get; private set; } = Array.Empty<string>();
         

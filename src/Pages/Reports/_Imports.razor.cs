@@ -12,8 +12,8 @@ using System.Net.Http;
 namespace Welvevex.Matchreporting.Client.Pages.Reports
 {
     /// <summary>
-    /// Base class whose injected services become available to components in this namespace that
-    /// inherit from it; it renders nothing itself.
+    /// The folder's imports, compiled as a component; it renders nothing itself. Its injected
+    /// members are private and no page inherits it: each page declares its own injections.
     /// </summary>
     public class _Imports : ComponentBase
     {

@@ -37,6 +37,9 @@ namespace Welvevex.Matchreporting.Client.Shared.Reports
         /// </summary>
         bool IsLoading;
 
+        /// <summary>How many downloads are running; IsLoading stays set until the last one ends.</summary>
+        int _runningDownloads;
+
         #region Services
         [Inject]
         private IDocumentManager _documentManager { get; set; }
@@ -111,7 +114,8 @@ namespace Welvevex.Matchreporting.Client.Shared.Reports
         /// </summary>
         private void UpdateLoadingState(bool isLoading)
         {
-            IsLoading = isLoading;
+            _runningDownloads += isLoading ? 1 : -1;
+            IsLoading = _runningDownloads > 0;
             StateHasChanged();
         }
 
@@ -206,7 +210,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Reports
             item.AddAttribute(2, "Color", Color.Primary);
             item.AddAttribute(3, "StartIcon", DownloadIcon);
             // Any download can be started while another is still running; both share the same
-            // token and the single IsLoading flag, so the first to finish clears the spinner.
+            // token, and the spinner stays until the last one finishes.
             item.AddAttribute(4, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, onClick));
             item.AddAttribute(5, "ChildContent", (RenderFragment)(content => content.AddContent(6, text)));
             item.CloseComponent();

@@ -27,7 +27,7 @@ using Welvevex.Matchreporting.Application.Features.Reporting.Models.Answers;
 
 namespace Welvevex.Matchreporting.Client.Shared.Reports;
 
-public class QuestionComponent : ComponentBase
+public class QuestionComponent : ComponentBase, IDisposable
 {
     [Inject] private IStringLocalizer<QuestionComponent> _localizer { get; set; } = default!;
     [Inject] private PageHistoryManager _pageHistory { get; set; } = default!;
@@ -185,11 +185,12 @@ public class QuestionComponent : ComponentBase
 
     /// <summary>
     /// Applies one rating to every saved row, one request after another. Unsaved rows are skipped
-    /// because a review needs an AnswerId.
+    /// because a review needs an AnswerId. A snapshot is iterated, because a row may be added or
+    /// deleted between the requests.
     /// </summary>
     public async void UpdateAllReviews(ReviewModel review)
     {
-        foreach (var row in _rows)
+        foreach (var row in _rows.ToArray())
         {
             if (row.AnswerId != null)
             {
@@ -263,6 +264,16 @@ public class QuestionComponent : ComponentBase
         }
         StateHasChanged();
         await AnswersChanged.InvokeAsync();
+    }
+
+    /// <summary>
+    /// The service can outlive this component (a parent passes it in), so its events let go of it.
+    /// </summary>
+    public void Dispose()
+    {
+        Service.AnswerDeleted -= On_DeleteRow;
+        Service.AnswerAdded -= On_AnswersChanged;
+        Service.AnswerUpdated -= On_AnswersChanged;
     }
 
     /// <summary>

@@ -137,6 +137,24 @@ public class AutomationTests : IClassFixture<StandInFactory>
     }
 
     [Fact]
+    public async Task Save_is_enabled_and_the_snapshot_message_gone_when_the_snapshot_is_picked_last()
+    {
+        string title = (await SnapshotAsync()).Title;
+        await using BunitContext context = _factory.PageContext("admin");
+        IRenderedComponent<MudDialogProvider> dialogs = context.Render<MudDialogProvider>();
+        IRenderedComponent<AutomationCreate> page = context.Render<AutomationCreate>();
+
+        page.FindComponent<MudTextField<TimeSpan?>>().Find("button").Click();
+        dialogs.WaitForAssertion(() => dialogs.FindComponents<MudNumericField<int>>()[0].Find("input").Change("3"), Slow);
+        dialogs.Click("Select");
+        page.WaitForAssertion(() => Assert.Contains("Pick a snapshot.", page.Markup), Slow);
+        page.FindComponents<MudField>()[0].Find("button").Click();
+        dialogs.PickSnapshot(title, title + " v1");
+        page.WaitForAssertion(() => Assert.False(page.Find("button[form='automationform']").HasAttribute("disabled")), Slow);
+        Assert.DoesNotContain("Pick a snapshot.", page.Markup);
+    }
+
+    [Fact]
     public async Task The_page_changes_name_and_options_and_its_delete_asks_and_goes_back()
     {
         Guid id = await AutomationAsync((await SnapshotAsync()).TemplateId);
@@ -189,6 +207,11 @@ public class AutomationTests : IClassFixture<StandInFactory>
         IRenderedComponent<AddTournamentModal> modal = dialogs.WaitForComponent<AddTournamentModal>(Slow);
         Assert.Equal(Store.Tournaments.Count - 1, modal.FindAll("tbody tr").Count);
         Assert.DoesNotContain(Tournament, modal.Find("tbody").TextContent);
+        // Newest season first; a header sorts by its column.
+        string[] Ids() => modal.FindAll("tbody tr").Select(r => r.Children[0].TextContent).ToArray();
+        Assert.Equal(new[] { "RLW-2728", "RLW-2627", "OLN-2627" }, Ids());
+        modal.FindAll(".mud-table-sort-label").First(l => l.TextContent == "TournamentId").Click();
+        modal.WaitForAssertion(() => Assert.Equal(new[] { "OLN-2627", "RLW-2627", "RLW-2728" }, Ids()), Slow);
         modal.FindAll("tbody tr").First(r => r.TextContent.Contains("OLN-2627")).Click();
         Assert.Contains("Oberliga", modal.FindComponents<MudField>().Last().Markup);
         dialogs.Click("Confirm");
@@ -217,6 +240,7 @@ public class AutomationTests : IClassFixture<StandInFactory>
         IRenderedComponent<AddDataShareModal> share = dialogs.WaitForComponent<AddDataShareModal>(Slow);
         share.Find(".mud-input-adornment button").Click();
         dialogs.PickSnapshot(sourceTitle, sourceTitle + " v1");
+        dialogs.WaitForAssertion(() => Assert.False(dialogs.FindAll("button").Last(b => b.TextContent.Contains("Confirm")).HasAttribute("disabled")), Slow);
         QuestionModel source = sourceForm.Sections[1].Questions[0];
         share.WaitForComponent<MudSelect<Guid>>(Slow);
         await share.InvokeAsync(() => share.FindComponent<MudSelect<Guid>>().Instance.ValueChanged.InvokeAsync(source.QuestionId));

@@ -180,11 +180,15 @@ public class ReportAdministrationTests : IClassFixture<StandInFactory>
 
         page.FindAll("button").First(b => b.TextContent.Contains("Update options")).Click();
         IRenderedComponent<UpdateOptionsModal> modal = dialogs.WaitForComponent<UpdateOptionsModal>(Slow);
+        // Fixed and back to offset leaves no due date, which the ticked box revalidates as invalid.
+        await modal.InvokeAsync(() => modal.FindComponent<MudSelect<bool>>().Instance.ValueChanged.InvokeAsync(false));
+        await modal.InvokeAsync(() => modal.FindComponent<MudSelect<bool>>().Instance.ValueChanged.InvokeAsync(true));
         modal.Find("input[type=checkbox]").Change(true);
         modal.FindComponents<MudTextField<TimeSpan?>>()[0].Find("button").Click();
         dialogs.WaitForAssertion(() => dialogs.FindComponents<MudNumericField<int>>()[0].Find("input").Change("3"), Slow);
         Click(dialogs, "Select");
         modal.WaitForAssertion(() => Assert.Contains("3.00:00:00", modal.Markup), Slow);
+        modal.WaitForAssertion(() => Assert.False(dialogs.FindAll("button").Last(b => b.TextContent.Contains("Confirm")).HasAttribute("disabled")), Slow);
         modal.Find("form").Submit();
 
         DateTime due = Store.FindMatch(MatchId)!.Match.DateUTC!.Value.AddDays(3);

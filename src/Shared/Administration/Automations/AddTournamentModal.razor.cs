@@ -74,10 +74,10 @@ namespace Welvevex.Matchreporting.Client.Shared.Administration.Automations
                             // Each label string is also the localizer key for its header text.
                             // Season is the only column with an initial direction, so the table
                             // opens sorted by season, newest first.
-                            AddSortableHeader(header, 12, "TournamentId", null);
-                            AddSortableHeader(header, 13, "League", null);
-                            AddSortableHeader(header, 14, "Season", SortDirection.Descending);
-                            AddSortableHeader(header, 15, "Name", null);
+                            AddSortableHeader(header, 12, "TournamentId", p => p.TournamentId, null);
+                            AddSortableHeader(header, 13, "League", p => p.League, null);
+                            AddSortableHeader(header, 14, "Season", p => p.Season, SortDirection.Descending);
+                            AddSortableHeader(header, 15, "Name", p => p.Name, null);
                         }));
                         // The data labels match the header keys but are not localized, so they
                         // appear as written when the table stacks cells on narrow screens.
@@ -160,11 +160,11 @@ namespace Welvevex.Matchreporting.Client.Shared.Administration.Automations
         }
 
         /// <summary>
-        /// Wrapping the header in a region keeps its inner sequence numbers, 0 to 6, local. That
+        /// Wrapping the header in a region keeps its inner sequence numbers, 0 to 7, local. That
         /// lets the same helper be called several times with different outer numbers without
         /// collisions.
         /// </summary>
-        private void AddSortableHeader(RenderTreeBuilder builder, int sequence, string sortLabel, SortDirection? initialDirection)
+        private void AddSortableHeader(RenderTreeBuilder builder, int sequence, string sortLabel, Func<TournamentResponseItem, object> sortBy, SortDirection? initialDirection)
         {
             builder.OpenRegion(sequence);
             builder.OpenComponent<MudTh>(0);
@@ -180,6 +180,8 @@ namespace Welvevex.Matchreporting.Client.Shared.Administration.Automations
                 th.AddAttribute(4, "SortLabel", sortLabel);
                 // The sort label doubles as the localizer key for the visible header text.
                 th.AddAttribute(5, "ChildContent", (RenderFragment)(label => label.AddContent(6, (string)_localizer[sortLabel])));
+                // The table holds its items in memory, so it sorts by this value of each row.
+                th.AddAttribute(7, "SortBy", sortBy);
                 th.CloseComponent();
             }));
             builder.CloseComponent();

@@ -169,8 +169,8 @@ public partial class UpdateOptionsModal
 
         if (selection is not null)
         {
-            // These assignments bypass the bound inputs, so they raise no field change and
-            // validation is not rerun here.
+            // These assignments bypass the bound inputs, so the change is signalled here to rerun
+            // validation and the snapshot message.
             Model.TemplateId = selection.TemplateId;
             Model.Version = selection.Version;
             SnapshotTitle = selection.Title;

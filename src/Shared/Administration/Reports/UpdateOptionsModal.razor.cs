@@ -90,6 +90,10 @@ public partial class UpdateOptionsModal
 
         // A null result means the picker was dismissed; the existing offset is kept.
         if (result is not null)
+        {
             Model.Options.SyncDueDateFromMatchWithOffset = result;
+            // The picker sets the model directly; this re-runs validation as a field edit would.
+            _context.NotifyFieldChanged(FieldIdentifier.Create(() => Model.Options.SyncDueDateFromMatchWithOffset));
+        }
     }
 }

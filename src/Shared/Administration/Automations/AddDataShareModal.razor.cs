@@ -117,8 +117,8 @@ public partial class AddDataShareModal
         // unchanged.
         if (result != null)
         {
-            // The id and version are set before the snapshot loads, so a failed load still leaves
-            // them set while the source-question list stays as it was.
+            // The id and version are set before the snapshot loads; a failed load clears the
+            // source question and its list, so no question of an earlier snapshot goes with them.
             Model.SourceTemplateId = result.TemplateId;
             Model.SourceVersion = result.Version;
             _selectedSnapshotTitle = result.Title;
@@ -129,6 +129,11 @@ public partial class AddDataShareModal
                 // Defaults the source question to the first question of the snapshot; none when
                 // it has no questions.
                 Model.SourceQuestionId = _selectedSnapshotForm.Sections.SelectMany(p => p.Questions).FirstOrDefault()?.QuestionId ?? Guid.Empty;
+            }
+            else
+            {
+                _selectedSnapshotForm = null;
+                Model.SourceQuestionId = Guid.Empty;
             }
             // The picker sets the model directly; this re-runs validation as a field edit would.
             _context.NotifyFieldChanged(FieldIdentifier.Create(() => Model.SourceTemplateId));

@@ -291,6 +291,12 @@ public class AddDataShareModal : ComponentBase
                     Model.SourceQuestionId = Guid.Empty;
                 }
             }
+            else
+            {
+                // A failed load keeps no question of an earlier snapshot with the new id and version.
+                _selectedSnapshotForm = null;
+                Model.SourceQuestionId = Guid.Empty;
+            }
         }
     }
 }

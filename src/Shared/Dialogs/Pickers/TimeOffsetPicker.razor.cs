@@ -65,9 +65,9 @@ namespace Welvevex.Matchreporting.Client.Shared.Dialogs.Pickers
         /// </summary>
         private int _offsetModifier => _futureOffset ? 1 : -1;
         /// <summary>
-        /// DateTime.Add throws if the result falls outside the DateTime range. That can happen with
-        /// a large day count or a base date near MinValue or MaxValue, and the throw occurs during
-        /// rendering.
+        /// DateTime.Add throws if the result falls outside the DateTime range. With every field
+        /// capped at a hundred years that can happen only with a base date near MinValue or
+        /// MaxValue, and the throw occurs during rendering.
         /// </summary>
         private DateTime _computedPreviewDate => BasePreviewDate.Add(_model);
 
@@ -126,10 +126,10 @@ namespace Welvevex.Matchreporting.Client.Shared.Dialogs.Pickers
 
                 // Sequences 3, 4 and 5 fall between the checkbox item (0 to 2) and the preview
                 // item (6 to 8). This keeps the order stable whether or not the checkbox is
-                // rendered.
-                RenderOffsetField(grid, 3, _localizer["days"], _days, value => _days = value);
-                RenderOffsetField(grid, 4, _localizer["hours"], _hours, value => _hours = value);
-                RenderOffsetField(grid, 5, _localizer["minutes"], _minutes, value => _minutes = value);
+                // rendered. Each field allows up to a hundred years.
+                RenderOffsetField(grid, 3, _localizer["days"], _days, value => _days = value, 36500);
+                RenderOffsetField(grid, 4, _localizer["hours"], _hours, value => _hours = value, 36500 * 24);
+                RenderOffsetField(grid, 5, _localizer["minutes"], _minutes, value => _minutes = value, 36500 * 24 * 60);
 
                 grid.OpenComponent<MudItem>(6);
                 grid.AddAttribute(7, "xs", 12);
@@ -154,9 +154,9 @@ namespace Welvevex.Matchreporting.Client.Shared.Dialogs.Pickers
             builder.CloseComponent();
         }
 
-        private void RenderOffsetField(RenderTreeBuilder builder, int sequence, string label, int value, Action<int> setValue)
+        private void RenderOffsetField(RenderTreeBuilder builder, int sequence, string label, int value, Action<int> setValue, int max)
         {
-            // Each call gets its own region, so the inner sequence numbers 0 to 6 restart per
+            // Each call gets its own region, so the inner sequence numbers 0 to 7 restart per
             // field. Without the region, the three fields would share the same sequence numbers
             // and the diff would mix them up.
             builder.OpenRegion(sequence);
@@ -174,6 +174,9 @@ namespace Welvevex.Matchreporting.Client.Shared.Dialogs.Pickers
                 item.AddAttribute(4, "Min", 0);
                 item.AddAttribute(5, "Value", value);
                 item.AddAttribute(6, "ValueChanged", EventCallback.Factory.Create<int>(this, setValue));
+                // The cap keeps the offset, and the preview date, within the range TimeSpan and
+                // DateTime can hold.
+                item.AddAttribute(7, "Max", max);
                 item.CloseComponent();
             }));
             builder.CloseComponent();

@@ -229,9 +229,20 @@ public class AddDataShareModal : ComponentBase
         // Validating once at start sets _isValid before the first render, so Confirm starts
         // disabled when the empty command is invalid.
         Validate();
-        // Only field changes trigger revalidation; values set by the snapshot picker do not raise
-        // OnFieldChanged.
+        // Field changes trigger revalidation; the snapshot picker signals its change itself.
         _context.OnFieldChanged += (_, _) => Validate();
+    }
+
+    /// <summary>
+    /// The validator attaches to the EditContext while the form first renders, so the up-front
+    /// validation in OnInitialized finds no rules; this one sets the Confirm state and messages.
+    /// </summary>
+    protected override void OnAfterRender(bool firstRender)
+    {
+        if (firstRender)
+        {
+            Validate();
+        }
     }
 
     private void Validate()
@@ -239,6 +250,7 @@ public class AddDataShareModal : ComponentBase
         // Validate also fills the message store, which SnapshotErrors and the select fields read
         // for their error texts.
         _isValid = _context!.Validate();
+        StateHasChanged();
     }
 
     private void Submit()
@@ -297,6 +309,8 @@ public class AddDataShareModal : ComponentBase
                 _selectedSnapshotForm = null;
                 Model.SourceQuestionId = Guid.Empty;
             }
+            // The picker sets the model directly; this re-runs validation as a field edit would.
+            _context.NotifyFieldChanged(FieldIdentifier.Create(() => Model.SourceTemplateId));
         }
     }
 }

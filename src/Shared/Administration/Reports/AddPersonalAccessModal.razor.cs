@@ -211,9 +211,22 @@ public class AddPersonalAccessModal : ComponentBase
       _context.OnFieldChanged += (sender, args) => { Validate(); };
    }
 
+   /// <summary>
+   /// The validator attaches to the EditContext while the form first renders, so the up-front
+   /// validation in OnInitialized finds no rules; this one sets the Confirm state and messages.
+   /// </summary>
+   protected override void OnAfterRender(bool firstRender)
+   {
+      if (firstRender)
+      {
+         Validate();
+      }
+   }
+
    private void Validate()
    {
       _isValid = _context!.Validate();
+      StateHasChanged();
    }
 
    private void Submit()

@@ -91,12 +91,25 @@ namespace Welvevex.Matchreporting.Client.Shared.Administration.Reports
         }
 
         /// <summary>
+        /// The validator attaches to the EditContext while the form first renders, so the up-front
+        /// validation in OnInitialized finds no rules; this one sets the Confirm state and messages.
+        /// </summary>
+        protected override void OnAfterRender(bool firstRender)
+        {
+            if (firstRender)
+            {
+                Validate();
+            }
+        }
+
+        /// <summary>
         /// Checks whether the EditContext holds any validation errors
         /// and changes _isValid accordingly.
         /// </summary>
         private void Validate()
         {
             _isValid = _context.Validate();
+            StateHasChanged();
         }
 
         /// <summary>

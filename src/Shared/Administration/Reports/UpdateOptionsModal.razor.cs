@@ -62,9 +62,22 @@ public partial class UpdateOptionsModal
         _context.OnFieldChanged += (_, _) => Validate();
     }
 
+    /// <summary>
+    /// The validator attaches to the EditContext while the form first renders, so the up-front
+    /// validation in OnInitialized finds no rules; this one sets the Confirm state and messages.
+    /// </summary>
+    protected override void OnAfterRender(bool firstRender)
+    {
+        if (firstRender)
+        {
+            Validate();
+        }
+    }
+
     private void Validate()
     {
         _isValid = _context.Validate();
+        StateHasChanged();
     }
 
     /// <summary>

@@ -188,9 +188,22 @@ namespace Welvevex.Matchreporting.Client.Shared.Clubcenter
             _context.OnFieldChanged += (sender, args) => { Validate(); };
         }
 
+        /// <summary>
+        /// The validator attaches to the EditContext while the form first renders, so the up-front
+        /// validation in OnInitialized finds no rules; this one sets the OK state and messages.
+        /// </summary>
+        protected override void OnAfterRender(bool firstRender)
+        {
+            if (firstRender)
+            {
+                Validate();
+            }
+        }
+
         private void Validate()
         {
             _isValid = _context.Validate();
+            StateHasChanged();
         }
 
         /// <summary>

@@ -228,11 +228,24 @@ namespace Welvevex.Matchreporting.Client.Shared.Clubcenter
             // EditContext.Validate runs every registered validator, including the FluentValidation
             // one, and also refreshes the displayed messages.
             _isValid = _context.Validate();
+            StateHasChanged();
         }
 
         #endregion
 
         #region Lifecycle Methods
+
+        /// <summary>
+        /// The validator attaches to the EditContext while the form first renders, so the up-front
+        /// validation in OnInitialized finds no rules; this one sets the OK state and messages.
+        /// </summary>
+        protected override void OnAfterRender(bool firstRender)
+        {
+            if (firstRender)
+            {
+                Validate();
+            }
+        }
 
 
         #endregion

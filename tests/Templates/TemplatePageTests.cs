@@ -79,6 +79,18 @@ public class TemplatePageTests : IClassFixture<StandInFactory>
     }
 
     [Fact]
+    public async Task A_template_that_does_not_load_shows_its_message_and_keeps_the_placeholder()
+    {
+        await using BunitContext context = _factory.PageContext("admin");
+        Providers(context);
+
+        IRenderedComponent<TemplateDetails> page = context.Render<TemplateDetails>(p => p.Add(d => d.TemplateId, Guid.NewGuid()));
+
+        page.WaitForAssertion(() => Assert.Contains("The template does not exist.", context.Services.GetRequiredService<ISnackbar>().ShownSnackbars.Select(s => s.Message)), DialogSteps.Slow);
+        Assert.Empty(page.FindAll("form#templateform"));
+    }
+
+    [Fact]
     public async Task A_stored_template_comes_back_whole_and_undo_restores_it()
     {
         CreateOrEditTemplateCommand sent = TemplateSamples.Rich("Whole");

@@ -43,10 +43,10 @@ public partial class Details
     [Parameter]
     public int Version { get; set; }
 
-    protected override async Task OnInitializedAsync()
+    protected override async Task OnParametersSetAsync()
     {
-        // Runs once per component instance; the route values are only read here, so a navigation
-        // that reuses this page with new parameters shows the old snapshot.
+        // Runs whenever the route values are set, so a navigation that reuses this page with new
+        // parameters loads that snapshot.
         var response = await _mediator.Send(new GetTemplateSnapshotByIdQuery() { TemplateId = TemplateId, Version = Version });
         if (response.Succeeded)
         {

@@ -96,9 +96,14 @@ namespace Welvevex.Matchreporting.Client.Pages.Administration.Templates
             }
             else
             {
-                // LoadDetails returns null on failure after showing its messages. The property
-                // reads below then throw on null.
+                // LoadDetails returns null on failure after showing its messages; the page then
+                // keeps its loading placeholder.
                 var details = await LoadDetails();
+                if (details == null)
+                {
+                    return;
+                }
+
                 command.TemplateId = details.TemplateId;
                 command.Title = details.Title;
                 command.Description = details.Description;
@@ -273,9 +278,10 @@ namespace Welvevex.Matchreporting.Client.Pages.Administration.Templates
                     {
                         tooltip.OpenComponent<MudIconButton>(26);
                         tooltip.AddAttribute(27, "Icon", "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M14.12 4l1.83 2H20v12H4V6h4.05l1.83-2h4.24M15 2H9L7.17 4H4c-1.1 0-2 .9-2 2v12c0 1.1.9 2 2 2h16c1.1 0 2-.9 2-2V6c0-1.1-.9-2-2-2h-3.17L15 2zm-3 7c1.65 0 3 1.35 3 3s-1.35 3-3 3-3-1.35-3-3 1.35-3 3-3m0-2c-2.76 0-5 2.24-5 5s2.24 5 5 5 5-2.24 5-5-2.24-5-5-5z\"/>");
-                        // Disabled while edits are pending. The snapshot is taken from the stored
-                        // template, not from the form's unsaved state.
-                        tooltip.AddAttribute(28, "Disabled", _isModified);
+                        // Disabled while edits are pending or the template was never saved. The
+                        // snapshot is taken from the stored template, not from the form's unsaved
+                        // state.
+                        tooltip.AddAttribute(28, "Disabled", _isModified || TemplateId == default);
                         tooltip.AddAttribute(29, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => MakeSnapshot(TemplateId)));
                         tooltip.CloseComponent();
                     }));
@@ -290,6 +296,8 @@ namespace Welvevex.Matchreporting.Client.Pages.Administration.Templates
                         tooltip.AddAttribute(35, "Icon", "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M16 9v10H8V9h8m-1.5-6h-5l-1 1H5v2h14V4h-3.5l-1-1zM18 7H6v12c0 1.1.9 2 2 2h8c1.1 0 2-.9 2-2V7z\"/>");
                         tooltip.AddAttribute(36, "Color", Color.Error);
                         tooltip.AddAttribute(37, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => Delete(TemplateId)));
+                        // A template that was never saved has nothing to delete.
+                        tooltip.AddAttribute(38, "Disabled", TemplateId == default);
                         tooltip.CloseComponent();
                     }));
                     toolbar.CloseComponent();

@@ -200,6 +200,23 @@ public class TemplatePageTests : IClassFixture<StandInFactory>
     }
 
     [Fact]
+    public async Task A_read_only_question_opens_no_editor_for_its_fields_and_rules()
+    {
+        QuestionModel question = TemplateSamples.Rich("Read only").Form.Sections[0].Questions[0];
+        await using BunitContext context = _factory.PageContext("admin");
+        IRenderedComponent<MudDialogProvider> dialogs = Providers(context);
+        IRenderedComponent<QuestionView> view = context.Render<QuestionView>(p => p.Add(v => v.Model, question).Add(v => v.CanEdit, false));
+        IElement[] ruleRows() => view.FindAll(".mud-list-item").Where(item => item.Closest(".mud-drop-zone") is null).ToArray();
+
+        view.Find(".mud-drop-zone .mud-list-item").Click();
+        ruleRows()[0].Click();
+        ruleRows()[1].Click();
+
+        Assert.Equal(2, ruleRows().Length);
+        Assert.Empty(dialogs.FindAll(".mud-dialog"));
+    }
+
+    [Fact]
     public async Task The_pickers_list_templates_with_snapshots_and_their_versions()
     {
         string title = "Picked " + Guid.NewGuid().ToString("N")[..6];

@@ -10,6 +10,7 @@ using Welvevex.Matchreporting.Application.Features.Administration.Templates.Mode
 using Welvevex.Matchreporting.Application.Features.Administration.Templates.Queries;
 using Welvevex.Matchreporting.Application.Wrapper;
 using Welvevex.Matchreporting.Client.Extensions;
+using Welvevex.Matchreporting.Client.Models.Enums;
 using Welvevex.Matchreporting.Client.Shared.Administration.Templates;
 using Welvevex.Matchreporting.Tests.Helpers;
 using TemplateDetails = Welvevex.Matchreporting.Client.Pages.Administration.Templates.Details;
@@ -214,6 +215,22 @@ public class TemplatePageTests : IClassFixture<StandInFactory>
 
         Assert.Equal(2, ruleRows().Length);
         Assert.Empty(dialogs.FindAll(".mud-dialog"));
+    }
+
+    [Fact]
+    public async Task Editing_one_of_two_equal_list_values_changes_that_entry()
+    {
+        List<object> values = new() { 5, 5 };
+        object? reported = null;
+        await using BunitContext context = _factory.PageContext("admin");
+        IRenderedComponent<ValueTypeView> view = context.Render<ValueTypeView>(p => p
+            .Add(v => v.Type, ObjectValueType.List).Add(v => v.InnerType, ObjectValueType.Integer).Add(v => v.CanEdit, true)
+            .Add(v => v.Model, values).Add(v => v.ModelChanged, value => reported = value));
+
+        view.FindAll("input")[1].Change("7");
+
+        Assert.Equal(new List<object> { 5, 7 }, values);
+        Assert.Same(values, reported);
     }
 
     [Fact]

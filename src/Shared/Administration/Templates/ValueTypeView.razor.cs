@@ -143,8 +143,11 @@ namespace Welvevex.Matchreporting.Client.Shared.Administration.Templates
                     listBuilder.CloseComponent();
                     // An empty list renders only the toolbar and the divider. Sequence numbers 52
                     // to 66 repeat for every entry, which the renderer accepts inside a loop.
+                    var index = 0;
                     foreach (var item in listModel)
                     {
+                        // Each entry keeps its own position, so equal values are told apart.
+                        var itemIndex = index++;
                         listBuilder.OpenComponent<MudListItem<object>>(52);
                         listBuilder.AddAttribute(53, "ChildContent", (RenderFragment)(itemBuilder =>
                         {
@@ -156,10 +159,10 @@ namespace Welvevex.Matchreporting.Client.Shared.Administration.Templates
                             itemBuilder.OpenComponent<ValueTypeView>(56);
                             itemBuilder.AddAttribute(57, "CanEdit", (object)CanEdit);
                             itemBuilder.AddAttribute(58, "Model", item);
-                            // The callback captures the item value from the moment of rendering.
-                            // That old value is what OnInnerValueChanged looks up, so the edited
-                            // value must reach the list before the next render uses it.
-                            itemBuilder.AddAttribute(59, "ModelChanged", EventCallback.Factory.Create<object>(this, value => OnInnerValueChanged(listModel, item, value)));
+                            // The callback captures the entry's position from the moment of
+                            // rendering; every change re-renders the list, so the position stays
+                            // current.
+                            itemBuilder.AddAttribute(59, "ModelChanged", EventCallback.Factory.Create<object>(this, value => OnInnerValueChanged(listModel, itemIndex, value)));
                             itemBuilder.AddAttribute(60, "Type", (object)InnerType);
                             itemBuilder.CloseComponent();
                             itemBuilder.AddContent(61, " ");
@@ -167,9 +170,9 @@ namespace Welvevex.Matchreporting.Client.Shared.Administration.Templates
                             itemBuilder.AddAttribute(63, "Color", (object)Color.Error);
                             itemBuilder.AddAttribute(64, "Disabled", (object)!CanEdit);
                             itemBuilder.AddAttribute(65, "Icon", Icons.Material.Filled.Delete);
-                            // IList.Remove removes the first entry equal to item. With duplicate
-                            // values, that may be an earlier entry than the row that was clicked.
-                            itemBuilder.AddAttribute(66, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => listModel.Remove(item)));
+                            // Removes the clicked row by its position and reports the list, as
+                            // adding and editing do.
+                            itemBuilder.AddAttribute(66, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { listModel.RemoveAt(itemIndex); OnValueChanged(listModel); }));
                             itemBuilder.CloseComponent();
                             itemBuilder.CloseElement();
                         }));
@@ -199,15 +202,11 @@ namespace Welvevex.Matchreporting.Client.Shared.Administration.Templates
         {
             ModelChanged.InvokeAsync(value);
         }
-        public void OnInnerValueChanged(IList list, object item, object value)
+        public void OnInnerValueChanged(IList list, int index, object value)
         {
-            // IndexOf matches by Equals, so when the list holds equal values (for example two
-            // boxed 5s), the first equal entry is replaced, not necessarily the one edited. If no
-            // entry matches, index is -1 and the list stays unchanged. The list is still reported
-            // to the parent either way.
-            var index = list.IndexOf(item);
-            if (index >= 0)
-                list[index] = value;
+            // The entry is replaced at its position, so with equal values (for example two boxed
+            // 5s) the edited one changes. The list is then reported to the parent.
+            list[index] = value;
             OnValueChanged(list);
         }
 

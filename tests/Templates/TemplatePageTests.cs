@@ -234,6 +234,30 @@ public class TemplatePageTests : IClassFixture<StandInFactory>
     }
 
     [Fact]
+    public async Task The_field_and_rule_dialogs_disable_confirm_as_soon_as_an_edit_breaks_a_rule()
+    {
+        TextFieldModel field = new() { FieldId = Guid.NewGuid(), Label = "Comment", Rows = 1 };
+        QuestionModel question = new() { QuestionId = Guid.NewGuid(), Text = "The pitch", Fields = { field } };
+        ValidationRuleModel rule = new() { ErrorMessage = "Say more", InvalidFields = { field.FieldId }, ValidWhen = new TrueModel() };
+        await using BunitContext context = _factory.PageContext("admin");
+        IRenderedComponent<MudDialogProvider> dialogs = Providers(context);
+        IDialogService dialogService = context.Services.GetRequiredService<IDialogService>();
+        IElement confirm() => dialogs.FindAll("button").Last(b => b.TextContent.Contains("Confirm"));
+
+        // The mask is the field dialog's fourth input, after the id, the label and the placeholder.
+        await dialogs.InvokeAsync(() => dialogService.ShowAsync<EditFieldModal>("Edit field", new DialogParameters { { "Model", field } }));
+        dialogs.WaitForAssertion(() => Assert.False(confirm().HasAttribute("disabled")));
+        dialogs.FindAll("input")[3].Change("(");
+        dialogs.WaitForAssertion(() => Assert.True(confirm().HasAttribute("disabled")));
+        dialogs.Click("Cancel");
+
+        await dialogs.InvokeAsync(() => dialogService.ShowAsync<EditValidationRuleModal>("Edit rule", new DialogParameters { { "Model", rule }, { "Question", question } }));
+        dialogs.WaitForAssertion(() => Assert.False(confirm().HasAttribute("disabled")));
+        dialogs.Find("input").Change("");
+        dialogs.WaitForAssertion(() => Assert.True(confirm().HasAttribute("disabled")));
+    }
+
+    [Fact]
     public async Task The_pickers_list_templates_with_snapshots_and_their_versions()
     {
         string title = "Picked " + Guid.NewGuid().ToString("N")[..6];

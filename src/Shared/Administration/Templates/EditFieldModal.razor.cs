@@ -110,9 +110,26 @@ public class EditFieldModal : ComponentBase
         _context.OnFieldChanged += (sender, args) => { Validate(); };
     }
 
+    /// <summary>
+    /// Re-renders after validating: a field reports its change after its ValueChanged has already
+    /// re-rendered the dialog, so the Confirm state would otherwise lag one edit behind.
+    /// </summary>
     private void Validate()
     {
         _isValid = _context.Validate();
+        StateHasChanged();
+    }
+
+    /// <summary>
+    /// The validator attaches to the EditContext while the form first renders, so the up-front
+    /// validation in OnInitialized finds no rules; this one sets the Confirm state and messages.
+    /// </summary>
+    protected override void OnAfterRender(bool firstRender)
+    {
+        if (firstRender)
+        {
+            Validate();
+        }
     }
 
     private void Submit()

@@ -77,6 +77,8 @@ public class EditFormModal : ComponentBase
         builder.OpenComponent<FormView>(9);
         builder.AddAttribute(10, "Model", Model);
         builder.AddAttribute(11, "CanEdit", true);
+        // Sections and questions change by code, not through an input, so FormView reports them.
+        builder.AddAttribute(26, "FormHasChanged", EventCallback.Factory.Create(this, Validate));
         builder.CloseComponent();
     }
 
@@ -113,10 +115,27 @@ public class EditFormModal : ComponentBase
         _context.OnFieldChanged += (sender, args) => { Validate(); };
     }
 
+    /// <summary>
+    /// Re-renders after validating: a field reports its change after its ValueChanged has already
+    /// re-rendered the dialog, so the Confirm state would otherwise lag one edit behind.
+    /// </summary>
     private void Validate()
     {
         // Validate also raises validation messages, so errors show as soon as the dialog opens.
         _isValid = _context.Validate();
+        StateHasChanged();
+    }
+
+    /// <summary>
+    /// The validator attaches to the EditContext while the form first renders, so the up-front
+    /// validation in OnInitialized finds no rules; this one sets the Confirm state and messages.
+    /// </summary>
+    protected override void OnAfterRender(bool firstRender)
+    {
+        if (firstRender)
+        {
+            Validate();
+        }
     }
     
     private void Submit()

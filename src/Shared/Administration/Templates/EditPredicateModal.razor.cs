@@ -91,8 +91,8 @@ namespace Welvevex.Matchreporting.Client.Shared.Administration.Templates
                 // The button is rendered in the actions area, outside the EditForm element, so the
                 // HTML form attribute is what ties it to the form by id.
                 actions.AddAttribute(23, "form", FormId);
-                // Read at render time, so the button state lags _isValid until the next render
-                // after a field change.
+                // Read at render time; Validate re-renders the dialog, so the button follows
+                // _isValid after every field change.
                 actions.AddAttribute(24, "Disabled", !_isValid);
                 actions.AddAttribute(25, "ChildContent", (RenderFragment)(label => label.AddContent(26, _localizer["Confirm"].Value)));
                 actions.CloseComponent();
@@ -115,10 +115,25 @@ namespace Welvevex.Matchreporting.Client.Shared.Administration.Templates
         /// <summary>
         /// Runs the whole model's rules, not just the changed field, so every message shows as soon
         /// as any field changes.
+        /// It re-renders after validating: a field reports its change after its ValueChanged has
+        /// already re-rendered the dialog, so the Confirm state would otherwise lag one edit behind.
         /// </summary>
         private void Validate()
         {
             _isValid = _context.Validate();
+            StateHasChanged();
+        }
+
+        /// <summary>
+        /// The validator attaches to the EditContext while the form first renders, so the up-front
+        /// validation in OnInitialized finds no rules; this one sets the Confirm state and messages.
+        /// </summary>
+        protected override void OnAfterRender(bool firstRender)
+        {
+            if (firstRender)
+            {
+                Validate();
+            }
         }
 
         private void Submit()

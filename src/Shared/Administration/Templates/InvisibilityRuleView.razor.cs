@@ -7,6 +7,7 @@ using Blazored.LocalStorage;
 using MediatR;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.Extensions.Localization;
 using Microsoft.JSInterop;
@@ -48,6 +49,12 @@ public class InvisibilityRuleView : ComponentBase
 
     [Parameter]
     public bool CanEdit { get; set; }
+
+    /// <summary>
+    /// The form this view sits in, if any; it is told of the changes made here by code.
+    /// </summary>
+    [CascadingParameter]
+    private EditContext _editContext { get; set; }
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
@@ -138,7 +145,12 @@ public class InvisibilityRuleView : ComponentBase
     {
         get => Model.InvisibleFields;
         // ToList stores a copy, so the rule does not keep the enumerable the select handed over.
-        set => Model.InvisibleFields = value.ToList();
+        // The select has no For expression, so the setter tells the form.
+        set
+        {
+            Model.InvisibleFields = value.ToList();
+            _editContext?.NotifyFieldChanged(FieldIdentifier.Create(() => Model.InvisibleFields));
+        }
     }
 
 
@@ -173,7 +185,7 @@ public class InvisibilityRuleView : ComponentBase
 
     /// <summary>
     /// The new predicate itself goes to the dialog, and only a confirmed answer becomes the rule's
-    /// condition.
+    /// condition; the form is told of it.
     /// </summary>
     private async void OnAddPredicateClicked(PredicateModel addPredicate)
     {
@@ -183,6 +195,7 @@ public class InvisibilityRuleView : ComponentBase
         if (answer != null)
         {
             Model.InvisibleWhen = answer;
+            _editContext?.NotifyFieldChanged(FieldIdentifier.Create(() => Model.InvisibleWhen));
             StateHasChanged();
         }
     }

@@ -3,6 +3,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Administration.Templates
     using MudBlazor;
     using Microsoft.AspNetCore.Authorization;
     using Microsoft.AspNetCore.Components;
+    using Microsoft.AspNetCore.Components.Forms;
     using Microsoft.Extensions.Localization;
     using Blazored.LocalStorage;
         using Microsoft.JSInterop;
@@ -32,6 +33,12 @@ namespace Welvevex.Matchreporting.Client.Shared.Administration.Templates
         public QuestionModel Question { get; set; }
         [Parameter]
         public bool CanEdit { get; set; }
+        /// <summary>
+        /// The form this view sits in, if any; it is told of the predicates added or deleted here,
+        /// which change by code, not through an input.
+        /// </summary>
+        [CascadingParameter]
+        private EditContext _editContext { get; set; }
 
         #region Fields
         private ObjectValueType _selectedValueType = ObjectValueType.Text;
@@ -120,6 +127,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Administration.Templates
                     not.Predicate = predicate;
                 }
 
+                _editContext?.NotifyFieldChanged(FieldIdentifier.Create(() => Model));
                 // The caller cannot await an async void handler, so the re-render after the dialog
                 // closes is requested here.
                 StateHasChanged();
@@ -158,6 +166,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Administration.Templates
                     not.Predicate = null;
                 }
 
+                _editContext?.NotifyFieldChanged(FieldIdentifier.Create(() => Model));
                 StateHasChanged();
             }
         }

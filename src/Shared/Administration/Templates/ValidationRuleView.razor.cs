@@ -42,6 +42,10 @@ public partial class ValidationRuleView
     /// </summary>
     [Parameter] public QuestionModel Question { get; set; }
     [Parameter] public bool CanEdit { get; set; }
+    /// <summary>
+    /// The form this view sits in, if any; it is told of the changes made here by code.
+    /// </summary>
+    [CascadingParameter] private EditContext _editContext { get; set; }
     [Inject] private IStringLocalizer<ValidationRuleView> _localizer { get; set; }
     [Inject] private PageHistoryManager _pageHistory { get; set; }
     [Inject] private IJSRuntime _jsRuntime { get; set; }
@@ -66,7 +70,8 @@ public partial class ValidationRuleView
 
     /// <summary>
     /// Adapts the select's IEnumerable to the model's list. The setter stores a fresh list, so the
-    /// model never holds the sequence the select passed in.
+    /// model never holds the sequence the select passed in, and tells the form, because the select
+    /// has no For expression to do so.
     /// </summary>
     private IEnumerable<Guid> InvalidFields
     {
@@ -77,6 +82,7 @@ public partial class ValidationRuleView
         set
         {
             Model.InvalidFields = value.ToList();
+            _editContext?.NotifyFieldChanged(FieldIdentifier.Create(() => Model.InvalidFields));
         }
     }
 
@@ -107,7 +113,7 @@ public partial class ValidationRuleView
 
     /// <summary>
     /// Unlike edit, the passed predicate goes to the dialog as is, with no copy. On confirm, the
-    /// returned predicate becomes the rule's top-level condition.
+    /// returned predicate becomes the rule's top-level condition, and the form is told of it.
     /// </summary>
     private async void OnAddPredicateClicked(PredicateModel addPredicate)
     {
@@ -115,6 +121,7 @@ public partial class ValidationRuleView
         if (predicate != null)
         {
             Model.ValidWhen = predicate;
+            _editContext?.NotifyFieldChanged(FieldIdentifier.Create(() => Model.ValidWhen));
             StateHasChanged();
         }
     }

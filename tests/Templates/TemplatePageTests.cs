@@ -10,6 +10,7 @@ using Welvevex.Matchreporting.Application.Features.Administration.Templates.Mode
 using Welvevex.Matchreporting.Application.Features.Administration.Templates.Queries;
 using Welvevex.Matchreporting.Application.Wrapper;
 using Welvevex.Matchreporting.Client.Extensions;
+using Welvevex.Matchreporting.Client.Models.Enums;
 using Welvevex.Matchreporting.Client.Shared.Administration.Templates;
 using Welvevex.Matchreporting.Tests.Helpers;
 using TemplateDetails = Welvevex.Matchreporting.Client.Pages.Administration.Templates.Details;
@@ -76,6 +77,18 @@ public class TemplatePageTests : IClassFixture<StandInFactory>
         IResult<GetTemplateByIdResponse> stored = await _factory.Send("admin", new GetTemplateByIdQuery { TemplateId = id });
         Assert.Equal("Fresh template", stored.Data.Title);
         Assert.Single(stored.Data.Form.Sections);
+    }
+
+    [Fact]
+    public async Task A_template_that_does_not_load_shows_its_message_and_keeps_the_placeholder()
+    {
+        await using BunitContext context = _factory.PageContext("admin");
+        Providers(context);
+
+        IRenderedComponent<TemplateDetails> page = context.Render<TemplateDetails>(p => p.Add(d => d.TemplateId, Guid.NewGuid()));
+
+        page.WaitForAssertion(() => Assert.Contains("The template does not exist.", context.Services.GetRequiredService<ISnackbar>().ShownSnackbars.Select(s => s.Message)), DialogSteps.Slow);
+        Assert.Empty(page.FindAll("form#templateform"));
     }
 
     [Fact]
@@ -185,6 +198,63 @@ public class TemplatePageTests : IClassFixture<StandInFactory>
         question.InvisibilityRules.Clear();
         view = context.Render<QuestionView>(p => p.Add(v => v.Model, question).Add(v => v.CanEdit, true));
         Assert.All(view.FindAll(".mud-drop-zone .mud-list-item button"), button => Assert.False(button.HasAttribute("disabled")));
+    }
+
+    [Fact]
+    public async Task A_read_only_question_opens_no_editor_for_its_fields_and_rules()
+    {
+        QuestionModel question = TemplateSamples.Rich("Read only").Form.Sections[0].Questions[0];
+        await using BunitContext context = _factory.PageContext("admin");
+        IRenderedComponent<MudDialogProvider> dialogs = Providers(context);
+        IRenderedComponent<QuestionView> view = context.Render<QuestionView>(p => p.Add(v => v.Model, question).Add(v => v.CanEdit, false));
+        IElement[] ruleRows() => view.FindAll(".mud-list-item").Where(item => item.Closest(".mud-drop-zone") is null).ToArray();
+
+        view.Find(".mud-drop-zone .mud-list-item").Click();
+        ruleRows()[0].Click();
+        ruleRows()[1].Click();
+
+        Assert.Equal(2, ruleRows().Length);
+        Assert.Empty(dialogs.FindAll(".mud-dialog"));
+    }
+
+    [Fact]
+    public async Task Editing_one_of_two_equal_list_values_changes_that_entry()
+    {
+        List<object> values = new() { 5, 5 };
+        object? reported = null;
+        await using BunitContext context = _factory.PageContext("admin");
+        IRenderedComponent<ValueTypeView> view = context.Render<ValueTypeView>(p => p
+            .Add(v => v.Type, ObjectValueType.List).Add(v => v.InnerType, ObjectValueType.Integer).Add(v => v.CanEdit, true)
+            .Add(v => v.Model, values).Add(v => v.ModelChanged, value => reported = value));
+
+        view.FindAll("input")[1].Change("7");
+
+        Assert.Equal(new List<object> { 5, 7 }, values);
+        Assert.Same(values, reported);
+    }
+
+    [Fact]
+    public async Task The_field_and_rule_dialogs_disable_confirm_as_soon_as_an_edit_breaks_a_rule()
+    {
+        TextFieldModel field = new() { FieldId = Guid.NewGuid(), Label = "Comment", Rows = 1 };
+        QuestionModel question = new() { QuestionId = Guid.NewGuid(), Text = "The pitch", Fields = { field } };
+        ValidationRuleModel rule = new() { ErrorMessage = "Say more", InvalidFields = { field.FieldId }, ValidWhen = new TrueModel() };
+        await using BunitContext context = _factory.PageContext("admin");
+        IRenderedComponent<MudDialogProvider> dialogs = Providers(context);
+        IDialogService dialogService = context.Services.GetRequiredService<IDialogService>();
+        IElement confirm() => dialogs.FindAll("button").Last(b => b.TextContent.Contains("Confirm"));
+
+        // The mask is the field dialog's fourth input, after the id, the label and the placeholder.
+        await dialogs.InvokeAsync(() => dialogService.ShowAsync<EditFieldModal>("Edit field", new DialogParameters { { "Model", field } }));
+        dialogs.WaitForAssertion(() => Assert.False(confirm().HasAttribute("disabled")));
+        dialogs.FindAll("input")[3].Change("(");
+        dialogs.WaitForAssertion(() => Assert.True(confirm().HasAttribute("disabled")));
+        dialogs.Click("Cancel");
+
+        await dialogs.InvokeAsync(() => dialogService.ShowAsync<EditValidationRuleModal>("Edit rule", new DialogParameters { { "Model", rule }, { "Question", question } }));
+        dialogs.WaitForAssertion(() => Assert.False(confirm().HasAttribute("disabled")));
+        dialogs.Find("input").Change("");
+        dialogs.WaitForAssertion(() => Assert.True(confirm().HasAttribute("disabled")));
     }
 
     [Fact]

@@ -160,14 +160,15 @@ public class ReportPageTests : IClassFixture<StandInFactory>
         Assert.Equal(2, rows.Count);
 
         rows[0].QuerySelector("input")!.Change("Ann");
-        await SaveButton(rows[0]).ClickAsync(new());
-        page.WaitForAssertion(() => Assert.True(SaveButton(Table().QuerySelectorAll(".mud-table-body .mud-table-row").First(r => r.QuerySelector("input") != null)).HasAttribute("disabled")));
+        rows[1].QuerySelector("input")!.Change("Bob");
 
-        // The unsaved second row goes without a request; the saved first row then is the last one.
+        // The unsaved second row goes without a request, and the first unsaved row stays.
         var deleteButtons = Table().QuerySelectorAll("button").Where(b => b.InnerHtml.Contains("M6 19c0")).ToList();
         await deleteButtons[1].ClickAsync(new());
         page.WaitForAssertion(() => Assert.Single(Table().QuerySelectorAll(".mud-table-body .mud-table-row input")));
-        Assert.Contains("Ann", Table().InnerHtml);
+        Assert.Equal("Ann", Table().QuerySelector(".mud-table-body .mud-table-row input")!.GetAttribute("value"));
+        await SaveButton(Table().QuerySelectorAll(".mud-table-body .mud-table-row").First(r => r.QuerySelector("input") != null)).ClickAsync(new());
+        page.WaitForAssertion(() => Assert.True(SaveButton(Table().QuerySelectorAll(".mud-table-body .mud-table-row").First(r => r.QuerySelector("input") != null)).HasAttribute("disabled")));
         // MinRows holds on the page; the backend keeps it for submitting, not for deleting.
         Assert.True(Table().QuerySelectorAll("button").Single(b => b.InnerHtml.Contains("M6 19c0")).HasAttribute("disabled"));
     }

@@ -7,6 +7,7 @@ using System.Net.Http.Json;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Localization;
@@ -51,6 +52,12 @@ namespace Welvevex.Matchreporting.Client.Shared.Administration.Templates
             (314880000L, "300MB"),
             (1074790400L, "1GB")
         };
+
+        /// <summary>
+        /// The form this view sits in, if any; it is told of the changes made by the option table
+        /// and the default-value selects, which have no For expression.
+        /// </summary>
+        [CascadingParameter] private EditContext _editContext { get; set; }
 
         [Inject] private IStringLocalizer<FieldView> _localizer { get; set; }
         [Inject] private PageHistoryManager _pageHistory { get; set; }
@@ -157,7 +164,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Administration.Templates
                 AddItem(builder, 220, null, item => BuildOptionsTable(item, radioField.Options));
                 // No For expression is passed, so this select has no field binding for validation.
                 // The choices come from the option Values shown in the table above.
-                AddItem(builder, 230, null, item => AddBoundInput<MudSelect<string>, string>(item, null, _localizer["DefaultValue"], !CanEdit, "Value", radioField.DefaultValue, value => radioField.DefaultValue = value,
+                AddItem(builder, 230, null, item => AddBoundInput<MudSelect<string>, string>(item, null, _localizer["DefaultValue"], !CanEdit, "Value", radioField.DefaultValue, value => { radioField.DefaultValue = value; NotifyChanged(); },
                     ("HelperText", (string)_localizer["Pick default values from options"]), ("ChildContent", OptionItems(radioField.Options))));
             }
             else if (Model is FileFieldModel fileField)
@@ -340,7 +347,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Administration.Templates
                 content.OpenComponent<MudTextField<string>>(0);
                 content.AddAttribute(1, "Required", true);
                 content.AddAttribute(2, "Value", option.Value);
-                content.AddAttribute(3, "ValueChanged", EventCallback.Factory.Create<string>(this, value => option.Value = value));
+                content.AddAttribute(3, "ValueChanged", EventCallback.Factory.Create<string>(this, value => { option.Value = value; NotifyChanged(); }));
                 content.CloseComponent();
             });
             AddCell(builder, 10, "Text", content =>
@@ -376,7 +383,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Administration.Templates
             // The cast picks the IEnumerable<string> type that the SelectedValues parameter
             // expects.
             builder.AddAttribute(3, "SelectedValues", (IEnumerable<string>)selectField.DefaultValues);
-            builder.AddAttribute(4, "SelectedValuesChanged", EventCallback.Factory.Create<IEnumerable<string>>(this, items => selectField.DefaultValues = items.ToList()));
+            builder.AddAttribute(4, "SelectedValuesChanged", EventCallback.Factory.Create<IEnumerable<string>>(this, items => { selectField.DefaultValues = items.ToList(); NotifyChanged(); }));
             builder.AddAttribute(5, "Label", (string)_localizer["DefaultValue"]);
             builder.AddAttribute(6, "HelperText", (string)_localizer["Pick default values from options"]);
             builder.AddAttribute(7, "ChildContent", OptionItems(selectField.Options));
@@ -457,6 +464,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Administration.Templates
             }
 
             options.Add(model);
+            NotifyChanged();
             StateHasChanged();
         }
 
@@ -467,8 +475,11 @@ namespace Welvevex.Matchreporting.Client.Shared.Administration.Templates
         void RemoveOption(ICollection<FieldOptionModel> options, FieldOptionModel model)
         {
             options.Remove(model);
+            NotifyChanged();
             StateHasChanged();
         }
+
+        private void NotifyChanged() => _editContext?.NotifyFieldChanged(FieldIdentifier.Create(() => Model));
 
         /// <summary>
         /// This runs as a fire-and-forget handler, so the button's own re-render happens before the

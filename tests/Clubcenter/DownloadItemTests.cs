@@ -90,6 +90,8 @@ public class DownloadItemTests : IClassFixture<StandInFactory>
         modal.FindComponents<MudTextField<string>>()[0].Find("input").Change("No roles");
         await modal.InvokeAsync(() => modal.FindComponent<MudSelect<DownloadItemAccessRole>>().Instance
             .SelectedValuesChanged.InvokeAsync(Array.Empty<DownloadItemAccessRole>()));
+        // The select has no For expression; its change alone shows the message.
+        modal.WaitForAssertion(() => Assert.Contains("Select at least one access role.", modal.Markup), Slow);
         modal.Find("form").Submit();
 
         modal.WaitForAssertion(() => Assert.Contains("Select at least one access role.", modal.Markup), Slow);

@@ -118,9 +118,10 @@ namespace Welvevex.Matchreporting.Client.Shared.Clubcenter
             builder.AddAttribute(42, "Label", _localizer["Access"].Value);
             builder.AddAttribute(43, "MultiSelection", true);
             // Model.AccessRoles is replaced as a whole on change, not changed in place, so the
-            // model always holds the select's current set.
+            // model always holds the select's current set. The select has no For expression, so
+            // the change is signalled here to revalidate.
             builder.AddAttribute(44, "SelectedValues", Model.AccessRoles);
-            builder.AddAttribute(45, "SelectedValuesChanged", EventCallback.Factory.Create<IEnumerable<DownloadItemAccessRole>>(this, values => Model.AccessRoles = values));
+            builder.AddAttribute(45, "SelectedValuesChanged", EventCallback.Factory.Create<IEnumerable<DownloadItemAccessRole>>(this, values => { Model.AccessRoles = values; _context.NotifyFieldChanged(FieldIdentifier.Create(() => Model.AccessRoles)); }));
             builder.AddAttribute(46, "ChildContent", (RenderFragment)BuildAccessRoleItems);
             builder.CloseComponent();
 

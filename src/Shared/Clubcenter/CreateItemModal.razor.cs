@@ -111,7 +111,8 @@ namespace Welvevex.Matchreporting.Client.Shared.Clubcenter
                     form.AddAttribute(35, "Label", _localizer["Access"].Value);
                     form.AddAttribute(36, "MultiSelection", true);
                     form.AddAttribute(37, "SelectedValues", Model.AccessRoles);
-                    form.AddAttribute(38, "SelectedValuesChanged", EventCallback.Factory.Create<IEnumerable<DownloadItemAccessRole>>(this, values => Model.AccessRoles = values));
+                    // The select has no For expression, so the change is signalled here to revalidate.
+                    form.AddAttribute(38, "SelectedValuesChanged", EventCallback.Factory.Create<IEnumerable<DownloadItemAccessRole>>(this, values => { Model.AccessRoles = values; _context.NotifyFieldChanged(FieldIdentifier.Create(() => Model.AccessRoles)); }));
                     form.AddAttribute(39, "ChildContent", new RenderFragment(items =>
                     {
                         AddSelectItem(items, 40, DownloadItemAccessRole.Club);

@@ -33,11 +33,11 @@ namespace Welvevex.Matchreporting.Client.Shared.Reports
 
         /// <summary>
         /// Drives both the spinner row and the Cancel/Ok label, and decides in Close whether the
-        /// token gets cancelled.
+        /// token gets cancelled. It stays set until the last running download ends.
         /// </summary>
-        bool IsLoading;
+        bool IsLoading => _runningDownloads > 0;
 
-        /// <summary>How many downloads are running; IsLoading stays set until the last one ends.</summary>
+        /// <summary>How many downloads are running.</summary>
         int _runningDownloads;
 
         #region Services
@@ -115,7 +115,6 @@ namespace Welvevex.Matchreporting.Client.Shared.Reports
         private void UpdateLoadingState(bool isLoading)
         {
             _runningDownloads += isLoading ? 1 : -1;
-            IsLoading = _runningDownloads > 0;
             StateHasChanged();
         }
 

@@ -398,7 +398,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Administration.Templates
         {
             builder.OpenComponent<MudList<string>>(0);
             builder.AddAttribute(1, "Dense", true);
-                        builder.AddAttribute(3, "Class", "d-flex flex-column flex-grow-1 py-0");
+            builder.AddAttribute(3, "Class", "d-flex flex-column flex-grow-1 py-0");
             builder.AddAttribute(4, "ChildContent", (RenderFragment)(list =>
             {
                 list.OpenComponent<MudToolBar>(0);

@@ -6,7 +6,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Administration.Templates
     using Microsoft.AspNetCore.Components.Forms;
     using Microsoft.Extensions.Localization;
     using Blazored.LocalStorage;
-        using Microsoft.JSInterop;
+    using Microsoft.JSInterop;
     using MediatR;
     using System.Net.Http;
     using Client.Infrastructure.Managers.Files;

@@ -91,7 +91,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Administration.Templates
                     container.OpenComponent<MudForm>(5);
                     // Model is a string, not an object with properties; it is passed as the form
                     // model only as it stands.
-                    container.AddAttribute(6, "Model", (object?)Model);
+                    container.AddAttribute(6, "Model", Model);
                     container.AddAttribute(7, "id", FormId);
                     // Bound to IsValid, so the form's own change of validity re-renders this
                     // dialog and the confirm button follows the value as it is typed.

@@ -48,7 +48,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Administration.Templates
                 builder.AddAttribute(6, "Label", (string)_localizer["Value"]);
                 // The value is boxed because AddAttribute takes object. The generic type of the
                 // field must stay int to match the callback type below.
-                builder.AddAttribute(7, "Value", (object)intModel);
+                builder.AddAttribute(7, "Value", intModel);
                 builder.AddAttribute(8, "ValueChanged", EventCallback.Factory.Create<int>(this, value => OnValueChanged(value)));
                 builder.AddAttribute(9, "For", (Expression<Func<int>>)(() => intModel));
                 builder.CloseComponent();
@@ -59,7 +59,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Administration.Templates
             {
                 builder.OpenComponent<MudNumericField<decimal>>(10);
                 builder.AddAttribute(11, "Label", (string)_localizer["Value"]);
-                builder.AddAttribute(12, "Value", (object)decimalModel);
+                builder.AddAttribute(12, "Value", decimalModel);
                 builder.AddAttribute(13, "ValueChanged", EventCallback.Factory.Create<decimal>(this, value => OnValueChanged(value)));
                 builder.AddAttribute(14, "For", (Expression<Func<decimal>>)(() => decimalModel));
                 builder.CloseComponent();
@@ -72,7 +72,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Administration.Templates
                 builder.AddAttribute(16, "Label", (string)_localizer["Value"]);
                 // The picker binds to DateTime?, so the value is widened here. DateChanged can
                 // therefore pass null upward even though Model held a non-null DateTime.
-                builder.AddAttribute(17, "Date", (object)(DateTime?)dateModel);
+                builder.AddAttribute(17, "Date", (DateTime?)dateModel);
                 builder.AddAttribute(18, "DateChanged", EventCallback.Factory.Create<DateTime?>(this, value => OnValueChanged(value)));
                 builder.AddAttribute(19, "For", (Expression<Func<DateTime?>>)(() => dateModel));
                 builder.CloseComponent();
@@ -84,7 +84,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Administration.Templates
                 builder.OpenComponent<MudTimePicker>(20);
                 builder.AddAttribute(21, "Label", (string)_localizer["Value"]);
                 // As with dates, TimeChanged can deliver a null TimeSpan? to the parent.
-                builder.AddAttribute(22, "Time", (object)(TimeSpan?)timespanModel);
+                builder.AddAttribute(22, "Time", (TimeSpan?)timespanModel);
                 builder.AddAttribute(23, "TimeChanged", EventCallback.Factory.Create<TimeSpan?>(this, value => OnValueChanged(value)));
                 builder.AddAttribute(24, "For", (Expression<Func<TimeSpan?>>)(() => timespanModel));
                 builder.CloseComponent();
@@ -95,7 +95,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Administration.Templates
             {
                 builder.OpenComponent<MudCheckBox<bool>>(25);
                 builder.AddAttribute(26, "Label", (string)_localizer["Value"]);
-                builder.AddAttribute(27, "Value", (object)boolModel);
+                builder.AddAttribute(27, "Value", boolModel);
                 builder.AddAttribute(28, "ValueChanged", EventCallback.Factory.Create<bool>(this, value => OnValueChanged(value)));
                 builder.AddAttribute(29, "For", (Expression<Func<bool>>)(() => boolModel));
                 builder.CloseComponent();
@@ -105,15 +105,15 @@ namespace Welvevex.Matchreporting.Client.Shared.Administration.Templates
             if (Type == ObjectValueType.List && Model is IList listModel)
             {
                 builder.OpenComponent<MudList<object>>(30);
-                builder.AddAttribute(31, "Dense", (object)true);
-                builder.AddAttribute(32, "Gutters", (object)false);
+                builder.AddAttribute(31, "Dense", true);
+                builder.AddAttribute(32, "Gutters", false);
                 builder.AddAttribute(33, "ChildContent", (RenderFragment)(listBuilder =>
                 {
                     listBuilder.OpenComponent<MudToolBar>(34);
                     listBuilder.AddAttribute(35, "ChildContent", (RenderFragment)(toolBarBuilder =>
                     {
                         toolBarBuilder.OpenComponent<MudText>(36);
-                        toolBarBuilder.AddAttribute(37, "Typo", (object)Typo.subtitle1);
+                        toolBarBuilder.AddAttribute(37, "Typo", Typo.subtitle1);
                         toolBarBuilder.AddAttribute(38, "ChildContent", (RenderFragment)(textBuilder =>
                         {
                             textBuilder.AddContent(39, (string)_localizer["Values"]);
@@ -127,8 +127,8 @@ namespace Welvevex.Matchreporting.Client.Shared.Administration.Templates
                         toolBarBuilder.OpenComponent<MudButton>(43);
                         // Adding is blocked when CanEdit is false. The same flag is passed to each
                         // nested entry, so read-only applies to the whole tree.
-                        toolBarBuilder.AddAttribute(44, "Disabled", (object)!CanEdit);
-                        toolBarBuilder.AddAttribute(45, "Size", (object)Size.Small);
+                        toolBarBuilder.AddAttribute(44, "Disabled", !CanEdit);
+                        toolBarBuilder.AddAttribute(45, "Size", Size.Small);
                         toolBarBuilder.AddAttribute(46, "StartIcon", Icons.Material.Filled.Add);
                         toolBarBuilder.AddAttribute(47, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => AddListItem(listModel)));
                         toolBarBuilder.AddAttribute(48, "ChildContent", (RenderFragment)(buttonBuilder =>
@@ -157,18 +157,18 @@ namespace Welvevex.Matchreporting.Client.Shared.Administration.Templates
                             // Type. The nested view receives no InnerType, so it keeps the enum's
                             // default value.
                             itemBuilder.OpenComponent<ValueTypeView>(56);
-                            itemBuilder.AddAttribute(57, "CanEdit", (object)CanEdit);
+                            itemBuilder.AddAttribute(57, "CanEdit", CanEdit);
                             itemBuilder.AddAttribute(58, "Model", item);
                             // The callback captures the entry's position from the moment of
                             // rendering; every change re-renders the list, so the position stays
                             // current.
                             itemBuilder.AddAttribute(59, "ModelChanged", EventCallback.Factory.Create<object>(this, value => OnInnerValueChanged(listModel, itemIndex, value)));
-                            itemBuilder.AddAttribute(60, "Type", (object)InnerType);
+                            itemBuilder.AddAttribute(60, "Type", InnerType);
                             itemBuilder.CloseComponent();
                             itemBuilder.AddContent(61, " ");
                             itemBuilder.OpenComponent<MudIconButton>(62);
-                            itemBuilder.AddAttribute(63, "Color", (object)Color.Error);
-                            itemBuilder.AddAttribute(64, "Disabled", (object)!CanEdit);
+                            itemBuilder.AddAttribute(63, "Color", Color.Error);
+                            itemBuilder.AddAttribute(64, "Disabled", !CanEdit);
                             itemBuilder.AddAttribute(65, "Icon", Icons.Material.Filled.Delete);
                             // Removes the clicked row by its position and reports the list, as
                             // adding and editing do.

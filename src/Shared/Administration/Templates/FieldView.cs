@@ -36,7 +36,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Administration.Templates
         /// </summary>
         private static readonly (long Size, string Text)[] FileSizes =
         {
-            (5248000L, "5MB"),
+            (FileFieldModel.DefaultMaxFileSize, "5MB"),
             (10496000L, "10MB"),
             (15744000L, "15MB"),
             (31488000L, "30MB")
@@ -47,7 +47,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Administration.Templates
         /// </summary>
         private static readonly (long Size, string Text)[] VideoFileSizes =
         {
-            (31488000L, "30MB"),
+            (FileFieldModel.DefaultMaxVideoFileSize, "30MB"),
             (104960000L, "100MB"),
             (314880000L, "300MB"),
             (1074790400L, "1GB")

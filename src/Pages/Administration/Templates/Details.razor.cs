@@ -161,8 +161,8 @@ namespace Welvevex.Matchreporting.Client.Pages.Administration.Templates
 
         private async Task<GetTemplateByIdResponse> LoadDetails()
         {
-            var command = new GetTemplateByIdQuery { TemplateId = TemplateId };
-            var response = await _mediator.Send(command);
+            var query = new GetTemplateByIdQuery { TemplateId = TemplateId };
+            var response = await _mediator.Send(query);
             if (response.Succeeded)
             {
                 return response.Data;

@@ -19,7 +19,6 @@ using System.Net.Http.Json;
 using MediatR;
 using Microsoft.Extensions.Localization;
 using Welvevex.Matchreporting.Client.Infrastructure.Managers.Files;
-using static System.Net.WebRequestMethods;
 
 namespace Welvevex.Matchreporting.Client.Shared.Administration.Templates;
 

@@ -25,7 +25,6 @@ using Microsoft.Extensions.Localization;
 using System.Threading.Tasks;
 using Welvevex.Matchreporting.Client.Infrastructure.Managers.Files;
 using System.Collections.Generic;
-using static System.Net.WebRequestMethods;
 
 namespace Welvevex.Matchreporting.Client.Shared.Administration.Templates;
 

@@ -220,7 +220,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Administration.Templates
             OnValueChanged(list);
         }
 
-        #region Dependecy Injections
+        #region Dependency Injections
         [Inject] private IStringLocalizer<ValueTypeView> _localizer { get; set; }
         [Inject] private PageHistoryManager _pageHistory { get; set; }
         [Inject] private IJSRuntime _jsRuntime { get; set; }

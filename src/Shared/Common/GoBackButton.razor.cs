@@ -97,7 +97,7 @@ public class GoBackButton : ComponentBase
     {
         // The localized "Go back" text is a format pattern whose {0} gets Peek() from the page
         // history, whatever target the button uses.
-        string tooltip = string.Format((string)_localizer["Go back"], (object)_pageHistoryManager.Peek());
+        string tooltip = string.Format(_localizer["Go back"], _pageHistoryManager.Peek());
 
         builder.OpenComponent<MudTooltip>(sequence);
         builder.AddAttribute(sequence + 1, "Text", tooltip);

@@ -43,7 +43,7 @@ public static class ClientServiceExtensions
             return new HttpClient(handler) { BaseAddress = new Uri(baseAddress) };
         });
         services.AddSingleton(CreateJsonOptions());
-        services.AddMediatR(configuration => configuration.RegisterServicesFromAssembly(typeof(ClientServiceExtensions).Assembly));
+        services.AddMediatR(config => config.RegisterServicesFromAssembly(typeof(ClientServiceExtensions).Assembly));
         services.AddTransient(typeof(IRequestHandler<,>), typeof(RequestForwarder<,>));
         services.AddScoped<PageHistoryManager>();
         services.AddScoped<ClientPreferenceManager>();

@@ -78,7 +78,7 @@ namespace Welvevex.Matchreporting.Client.Pages.Reports
                 _filterDateRange = value;
             }
         }
-        private async Task OnRowsPerPagedChanged(int rowsPerPage)
+        private async Task OnRowsPerPageChanged(int rowsPerPage)
         {
             _rowsPerPage = rowsPerPage;
             // The page size is stored so it survives later visits.
@@ -119,7 +119,7 @@ namespace Welvevex.Matchreporting.Client.Pages.Reports
         /// </summary>
         protected override async Task OnInitializedAsync()
         {
-            await LoadPagesPerRowAsync();
+            await LoadRowsPerPageAsync();
             // This is not awaited. Leagues are added to the collection after the page has
             // rendered, so the league select fills in on a later render.
             LoadLookupDataAsync();
@@ -134,7 +134,7 @@ namespace Welvevex.Matchreporting.Client.Pages.Reports
             await _matchTable.ReloadServerData();
         }
 
-        private async Task LoadPagesPerRowAsync()
+        private async Task LoadRowsPerPageAsync()
         {
             _rowsPerPage = await _manageSettings.GetRowsPerPage();
         }

@@ -181,11 +181,11 @@ namespace Welvevex.Matchreporting.Client.Pages.Reports
             {
                 if (_dateRange.Start is not null)
                 {
-                    queryparams["from"] = _dateRange.Start?.ToString("yyyy-MM-dd") ?? null;
+                    queryparams["from"] = _dateRange.Start?.ToString("yyyy-MM-dd");
                 }
                 if (_dateRange.End is not null)
                 {
-                    queryparams["to"] = _dateRange.End?.ToString("yyyy-MM-dd") ?? null;
+                    queryparams["to"] = _dateRange.End?.ToString("yyyy-MM-dd");
                 }
             }
             else
@@ -232,7 +232,7 @@ namespace Welvevex.Matchreporting.Client.Pages.Reports
                 _selectedLeagueId = leagueId;
                 if (Microsoft.AspNetCore.WebUtilities.QueryHelpers.ParseQuery(uri.Query).TryGetValue("season", out var season))
                 {
-                    _selectedSeason = (string)season;
+                    _selectedSeason = season;
                     if (Microsoft.AspNetCore.WebUtilities.QueryHelpers.ParseQuery(uri.Query).TryGetValue("matchday", out var matchday))
                     {
                         // A matchday that is not an integer is ignored and leaves the current
@@ -346,8 +346,7 @@ namespace Welvevex.Matchreporting.Client.Pages.Reports
             else
             {
                 // Each server message becomes its own error snackbar.
-                var snackbar = response.Messages;
-                foreach (var message in snackbar)
+                foreach (var message in response.Messages)
                 {
                     _snackBar.Add(message, Severity.Error);
                 }

@@ -133,8 +133,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Reports
             {
                 _isLoading = true;
 
-                var previousAnswers = await Service.LoadPreviousAnswers();
-                _previousAnswers = previousAnswers;
+                _previousAnswers = await Service.LoadPreviousAnswers();
 
                 _isLoading = false;
 

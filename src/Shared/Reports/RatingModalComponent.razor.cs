@@ -57,7 +57,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Reports
                 title.AddAttribute(2, "Class", "mr-3");
                 title.CloseComponent();
                 title.AddContent(3, " ");
-                title.AddContent(4, (string)_localizer["Review answers"]);
+                title.AddContent(4, _localizer["Review answers"]);
             }));
             builder.CloseComponent();
         }
@@ -83,7 +83,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Reports
             builder.CloseComponent();
 
             builder.OpenComponent<MudField>(1);
-            builder.AddAttribute(2, "Label", (string)_localizer["Home"]);
+            builder.AddAttribute(2, "Label", _localizer["Home"]);
             // The setter writes straight into Model.Rating, which is why RatingComponent passes a
             // copy: a cancelled dialog leaves its review as it was. Model.Rating must be non-null
             // before render.
@@ -91,12 +91,12 @@ namespace Welvevex.Matchreporting.Client.Shared.Reports
             builder.CloseComponent();
 
             builder.OpenComponent<MudField>(4);
-            builder.AddAttribute(5, "Label", (string)_localizer["Away"]);
+            builder.AddAttribute(5, "Label", _localizer["Away"]);
             builder.AddAttribute(6, "ChildContent", RatingOptions(_localizer["A"], Model.Rating.AwayTeam, value => Model.Rating.AwayTeam = value));
             builder.CloseComponent();
 
             builder.OpenComponent<MudTextField<string>>(7);
-            builder.AddAttribute(8, "Label", (string)_localizer["Comment"]);
+            builder.AddAttribute(8, "Label", _localizer["Comment"]);
             builder.AddAttribute(9, "Variant", Variant.Text);
             builder.AddAttribute(10, "OnKeyDown", EventCallback.Factory.Create<KeyboardEventArgs>(this, OnKeyPress_Enter));
             builder.AddAttribute(11, "Value", Model.Comment);
@@ -152,7 +152,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Reports
         {
             builder.OpenComponent<MudButton>(0);
             builder.AddAttribute(1, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, Cancel));
-            builder.AddAttribute(2, "ChildContent", (RenderFragment)(text => text.AddContent(0, (string)_localizer["Cancel"])));
+            builder.AddAttribute(2, "ChildContent", (RenderFragment)(text => text.AddContent(0, _localizer["Cancel"])));
             builder.CloseComponent();
 
             builder.OpenComponent<MudButton>(3);
@@ -167,7 +167,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Reports
             // reach no form and OnValidSubmit would never run.
             builder.AddAttribute(8, "form", FormId);
             builder.AddAttribute(9, "Class", "px-10");
-            builder.AddAttribute(10, "ChildContent", (RenderFragment)(text => text.AddContent(0, (string)_localizer["Ok"])));
+            builder.AddAttribute(10, "ChildContent", (RenderFragment)(text => text.AddContent(0, _localizer["Ok"])));
             builder.CloseComponent();
         }
 

@@ -43,17 +43,17 @@ public class TextInputField : BaseInputField
         builder.OpenComponent<MudTextField<string>>(0);
         builder.AddAttribute(1, "Class", IsFieldVisible() ? "" : "d-none");
         builder.AddAttribute(2, "Value", GetValue<string>());
-        builder.AddAttribute(3, "ValueChanged", EventCallback.Factory.Create<string>(this, new Action<string>(value => SetValue(value))));
+        builder.AddAttribute(3, "ValueChanged", EventCallback.Factory.Create<string>(this, value => SetValue(value)));
         builder.AddAttribute(4, "Label", ShowLabel ? Field.Label : null);
-        builder.AddAttribute(5, "Variant", (object)Style);
+        builder.AddAttribute(5, "Variant", Style);
         builder.AddAttribute(6, "Placeholder", Field.Placeholder);
         // A null, empty or whitespace mask means no mask at all. PatternMask is only built from a
         // non-blank pattern.
-        builder.AddAttribute(7, "Mask", (object)(string.IsNullOrWhiteSpace(Field.Mask) ? null : new PatternMask(Field.Mask)));
+        builder.AddAttribute(7, "Mask", string.IsNullOrWhiteSpace(Field.Mask) ? null : new PatternMask(Field.Mask));
         // Rows sets how many lines the text box shows.
-        builder.AddAttribute(8, "Lines", (object)Field.Rows);
+        builder.AddAttribute(8, "Lines", Field.Rows);
         // The typed value is ignored, and validation runs against the stored field value.
-        builder.AddAttribute(9, "Validation", (object)new Func<string, IEnumerable<string>>(value => OnValidateField()));
+        builder.AddAttribute(9, "Validation", new Func<string, IEnumerable<string>>(value => OnValidateField()));
         builder.AddAttribute(10, "Disabled", IsFieldDisabled());
         builder.CloseComponent();
     }

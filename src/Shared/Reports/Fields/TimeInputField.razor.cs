@@ -43,16 +43,16 @@ public class TimeInputField : BaseInputField
         builder.OpenComponent<MudTimePicker>(0);
         builder.AddAttribute(1, "Class", IsFieldVisible() ? "" : "d-none");
         // A missing stored time reads as null, which leaves the picker empty.
-        builder.AddAttribute(2, "Time", (object)GetValue<TimeSpan?>());
-        // The cast makes SetValue receive the boxed time. Clearing the picker stores null.
-        builder.AddAttribute(3, "TimeChanged", EventCallback.Factory.Create<TimeSpan?>(this, new Action<TimeSpan?>(value => SetValue((object)value))));
+        builder.AddAttribute(2, "Time", GetValue<TimeSpan?>());
+        // Clearing the picker stores null.
+        builder.AddAttribute(3, "TimeChanged", EventCallback.Factory.Create<TimeSpan?>(this, value => SetValue(value)));
         builder.AddAttribute(4, "Label", ShowLabel ? Field.Label : null);
-        builder.AddAttribute(5, "Variant", (object)Style);
+        builder.AddAttribute(5, "Variant", Style);
         // Editable lets the time be typed as well as picked.
         builder.AddAttribute(6, "Editable", true);
         builder.AddAttribute(7, "Placeholder", Field.Placeholder);
         // The argument is ignored, and validation checks the stored field value.
-        builder.AddAttribute(8, "Validation", (object)new Func<TimeSpan?, IEnumerable<string>>(value => OnValidateField()));
+        builder.AddAttribute(8, "Validation", new Func<TimeSpan?, IEnumerable<string>>(value => OnValidateField()));
         builder.AddAttribute(9, "Disabled", IsFieldDisabled());
         builder.CloseComponent();
     }

@@ -66,23 +66,23 @@ public class SelectInputField : BaseInputField
             // A hidden field gets "d-none" instead of being left out of the tree, so the component
             // keeps its state while hidden.
             builder.AddAttribute(1, "Class", IsFieldVisible() ? "" : "d-none");
-            builder.AddAttribute(2, "SelectedValues", (object)GetValue<IEnumerable<string>>());
-            builder.AddAttribute(3, "SelectedValuesChanged", EventCallback.Factory.Create<IEnumerable<string>>(this, new Action<IEnumerable<string>>(value => SetValue(value))));
+            builder.AddAttribute(2, "SelectedValues", GetValue<IEnumerable<string>>());
+            builder.AddAttribute(3, "SelectedValuesChanged", EventCallback.Factory.Create<IEnumerable<string>>(this, value => SetValue(value)));
             builder.AddAttribute(4, "Label", ShowLabel ? Field.Label : null);
             builder.AddAttribute(5, "Dense", true);
-            builder.AddAttribute(6, "Variant", (object)Style);
+            builder.AddAttribute(6, "Variant", Style);
             builder.AddAttribute(7, "MultiSelection", Field.SelectMultiple);
             builder.AddAttribute(8, "Placeholder", Field.Placeholder);
             builder.AddAttribute(9, "Disabled", IsFieldDisabled());
             builder.AddAttribute(10, "Clearable", true);
             // The value passed in is ignored, and validation checks the stored field value
             // instead.
-            builder.AddAttribute(11, "Validation", (object)new Func<string, IEnumerable<string>>(value => OnValidateField()));
-            builder.AddAttribute(12, "MultiSelectionTextFunc", (object)new Func<List<string>, string>(FormatSelectedValues));
+            builder.AddAttribute(11, "Validation", new Func<string, IEnumerable<string>>(value => OnValidateField()));
+            builder.AddAttribute(12, "MultiSelectionTextFunc", new Func<List<string>, string>(FormatSelectedValues));
             // This Value lives only in BugFixValueBind and is never written to the stored value.
             // The selection is stored through SelectedValues.
             builder.AddAttribute(13, "Value", BugFixValueBind);
-            builder.AddAttribute(14, "ValueChanged", EventCallback.Factory.Create<string>(this, new Action<string>(value => BugFixValueBind = value)));
+            builder.AddAttribute(14, "ValueChanged", EventCallback.Factory.Create<string>(this, value => BugFixValueBind = value));
             builder.AddAttribute(15, "ChildContent", (RenderFragment)(optionsBuilder =>
             {
                 foreach (var item in Field.Options)
@@ -105,15 +105,15 @@ public class SelectInputField : BaseInputField
         builder.AddAttribute(22, "Value", GetValue<IEnumerable<string>>().FirstOrDefault());
         // A single choice is still stored as a one-element list. Clearing the select stores a list
         // holding null.
-        builder.AddAttribute(23, "ValueChanged", EventCallback.Factory.Create<string>(this, new Action<string>(value => SetValue(new[] { value }))));
+        builder.AddAttribute(23, "ValueChanged", EventCallback.Factory.Create<string>(this, value => SetValue(new[] { value })));
         builder.AddAttribute(24, "Label", ShowLabel ? Field.Label : null);
         builder.AddAttribute(25, "Dense", true);
-        builder.AddAttribute(26, "Variant", (object)Style);
+        builder.AddAttribute(26, "Variant", Style);
         builder.AddAttribute(27, "MultiSelection", Field.SelectMultiple);
         builder.AddAttribute(28, "Placeholder", Field.Placeholder);
         builder.AddAttribute(29, "Disabled", IsFieldDisabled());
         builder.AddAttribute(30, "Clearable", true);
-        builder.AddAttribute(31, "Validation", (object)new Func<string, IEnumerable<string>>(value => OnValidateField()));
+        builder.AddAttribute(31, "Validation", new Func<string, IEnumerable<string>>(value => OnValidateField()));
         builder.AddAttribute(32, "ChildContent", (RenderFragment)(optionsBuilder =>
         {
             foreach (var item in Field.Options)

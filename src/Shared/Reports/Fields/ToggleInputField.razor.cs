@@ -57,11 +57,11 @@ public class ToggleInputField : BaseInputField
         builder.OpenComponent<MudSwitch<string>>(0);
         builder.AddAttribute(1, "Class", IsFieldVisible() ? "" : "d-none");
         builder.AddAttribute(2, "Value", GetValue<string>());
-        builder.AddAttribute(3, "ValueChanged", EventCallback.Factory.Create<string>(this, new Action<string>(value => SetValue(value))));
+        builder.AddAttribute(3, "ValueChanged", EventCallback.Factory.Create<string>(this, value => SetValue(value)));
         // Converts between the stored string and the switch's checked state.
-        builder.AddAttribute(4, "Converter", (object)new FieldOptionConverter(Field));
-        builder.AddAttribute(5, "Color", (object)Color.Primary);
-        builder.AddAttribute(6, "Validation", (object)new Func<string, IEnumerable<string>>(value => OnValidateField()));
+        builder.AddAttribute(4, "Converter", new FieldOptionConverter(Field));
+        builder.AddAttribute(5, "Color", Color.Primary);
+        builder.AddAttribute(6, "Validation", new Func<string, IEnumerable<string>>(value => OnValidateField()));
         builder.AddAttribute(7, "Disabled", IsFieldDisabled());
         builder.AddAttribute(8, "ChildContent", (RenderFragment)(contentBuilder =>
             contentBuilder.AddContent(9, SelectedOption?.Text ?? _localizer["None"].Value)));

@@ -18,16 +18,10 @@ using System.Net.Http;
 using System.Net.Http.Json;
 using Welvevex.Matchreporting.Forms.Extensions;
 using Welvevex.Matchreporting.Client.Infrastructure.Auth;
-using Microsoft.AspNetCore.Components;
-using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.WebUtilities;
-using Microsoft.Extensions.Localization;
-using Microsoft.JSInterop;
-using MudBlazor;
 using Blazored.LocalStorage;
 using Welvevex.Matchreporting.Client.Infrastructure.Managers.PageHistory;
 using Welvevex.Matchreporting.Client.Infrastructure.Managers.Preferences;
-using System.Net.Http;
 using Welvevex.Matchreporting.Client.Infrastructure.Managers.Files;
 using MediatR;
 

@@ -98,7 +98,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Reports
             builder.OpenComponent<MudTextField<string>>(7);
             builder.AddAttribute(8, "Label", _localizer["Comment"]);
             builder.AddAttribute(9, "Variant", Variant.Text);
-            builder.AddAttribute(10, "OnKeyDown", EventCallback.Factory.Create<KeyboardEventArgs>(this, OnKeyPress_Enter));
+            builder.AddAttribute(10, "OnKeyDown", EventCallback.Factory.Create<KeyboardEventArgs>(this, OnKeyDown_Enter));
             builder.AddAttribute(11, "Value", Model.Comment);
             builder.AddAttribute(12, "ValueChanged", EventCallback.Factory.Create<string>(this, value => Model.Comment = value));
             builder.CloseComponent();
@@ -192,7 +192,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Reports
 
         private void Cancel() => MudDialog.Cancel();
 
-        private void OnKeyPress_Enter(KeyboardEventArgs args)
+        private void OnKeyDown_Enter(KeyboardEventArgs args)
         {
             // Key names are compared without case so "Enter" and "enter" both count.
             if (args.Key.Equals("Enter", StringComparison.InvariantCultureIgnoreCase))

@@ -32,7 +32,7 @@ public static partial class DialogServiceExtensions
         DialogParameters parameters = new()
         {
             { nameof(TimeOffsetPicker.BasePreviewDate), basePreviewDate ?? DateTime.UtcNow },
-            { nameof(TimeOffsetPicker.AllowNegtiveOffset), allowNegativeOffset }
+            { nameof(TimeOffsetPicker.AllowNegativeOffset), allowNegativeOffset }
         };
         IDialogReference dialog = dialogService.Show<TimeOffsetPicker>("", parameters,
             options ?? new DialogOptions { MaxWidth = MaxWidth.Small, FullWidth = true });

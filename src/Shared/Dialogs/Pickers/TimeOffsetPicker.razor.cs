@@ -43,7 +43,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Dialogs.Pickers
         public DateTime BasePreviewDate { get; set; } = DateTime.UtcNow;
 
         [Parameter]
-        public bool AllowNegtiveOffset { get; set; } = false;
+        public bool AllowNegativeOffset { get; set; } = false;
 
         private int _days;
         private int _hours;
@@ -61,7 +61,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Dialogs.Pickers
 
         /// <summary>
         /// This is -1 only after the user unticks the checkbox. That box is rendered only when
-        /// AllowNegtiveOffset is true, so otherwise the offset always stays in the future.
+        /// AllowNegativeOffset is true, so otherwise the offset always stays in the future.
         /// </summary>
         private int _offsetModifier => _futureOffset ? 1 : -1;
         /// <summary>
@@ -107,7 +107,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Dialogs.Pickers
             builder.OpenComponent<MudGrid>(0);
             builder.AddAttribute(1, "ChildContent", (RenderFragment)(grid =>
             {
-                if (AllowNegtiveOffset)
+                if (AllowNegativeOffset)
                 {
                     grid.OpenComponent<MudItem>(0);
                     grid.AddAttribute(1, "xs", 3);

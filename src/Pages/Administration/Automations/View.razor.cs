@@ -142,7 +142,7 @@ namespace Welvevex.Matchreporting.Client.Pages.Administration.Automations
                 toolbar.OpenComponent<MudButton>(16);
                 toolbar.AddAttribute(17, "Variant", Variant.Filled);
                 toolbar.AddAttribute(18, "Color", Color.Primary);
-                toolbar.AddAttribute(19, "StartIcon", "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M19 13h-6v6h-2v-6H5v-2h6V5h2v6h6v2z\"/>");
+                toolbar.AddAttribute(19, "StartIcon", Icons.Material.Filled.Add);
                 toolbar.AddAttribute(20, "IconColor", Color.Surface);
                 toolbar.AddAttribute(21, "Href", "/administration/automations/create");
                 toolbar.AddAttribute(22, "ChildContent", new RenderFragment(content =>
@@ -159,7 +159,7 @@ namespace Welvevex.Matchreporting.Client.Pages.Administration.Automations
                 toolbar.AddAttribute(27, "OnDebounceIntervalElapsed", EventCallback.Factory.Create<string>(this, OnSearch));
                 toolbar.AddAttribute(28, "Placeholder", _localizer["Search for automations"].Value);
                 toolbar.AddAttribute(29, "Adornment", Adornment.Start);
-                toolbar.AddAttribute(30, "AdornmentIcon", "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M15.5 14h-.79l-.28-.27C15.41 12.59 16 11.11 16 9.5 16 5.91 13.09 3 9.5 3S3 5.91 3 9.5 5.91 16 9.5 16c1.61 0 3.09-.59 4.23-1.57l.27.28v.79l5 4.99L20.49 19l-4.99-5zm-6 0C7.01 14 5 11.99 5 9.5S7.01 5 9.5 5 14 7.01 14 9.5 11.99 14 9.5 14z\"/>");
+                toolbar.AddAttribute(30, "AdornmentIcon", Icons.Material.Filled.Search);
                 toolbar.AddAttribute(31, "IconSize", Size.Medium);
                 toolbar.AddAttribute(32, "Class", "mt-0 mb-3");
                 toolbar.CloseComponent();
@@ -208,7 +208,7 @@ namespace Welvevex.Matchreporting.Client.Pages.Administration.Automations
                     cell.OpenComponent<MudButton>(52);
                     cell.AddAttribute(53, "Size", Size.Small);
                     cell.AddAttribute(54, "Variant", Variant.Text);
-                    cell.AddAttribute(55, "StartIcon", "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M19 19H5V5h7V3H5c-1.11 0-2 .9-2 2v14c0 1.1.89 2 2 2h14c1.1 0 2-.9 2-2v-7h-2v7zM14 3v2h3.59l-9.83 9.83 1.41 1.41L19 6.41V10h2V3h-7z\"/>");
+                    cell.AddAttribute(55, "StartIcon", Icons.Material.Filled.Launch);
                     cell.AddAttribute(56, "Color", Color.Primary);
                     // Each row links to its automation by AutomationId.
                     cell.AddAttribute(57, "Href", $"/administration/automations/{context.AutomationId}");

@@ -12,9 +12,6 @@ namespace Welvevex.Matchreporting.Client.Pages.Administration.Matchdata
 {
     public partial class Tournaments : ComponentBase
     {
-        private const string SearchIconPath =
-            "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M15.5 14h-.79l-.28-.27C15.41 12.59 16 11.11 16 9.5 16 5.91 13.09 3 9.5 3S3 5.91 3 9.5 5.91 16 9.5 16c1.61 0 3.09-.59 4.23-1.57l.27.28v.79l5 4.99L20.49 19l-4.99-5zm-6 0C7.01 14 5 11.99 5 9.5S7.01 5 9.5 5 14 7.01 14 9.5 11.99 14 9.5 14z\"/>";
-
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
             builder.OpenComponent<PageToolbar>(0);
@@ -40,7 +37,7 @@ namespace Welvevex.Matchreporting.Client.Pages.Administration.Matchdata
                     EventCallback.Factory.Create<string>(this, OnTournamentSearch));
                 toolbar.AddAttribute(15, "Placeholder", (string)_localizer["Search for Tournaments"]);
                 toolbar.AddAttribute(16, "Adornment", Adornment.Start);
-                toolbar.AddAttribute(17, "AdornmentIcon", SearchIconPath);
+                toolbar.AddAttribute(17, "AdornmentIcon", Icons.Material.Filled.Search);
                 toolbar.AddAttribute(18, "IconSize", Size.Medium);
                 toolbar.AddAttribute(19, "Class", "mt-0 mb-3");
                 toolbar.CloseComponent();

@@ -20,9 +20,6 @@ namespace Welvevex.Matchreporting.Client.Pages.Administration.Reports;
 [Route("/administration/reports/create")]
 public class Create : ComponentBase
 {
-    private const string SaveIcon = "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M17 3H5c-1.11 0-2 .9-2 2v14c0 1.1.89 2 2 2h14c1.1 0 2-.9 2-2V7l-4-4zm2 16H5V5h11.17L19 7.83V19zm-7-7c-1.66 0-3 1.34-3 3s1.34 3 3 3 3-1.34 3-3-1.34-3-3-3zM6 6h9v4H6z\"/>";
-    private const string SearchIcon = "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M15.5 14h-.79l-.28-.27C15.41 12.59 16 11.11 16 9.5 16 5.91 13.09 3 9.5 3S3 5.91 3 9.5 5.91 16 9.5 16c1.61 0 3.09-.59 4.23-1.57l.27.28v.79l5 4.99L20.49 19l-4.99-5zm-6 0C7.01 14 5 11.99 5 9.5S7.01 5 9.5 5 14 7.01 14 9.5 11.99 14 9.5 14z\"/>";
-
     [Inject] private IStringLocalizer<Create> _localizer { get; set; }
     [Inject] private PageHistoryManager _pageHistory { get; set; }
     [Inject] private Microsoft.JSInterop.IJSRuntime _jsRuntime { get; set; }
@@ -180,7 +177,7 @@ public class Create : ComponentBase
                 {
                     tooltip.OpenComponent<MudBlazor.MudIconButton>(7);
                     tooltip.AddAttribute(8, "Variant", MudBlazor.Variant.Filled);
-                    tooltip.AddAttribute(9, "Icon", SaveIcon);
+                    tooltip.AddAttribute(9, "Icon", MudBlazor.Icons.Material.Outlined.Save);
                     // The button sits in the toolbar, outside the EditForm. Submit with the form
                     // attribute set to "reportForm" links it to the form whose id is set further
                     // down, which keeps OnValidSubmit and its validation in the path.
@@ -263,7 +260,7 @@ public class Create : ComponentBase
                         item.AddAttribute(55, "Label", (string)_localizer["SnapshotId"]);
                         item.AddAttribute(56, "Error", context.GetValidationMessages(() => _model.TemplateId).Any());
                         item.AddAttribute(57, "Adornment", MudBlazor.Adornment.End);
-                        item.AddAttribute(58, "AdornmentIcon", SearchIcon);
+                        item.AddAttribute(58, "AdornmentIcon", MudBlazor.Icons.Material.Filled.Search);
                         item.AddAttribute(59, "OnAdornmentClick", EventCallback.Factory.Create<MouseEventArgs>(this, InvokeSnapshotPicker));
                         item.AddAttribute(60, "ChildContent", (RenderFragment)(field =>
                         {
@@ -301,7 +298,7 @@ public class Create : ComponentBase
                         // also sets _selectedMatch, which the neighbouring field displays.
                         item.AddAttribute(78, "ReadOnly", true);
                         item.AddAttribute(79, "Adornment", MudBlazor.Adornment.End);
-                        item.AddAttribute(80, "AdornmentIcon", SearchIcon);
+                        item.AddAttribute(80, "AdornmentIcon", MudBlazor.Icons.Material.Filled.Search);
                         item.AddAttribute(81, "OnAdornmentClick", EventCallback.Factory.Create<MouseEventArgs>(this, InvokeMatchPickerModal));
                         item.AddAttribute(82, "Value", _model.MatchId);
                         item.AddAttribute(83, "ValueChanged", EventCallback.Factory.Create<int?>(this, value => _model.MatchId = value));
@@ -336,7 +333,7 @@ public class Create : ComponentBase
                         item.AddAttribute(100, "ReadOnly", true);
                         item.AddAttribute(101, "Label", (string)_localizer["SyncDueDateFromMatchWithOffset"]);
                         item.AddAttribute(102, "Adornment", MudBlazor.Adornment.End);
-                        item.AddAttribute(103, "AdornmentIcon", SearchIcon);
+                        item.AddAttribute(103, "AdornmentIcon", MudBlazor.Icons.Material.Filled.Search);
                         item.AddAttribute(104, "OnAdornmentClick", EventCallback.Factory.Create<MouseEventArgs>(this, InvokeOffsetPickerModal));
                         item.AddAttribute(105, "Value", _model.SyncDueDateFromMatchWithOffset);
                         item.AddAttribute(106, "ValueChanged", EventCallback.Factory.Create<TimeSpan?>(this, value => _model.SyncDueDateFromMatchWithOffset = value));

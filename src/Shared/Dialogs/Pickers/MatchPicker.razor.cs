@@ -45,9 +45,6 @@ namespace Welvevex.Matchreporting.Client.Shared.Dialogs.Pickers
         [Inject] private IFileStorageManager _fileManager { get; set; }
         [Inject] private IMediator _mediator { get; set; }
 
-        private const string TitleIcon = "<path d=\"M11 21h-1l1-7H7.5c-.58 0-.57-.32-.38-.66.19-.34.05-.08.07-.12C8.48 10.94 10.42 7.54 13 3h1l-1 7h3.5c.49 0 .56.33.47.51l-.07.15C12.96 17.55 11 21 11 21z\"/>";
-        private const string SearchIcon = "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M15.5 14h-.79l-.28-.27C15.41 12.59 16 11.11 16 9.5 16 5.91 13.09 3 9.5 3S3 5.91 3 9.5 5.91 16 9.5 16c1.61 0 3.09-.59 4.23-1.57l.27.28v.79l5 4.99L20.49 19l-4.99-5zm-6 0C7.01 14 5 11.99 5 9.5S7.01 5 9.5 5 14 7.01 14 9.5 11.99 14 9.5 14z\"/>";
-
         private MudTable<MatchModel> _table;
         private MatchModel _selectedMatchItem;
         private GetPagedTournamentsResponse _selectedTournamentItem;
@@ -170,7 +167,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Dialogs.Pickers
             builder.AddAttribute(2, "ChildContent", (RenderFragment)(text =>
             {
                 text.OpenComponent<MudIcon>(0);
-                text.AddAttribute(1, "Icon", TitleIcon);
+                text.AddAttribute(1, "Icon", Icons.Material.Filled.Bolt);
                 text.AddAttribute(2, "Class", "mr-3 mb-n1");
                 text.CloseComponent();
                 text.AddContent(3, _localizer["Select a match"].Value);
@@ -249,7 +246,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Dialogs.Pickers
                 toolbar.AddAttribute(2, "OnDebounceIntervalElapsed", EventCallback.Factory.Create<string>(this, OnSearch));
                 toolbar.AddAttribute(3, "Placeholder", _localizer["Search for matches"].Value);
                 toolbar.AddAttribute(4, "Adornment", Adornment.Start);
-                toolbar.AddAttribute(5, "AdornmentIcon", SearchIcon);
+                toolbar.AddAttribute(5, "AdornmentIcon", Icons.Material.Filled.Search);
                 toolbar.AddAttribute(6, "IconSize", Size.Medium);
                 toolbar.AddAttribute(7, "Class", "mt-0 mb-3");
                 toolbar.CloseComponent();

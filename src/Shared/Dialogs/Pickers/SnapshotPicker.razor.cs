@@ -240,7 +240,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Dialogs.Pickers
                 title.AddAttribute(4, "ChildContent", (RenderFragment)(titleText =>
                 {
                     titleText.OpenComponent<MudIcon>(5);
-                    titleText.AddAttribute(6, "Icon", "<path d=\"M11 21h-1l1-7H7.5c-.58 0-.57-.32-.38-.66.19-.34.05-.08.07-.12C8.48 10.94 10.42 7.54 13 3h1l-1 7h3.5c.49 0 .56.33.47.51l-.07.15C12.96 17.55 11 21 11 21z\"/>");
+                    titleText.AddAttribute(6, "Icon", Icons.Material.Filled.Bolt);
                     titleText.AddAttribute(7, "Class", "mr-3 mb-n1");
                     titleText.CloseComponent();
                     titleText.AddContent(9, _localizer["Select a snapshot"].Value);
@@ -279,7 +279,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Dialogs.Pickers
                             toolBar.AddAttribute(28, "OnDebounceIntervalElapsed", EventCallback.Factory.Create<string>(this, OnSearch));
                             toolBar.AddAttribute(29, "Placeholder", _localizer["Search for Templates"].Value);
                             toolBar.AddAttribute(30, "Adornment", Adornment.Start);
-                            toolBar.AddAttribute(31, "AdornmentIcon", "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M15.5 14h-.79l-.28-.27C15.41 12.59 16 11.11 16 9.5 16 5.91 13.09 3 9.5 3S3 5.91 3 9.5 5.91 16 9.5 16c1.61 0 3.09-.59 4.23-1.57l.27.28v.79l5 4.99L20.49 19l-4.99-5zm-6 0C7.01 14 5 11.99 5 9.5S7.01 5 9.5 5 14 7.01 14 9.5 11.99 14 9.5 14z\"/>");
+                            toolBar.AddAttribute(31, "AdornmentIcon", Icons.Material.Filled.Search);
                             toolBar.AddAttribute(32, "IconSize", Size.Medium);
                             toolBar.AddAttribute(33, "Class", "mt-0 mb-3");
                             toolBar.CloseComponent();

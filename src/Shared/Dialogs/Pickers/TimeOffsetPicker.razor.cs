@@ -21,8 +21,6 @@ namespace Welvevex.Matchreporting.Client.Shared.Dialogs.Pickers
     /// </summary>
     public class TimeOffsetPicker : ComponentBase
     {
-        private const string TitleIcon = "<path d=\"M11 21h-1l1-7H7.5c-.58 0-.57-.32-.38-.66.19-.34.05-.08.07-.12C8.48 10.94 10.42 7.54 13 3h1l-1 7h3.5c.49 0 .56.33.47.51l-.07.15C12.96 17.55 11 21 11 21z\"/>";
-
         [CascadingParameter] private MudDialogInstance MudDialog { get; set; }
         [Inject] private IStringLocalizer<TimeOffsetPicker> _localizer { get; set; }
         [Inject] private PageHistoryManager _pageHistory { get; set; }
@@ -94,7 +92,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Dialogs.Pickers
             builder.AddAttribute(2, "ChildContent", (RenderFragment)(title =>
             {
                 title.OpenComponent<MudIcon>(0);
-                title.AddAttribute(1, "Icon", TitleIcon);
+                title.AddAttribute(1, "Icon", Icons.Material.Filled.Bolt);
                 title.AddAttribute(2, "Class", "mr-3 mb-n1");
                 title.CloseComponent();
                 title.AddContent(3, (string)_localizer["Select a time offset"]);

@@ -615,7 +615,7 @@ public class Details : ComponentBase
             {
                 item.OpenComponent<MudField>(104);
                 item.AddAttribute(105, "Label", (string)_localizer["SnapshotVersion"]);
-                item.AddAttribute(106, "ChildContent", (RenderFragment)(field => field.AddContent(107, (object?)_model!.Version)));
+                item.AddAttribute(106, "ChildContent", (RenderFragment)(field => field.AddContent(107, _model!.Version)));
                 item.CloseComponent();
             }));
             grid.CloseComponent();
@@ -626,7 +626,7 @@ public class Details : ComponentBase
             {
                 item.OpenComponent<MudField>(112);
                 item.AddAttribute(113, "Label", (string)_localizer["PublishDaysBeforeDueDate"]);
-                item.AddAttribute(114, "ChildContent", (RenderFragment)(field => field.AddContent(115, (object?)_model!.PublishDaysBeforeDueDate)));
+                item.AddAttribute(114, "ChildContent", (RenderFragment)(field => field.AddContent(115, _model!.PublishDaysBeforeDueDate)));
                 item.CloseComponent();
             }));
             grid.CloseComponent();
@@ -642,7 +642,7 @@ public class Details : ComponentBase
                     item.OpenComponent<MudField>(119);
                     item.AddAttribute(120, "Label", (string)_localizer["FixedDueDateUTC"]);
                     // Stored in UTC and shown in the browser's local time zone.
-                    item.AddAttribute(121, "ChildContent", (RenderFragment)(field => field.AddContent(122, (object?)_model!.FixedDueDateUTC?.ToLocalTime())));
+                    item.AddAttribute(121, "ChildContent", (RenderFragment)(field => field.AddContent(122, _model!.FixedDueDateUTC?.ToLocalTime())));
                     item.CloseComponent();
                 }));
                 grid.CloseComponent();
@@ -733,7 +733,7 @@ public class Details : ComponentBase
                 item.OpenComponent<MudTable<TournamentResponseItem>>(173);
                 // Bound to the model's live list, so in-place adds and removes appear on the next
                 // render.
-                item.AddAttribute(174, "Items", (IEnumerable<TournamentResponseItem>)_model!.Tournaments);
+                item.AddAttribute(174, "Items", _model!.Tournaments);
                 item.AddAttribute(175, "HeaderContent", (RenderFragment)(header =>
                 {
                     header.OpenComponent<MudTh>(176);
@@ -878,7 +878,7 @@ public class Details : ComponentBase
                 // Data shares have no sort labels. Rows appear in the order held by the model's
                 // list.
                 item.OpenComponent<MudTable<DataShareResponseItem>>(272);
-                item.AddAttribute(273, "Items", (IEnumerable<DataShareResponseItem>)_model!.DataShares);
+                item.AddAttribute(273, "Items", _model!.DataShares);
                 item.AddAttribute(274, "HeaderContent", (RenderFragment)(header =>
                 {
                     header.OpenComponent<MudTh>(275);
@@ -1003,7 +1003,7 @@ public class Details : ComponentBase
             grid.AddAttribute(359, "ChildContent", (RenderFragment)(item =>
             {
                 item.OpenComponent<MudTable<AccessResponseItem>>(360);
-                item.AddAttribute(361, "Items", (IEnumerable<AccessResponseItem>)_model!.AccessList);
+                item.AddAttribute(361, "Items", _model!.AccessList);
                 item.AddAttribute(362, "HeaderContent", (RenderFragment)(header =>
                 {
                     header.OpenComponent<MudTh>(363);

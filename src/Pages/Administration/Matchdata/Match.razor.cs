@@ -110,7 +110,7 @@ public class Match : ComponentBase
         // The abbreviated match text replaces the generic title only after the model has loaded.
         builder.AddAttribute(1, "Title", Model != null ? Model.ToAbbrString() : _localizer["Match"].Value);
         builder.AddAttribute(2, "Description", _localizer["View match"].Value);
-        builder.AddAttribute(3, "Breadcrumbs", (IEnumerable<BreadcrumbItem>)CurrentBreadcrumbs);
+        builder.AddAttribute(3, "Breadcrumbs", CurrentBreadcrumbs);
         builder.CloseComponent();
 
         // Guards every field renderer below, which dereference Model without null checks.

@@ -58,7 +58,7 @@ public class Create : ComponentBase
         get
         {
             // With no fixed due date there is no time either, so the time picker shows empty.
-            return _model.FixedDueDateUTC?.TimeOfDay ?? null;
+            return _model.FixedDueDateUTC?.TimeOfDay;
         }
         set
         {
@@ -197,7 +197,7 @@ public class Create : ComponentBase
         if (_model is not null)
         {
             builder.OpenComponent<EditForm>(14);
-            builder.AddAttribute(15, "Model", (object)_model);
+            builder.AddAttribute(15, "Model", _model);
             // This must stay equal to the form attribute on the save button, or the button will no
             // longer submit this form.
             builder.AddAttribute(16, "id", "reportForm");

@@ -173,7 +173,7 @@ public class Details : ComponentBase
         // every dialog on this page.
         var options = new DialogOptions { CloseButton = true, MaxWidth = MaxWidth.Large, FullWidth = true, BackdropClick = false };
         var dialog = _dialogService.Show<ExecuteAutomationModal>(_localizer["Execute automation update"], parameters, options);
-        var result = await dialog.Result;
+        await dialog.Result;
     }
 
     /// <summary>

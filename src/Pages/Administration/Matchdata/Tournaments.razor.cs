@@ -76,12 +76,11 @@ namespace Welvevex.Matchreporting.Client.Pages.Administration.Matchdata
 
             if (_snackBar.PublishResult(response))
             {
-                TableData<GetPagedTournamentsResponse> tableData = new()
+                return new TableData<GetPagedTournamentsResponse>
                 {
                     TotalItems = response.TotalCount,
                     Items = response.Data
                 };
-                return tableData;
             }
 
             // When PublishResult returns false, an empty TableData is returned. The table then

@@ -19,7 +19,6 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using MediatR;
-using Welvevex.Matchreporting.Client.Shared.Dialogs.Pickers;
 
 namespace Welvevex.Matchreporting.Client.Shared.Dialogs.Pickers
 {

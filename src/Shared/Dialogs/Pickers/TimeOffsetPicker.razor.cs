@@ -21,8 +21,6 @@ namespace Welvevex.Matchreporting.Client.Shared.Dialogs.Pickers
     /// </summary>
     public class TimeOffsetPicker : ComponentBase
     {
-        private const string TitleIcon = "<path d=\"M11 21h-1l1-7H7.5c-.58 0-.57-.32-.38-.66.19-.34.05-.08.07-.12C8.48 10.94 10.42 7.54 13 3h1l-1 7h3.5c.49 0 .56.33.47.51l-.07.15C12.96 17.55 11 21 11 21z\"/>";
-
         [CascadingParameter] private MudDialogInstance MudDialog { get; set; }
         [Inject] private IStringLocalizer<TimeOffsetPicker> _localizer { get; set; }
         [Inject] private PageHistoryManager _pageHistory { get; set; }
@@ -43,7 +41,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Dialogs.Pickers
         public DateTime BasePreviewDate { get; set; } = DateTime.UtcNow;
 
         [Parameter]
-        public bool AllowNegtiveOffset { get; set; } = false;
+        public bool AllowNegativeOffset { get; set; } = false;
 
         private int _days;
         private int _hours;
@@ -61,7 +59,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Dialogs.Pickers
 
         /// <summary>
         /// This is -1 only after the user unticks the checkbox. That box is rendered only when
-        /// AllowNegtiveOffset is true, so otherwise the offset always stays in the future.
+        /// AllowNegativeOffset is true, so otherwise the offset always stays in the future.
         /// </summary>
         private int _offsetModifier => _futureOffset ? 1 : -1;
         /// <summary>
@@ -94,7 +92,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Dialogs.Pickers
             builder.AddAttribute(2, "ChildContent", (RenderFragment)(title =>
             {
                 title.OpenComponent<MudIcon>(0);
-                title.AddAttribute(1, "Icon", TitleIcon);
+                title.AddAttribute(1, "Icon", Icons.Material.Filled.Bolt);
                 title.AddAttribute(2, "Class", "mr-3 mb-n1");
                 title.CloseComponent();
                 title.AddContent(3, (string)_localizer["Select a time offset"]);
@@ -107,7 +105,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Dialogs.Pickers
             builder.OpenComponent<MudGrid>(0);
             builder.AddAttribute(1, "ChildContent", (RenderFragment)(grid =>
             {
-                if (AllowNegtiveOffset)
+                if (AllowNegativeOffset)
                 {
                     grid.OpenComponent<MudItem>(0);
                     grid.AddAttribute(1, "xs", 3);

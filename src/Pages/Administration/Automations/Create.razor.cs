@@ -161,7 +161,7 @@ namespace Welvevex.Matchreporting.Client.Pages.Administration.Automations
             }
             else
             {
-                // Set ModifyDueDateOffset to null
+                // Set SyncDueDateFromMatchWithOffset to null
                 Model.SyncDueDateFromMatchWithOffset = null;
             }
 

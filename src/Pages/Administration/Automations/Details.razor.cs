@@ -168,7 +168,7 @@ public class Details : ComponentBase
         var parameters = new DialogParameters();
         parameters.Add("Model", new ExecuteAutomationCommand{ AutomationId = AutomationId });
 
-        // With DisableBackdropClick set, a click outside the dialog does not close it. The dialog
+        // With BackdropClick set to false, a click outside the dialog does not close it. The dialog
         // ends only through the close button or its own actions. The same options are used for
         // every dialog on this page.
         var options = new DialogOptions { CloseButton = true, MaxWidth = MaxWidth.Large, FullWidth = true, BackdropClick = false };

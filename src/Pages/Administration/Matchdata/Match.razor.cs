@@ -30,7 +30,7 @@ public class Match : ComponentBase
     #region Parameters
 
     /// <summary>
-    /// The id of the tournament containing specifed match,
+    /// The id of the tournament containing the specified match,
     /// defined in the parameter descriptor of route
     /// </summary>
     [Parameter]

@@ -382,7 +382,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Administration.Templates
             builder.AddAttribute(2, "MultiSelection", selectField.SelectMultiple);
             // The cast picks the IEnumerable<string> type that the SelectedValues parameter
             // expects.
-            builder.AddAttribute(3, "SelectedValues", (IEnumerable<string>)selectField.DefaultValues);
+            builder.AddAttribute(3, "SelectedValues", selectField.DefaultValues);
             builder.AddAttribute(4, "SelectedValuesChanged", EventCallback.Factory.Create<IEnumerable<string>>(this, items => { selectField.DefaultValues = items.ToList(); NotifyChanged(); }));
             builder.AddAttribute(5, "Label", (string)_localizer["DefaultValue"]);
             builder.AddAttribute(6, "HelperText", (string)_localizer["Pick default values from options"]);

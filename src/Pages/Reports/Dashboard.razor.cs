@@ -19,7 +19,7 @@ namespace Welvevex.Matchreporting.Client.Pages.Reports
         /// <summary>
         /// Raw SVG markup for a 24x24 icon, passed as the Icon of each report button in the table.
         /// </summary>
-        private const string ReportIcon = "<g><rect fill=\"none\" height=\"24\" width=\"24\"/><path d=\"M17,20v-9h-2V4h7l-2,5h2L17,20z M15,13v7H4c-1.1,0-2-0.9-2-2v-3c0-1.1,0.9-2,2-2H15z M6.25,15.75h-1.5v1.5h1.5V15.75z M13,4v7H4c-1.1,0-2-0.9-2-2V6c0-1.1,0.9-2,2-2H13z M6.25,6.75h-1.5v1.5h1.5V6.75z\"/></g>";
+        private const string ReportIcon = Icons.Material.Filled.DynamicForm;
 
         [Inject]
         private IStringLocalizer<Dashboard> _localizer { get; set; }

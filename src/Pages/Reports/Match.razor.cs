@@ -174,7 +174,7 @@ public class Match : ComponentBase
                     tooltip.OpenComponent<MudIconButton>(6);
                     // MudBlazor takes SVG path markup as an icon, so this string is passed through
                     // as the button's inner SVG content.
-                    tooltip.AddAttribute(7, "Icon", "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M19 9h-4V3H9v6H5l7 7 7-7zM5 18v2h14v-2H5z\"/>");
+                    tooltip.AddAttribute(7, "Icon", Icons.Material.Filled.FileDownload);
                     tooltip.AddAttribute(8, "Color", Color.Primary);
                     tooltip.AddAttribute(9, "Size", Size.Small);
                     tooltip.AddAttribute(10, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, InvokeDocumentModal));

@@ -20,7 +20,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Common;
 /// </summary>
 public class GoBackButton : ComponentBase
 {
-    private const string BackIcon = "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M20 11H7.83l5.59-5.59L12 4l-8 8 8 8 1.41-1.41L7.83 13H20v-2z\"/>";
+    private const string BackIcon = Icons.Material.Outlined.ArrowBack;
 
     [Parameter]
     public string? DefaultUrl { get; set; }

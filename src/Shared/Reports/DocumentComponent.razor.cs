@@ -24,7 +24,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Reports
         /// <summary>
         /// SVG path markup for the download arrow, used as StartIcon on all three download buttons.
         /// </summary>
-        private const string DownloadIcon = "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M19 9h-4V3H9v6H5l7 7 7-7zM5 18v2h14v-2H5z\"/>";
+        private const string DownloadIcon = Icons.Material.Filled.FileDownload;
 
         [CascadingParameter]
         private MudDialogInstance MudDialog { get; set; }

@@ -21,8 +21,8 @@ namespace Welvevex.Matchreporting.Client.Shared.Reports
 {
     public class RatingComponent : ComponentBase
     {
-        private const string RateIcon = "<path d=\"M22 9.24l-7.19-.62L12 2 9.19 8.63 2 9.24l5.46 4.73L5.82 21 12 17.27 18.18 21l-1.63-7.03L22 9.24zM12 15.4l-3.76 2.27 1-4.28-3.32-2.88 4.38-.38L12 6.1l1.71 4.04 4.38.38-3.32 2.88 1 4.28L12 15.4z\"/>";
-        private const string CommentIcon = "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M21.99 4c0-1.1-.89-2-1.99-2H4c-1.1 0-2 .9-2 2v12c0 1.1.9 2 2 2h14l4 4-.01-18zM18 14H6v-2h12v2zm0-3H6V9h12v2zm0-3H6V6h12v2z\"/>";
+        private const string RateIcon = Icons.Material.Filled.StarOutline;
+        private const string CommentIcon = Icons.Material.Filled.Comment;
 
         [Inject] private IStringLocalizer<RatingComponent> _localizer { get; set; }
         [Inject] private PageHistoryManager _pageHistory { get; set; }

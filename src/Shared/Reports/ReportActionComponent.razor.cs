@@ -27,8 +27,8 @@ namespace Welvevex.Matchreporting.Client.Shared.Reports
     /// </summary>
     public class ReportActionComponent : ComponentBase
     {
-        private const string DoneIcon = "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M9 16.2L4.8 12l-1.4 1.4L9 19 21 7l-1.4-1.4L9 16.2z\"/>";
-        private const string DoneAllIcon = "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M18 7l-1.41-1.41-6.34 6.34 1.41 1.41L18 7zm4.24-1.41L11.66 16.17 7.48 12l-1.41 1.41L11.66 19l12-12-1.42-1.41zM.41 13.41L6 19l1.41-1.41L1.83 12 .41 13.41z\"/>";
+        private const string DoneIcon = Icons.Material.Outlined.Done;
+        private const string DoneAllIcon = Icons.Material.Outlined.DoneAll;
 
         [Parameter] public Guid ReportId { get; set; }
         [Parameter] public ReportStateModel State { get; set; }

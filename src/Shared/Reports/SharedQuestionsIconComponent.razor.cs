@@ -63,7 +63,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Reports
             {
                 content.OpenComponent<MudIconButton>(4);
                 content.AddAttribute(5, "Size", MudBlazor.Size.Medium);
-                content.AddAttribute(6, "Icon", "<g><rect fill=\"none\" height=\"24\" width=\"24\"/><path d=\"M20.41,8.41l-4.83-4.83C15.21,3.21,14.7,3,14.17,3H5C3.9,3,3,3.9,3,5v14c0,1.1,0.9,2,2,2h14c1.1,0,2-0.9,2-2V9.83 C21,9.3,20.79,8.79,20.41,8.41z M7,7h7v2H7V7z M17,17H7v-2h10V17z M17,13H7v-2h10V13z\"/></g>");
+                content.AddAttribute(6, "Icon", Icons.Material.Filled.TextSnippet);
                 content.AddAttribute(7, "Color", Color.Primary);
                 content.CloseComponent();
             }));

@@ -77,7 +77,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Reports
                 // tooltip text says which of the two conditions is blocking it.
                 content.AddAttribute(8, "Disabled", !IsModified || !IsValid);
                 content.AddAttribute(9, "Color", Color.Success);
-                content.AddAttribute(10, "Icon", "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M17 3H5c-1.11 0-2 .9-2 2v14c0 1.1.89 2 2 2h14c1.1 0 2-.9 2-2V7l-4-4zm-5 16c-1.66 0-3-1.34-3-3s1.34-3 3-3 3 1.34 3 3-1.34 3-3 3zm3-10H5V5h10v4z\"/>");
+                content.AddAttribute(10, "Icon", Icons.Material.Filled.Save);
                 content.AddAttribute(11, "aria-label", "save");
                 content.AddAttribute(12, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, Button_OnSave));
                 content.CloseComponent();

@@ -243,7 +243,7 @@ namespace Welvevex.Matchreporting.Client.Pages.Administration.Templates
                     toolbar.AddAttribute(7, "ChildContent", (RenderFragment)(tooltip =>
                     {
                         tooltip.OpenComponent<MudIconButton>(8);
-                        tooltip.AddAttribute(9, "Icon", "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M12.5 8c-2.65 0-5.05.99-6.9 2.6L2 7v9h9l-3.62-3.62c1.39-1.16 3.16-1.88 5.12-1.88 3.54 0 6.55 2.31 7.6 5.5l2.37-.78C21.08 11.03 17.15 8 12.5 8z\"/>");
+                        tooltip.AddAttribute(9, "Icon", Icons.Material.Outlined.Undo);
                         tooltip.AddAttribute(10, "Disabled", !_isModified);
                         tooltip.AddAttribute(11, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, Undo));
                         tooltip.CloseComponent();
@@ -256,7 +256,7 @@ namespace Welvevex.Matchreporting.Client.Pages.Administration.Templates
                     {
                         tooltip.OpenComponent<MudIconButton>(15);
                         tooltip.AddAttribute(16, "Variant", Variant.Filled);
-                        tooltip.AddAttribute(17, "Icon", "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M17 3H5c-1.11 0-2 .9-2 2v14c0 1.1.89 2 2 2h14c1.1 0 2-.9 2-2V7l-4-4zm2 16H5V5h11.17L19 7.83V19zm-7-7c-1.66 0-3 1.34-3 3s1.34 3 3 3 3-1.34 3-3-1.34-3-3-3zM6 6h9v4H6z\"/>");
+                        tooltip.AddAttribute(17, "Icon", Icons.Material.Outlined.Save);
                         // Save is a submit button tied to the form by its id, which sits outside
                         // this toolbar. Submission goes through EditForm validation and then
                         // OnValidSubmit.
@@ -277,7 +277,7 @@ namespace Welvevex.Matchreporting.Client.Pages.Administration.Templates
                     toolbar.AddAttribute(25, "ChildContent", (RenderFragment)(tooltip =>
                     {
                         tooltip.OpenComponent<MudIconButton>(26);
-                        tooltip.AddAttribute(27, "Icon", "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M14.12 4l1.83 2H20v12H4V6h4.05l1.83-2h4.24M15 2H9L7.17 4H4c-1.1 0-2 .9-2 2v12c0 1.1.9 2 2 2h16c1.1 0 2-.9 2-2V6c0-1.1-.9-2-2-2h-3.17L15 2zm-3 7c1.65 0 3 1.35 3 3s-1.35 3-3 3-3-1.35-3-3 1.35-3 3-3m0-2c-2.76 0-5 2.24-5 5s2.24 5 5 5 5-2.24 5-5-2.24-5-5-5z\"/>");
+                        tooltip.AddAttribute(27, "Icon", Icons.Material.Outlined.PhotoCamera);
                         // Disabled while edits are pending or the template was never saved. The
                         // snapshot is taken from the stored template, not from the form's unsaved
                         // state.
@@ -293,7 +293,7 @@ namespace Welvevex.Matchreporting.Client.Pages.Administration.Templates
                     toolbar.AddAttribute(33, "ChildContent", (RenderFragment)(tooltip =>
                     {
                         tooltip.OpenComponent<MudIconButton>(34);
-                        tooltip.AddAttribute(35, "Icon", "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M16 9v10H8V9h8m-1.5-6h-5l-1 1H5v2h14V4h-3.5l-1-1zM18 7H6v12c0 1.1.9 2 2 2h8c1.1 0 2-.9 2-2V7z\"/>");
+                        tooltip.AddAttribute(35, "Icon", Icons.Material.Outlined.Delete);
                         tooltip.AddAttribute(36, "Color", Color.Error);
                         tooltip.AddAttribute(37, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => Delete(TemplateId)));
                         // A template that was never saved has nothing to delete.

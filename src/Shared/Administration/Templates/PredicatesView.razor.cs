@@ -25,7 +25,7 @@ namespace Welvevex.Matchreporting.Client.Shared.Administration.Templates
         /// <summary>
         /// SVG path markup used as the icon for every rule node, grouping or simple.
         /// </summary>
-        private const string PredicateIcon = "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M18 4H6v2l6.5 6L6 18v2h12v-3h-7l5-5-5-5h7z\"/>";
+        private const string PredicateIcon = Icons.Material.Filled.Functions;
 
         [Inject] private IStringLocalizer<PredicatesView> _localizer { get; set; }
         [Inject] private PageHistoryManager _pageHistory { get; set; }

@@ -47,8 +47,8 @@ internal static class AutomationAccess
         return Result<AccessResponseItem>.Success(ToItem(entry), "Access given.");
     }
 
-    public static IResult Revoke(StoredAutomation automation, Predicate<AccessEntry> entry)
-        => automation.AccessList.RemoveAll(entry) > 0 ? Result.Success("Access revoked.") : Result.Fail("No such access was given.");
+    public static IResult Revoke(StoredAutomation automation, Predicate<AccessEntry> matches)
+        => automation.AccessList.RemoveAll(matches) > 0 ? Result.Success("Access revoked.") : Result.Fail("No such access was given.");
 }
 
 public class AddAutomationDataShareHandler : IRequestHandler<AddDataShareCommand, IResult<DataShareResponseItem>>

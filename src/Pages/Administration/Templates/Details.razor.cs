@@ -188,7 +188,7 @@ namespace Welvevex.Matchreporting.Client.Pages.Administration.Templates
         {
             // Starts the snapshot model from the current title, description and prefix. A null
             // result means the modal was dismissed and nothing is sent.
-            var modal = await _dialogService
+            var command = await _dialogService
                 .InvokeModal<MakeSnapshotModal, MakeSnapshotCommand>(_localizer["Snapshot Header"], new()
                 {
                     { nameof(MakeSnapshotModal.Model), new MakeSnapshotCommand { 
@@ -202,9 +202,9 @@ namespace Welvevex.Matchreporting.Client.Pages.Administration.Templates
 
             // The snapshot button is disabled while there are unsaved changes, so a snapshot is
             // only taken of saved data.
-            if (modal != null)
+            if (command != null)
             {
-                var response = await _mediator.Send(modal);
+                var response = await _mediator.Send(command);
                 if (_snackBar.PublishResult(response))
                 {
                     RefreshView();

@@ -240,9 +240,9 @@ public class Details : ComponentBase
         if (!result.Canceled)
         {
             var command = (ChangeDescriptionCommand)result.Data!;
-            var createResult = await _mediator.Send(command);
+            var response = await _mediator.Send(command);
 
-            if (createResult.Succeeded)
+            if (response.Succeeded)
             {
                 _model!.Name = command.Name;
                 _model!.Description = command.Description;
@@ -285,9 +285,9 @@ public class Details : ComponentBase
 
             // If the server rejects the update, the local model keeps its old values and the page
             // keeps showing them.
-            var createResult = await _mediator.Send(command);
+            var response = await _mediator.Send(command);
 
-            if (createResult.Succeeded)
+            if (response.Succeeded)
             {
                 // Copies every option from the accepted command so the model matches the server
                 // without a reload. Any new option added to the command must also be copied here.
@@ -310,16 +310,16 @@ public class Details : ComponentBase
     /// </summary>
     public async Task InvokeAddDataShareModal()
     {
-        var result = await _dialogService.InvokeModal<AddDataShareModal, AddDataShareCommand>(_localizer["Add data share"], parameters: new DialogParameters
+        var command = await _dialogService.InvokeModal<AddDataShareModal, AddDataShareCommand>(_localizer["Add data share"], parameters: new DialogParameters
         {
             { "Model", new AddDataShareCommand { AutomationId = AutomationId } },
             { "Form", _model!.SnapshotForm }
         });
 
         // A null result is treated as a cancel, and nothing is sent.
-        if (result is not null)
+        if (command is not null)
         {
-            var createResult = await _mediator.Send(result);
+            var createResult = await _mediator.Send(command);
             // The share is added locally only when PublishResult reports success. The item added
             // is the one the server returned.
             if (_snackBar.PublishResult(createResult))

@@ -139,11 +139,11 @@ namespace Welvevex.Matchreporting.Client.Pages.Administration.Automations
 
         private async Task InvokeOffsetPickerModal()
         {
-            var defaultOffset = await _dialogService.InvokeOffsetPickerModal(DateTime.UtcNow, true);
+            var result = await _dialogService.InvokeOffsetPickerModal(DateTime.UtcNow, true);
 
-            if (defaultOffset is not null)
+            if (result is not null)
             {
-                Model.SyncDueDateFromMatchWithOffset = defaultOffset;
+                Model.SyncDueDateFromMatchWithOffset = result;
                 _editContext.NotifyFieldChanged(FieldIdentifier.Create(() => Model.SyncDueDateFromMatchWithOffset));
             }
         }

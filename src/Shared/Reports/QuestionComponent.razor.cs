@@ -131,9 +131,9 @@ public class QuestionComponent : ComponentBase, IDisposable
     /// <summary>
     /// Replaces every current row of this question with the chosen earlier answers.
     /// </summary>
-    private async void OnOldAnswerApplied(IEnumerable<AnswerResponseItem> oldAnswer)
+    private async void OnOldAnswerApplied(IEnumerable<AnswerResponseItem> oldAnswers)
     {
-        Console.WriteLine("OnOldAnswerApplied applying {0} answers to question {1}", oldAnswer.Count(), Question.Text);
+        Console.WriteLine("OnOldAnswerApplied applying {0} answers to question {1}", oldAnswers.Count(), Question.Text);
         // Iterate over a snapshot, because RemoveAnswerRowItem takes rows out of _rows and a live
         // enumeration would fail once the collection changes.
         foreach (var row in _rows.ToArray())
@@ -153,7 +153,7 @@ public class QuestionComponent : ComponentBase, IDisposable
 
         // The applied answers come in as new unsaved rows with a null AnswerId. Their field values
         // are copied in one by one, not by reusing the old AnswerIds.
-        foreach (var answer in oldAnswer)
+        foreach (var answer in oldAnswers)
         {
             var row = AddNewRow();
             foreach (var field in answer.Data.Fields)

@@ -499,9 +499,9 @@ namespace Welvevex.Matchreporting.Client.Shared.Administration.Templates
         /// Removal is by value. When the same type is listed twice, the collection's Remove decides
         /// which entry goes.
         /// </summary>
-        void RemoveMimeType(ICollection<string> allowedMimeTypes, string model)
+        void RemoveMimeType(ICollection<string> allowedMimeTypes, string mimeType)
         {
-            allowedMimeTypes.Remove(model);
+            allowedMimeTypes.Remove(mimeType);
             StateHasChanged();
         }
 

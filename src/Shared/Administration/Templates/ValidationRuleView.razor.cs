@@ -143,13 +143,13 @@ public partial class ValidationRuleView
             BackdropClick = false
         };
 
-        var dialog = await _dialogService.Show<EditPredicateModal>(title, parameters, options).Result;
+        var result = await _dialogService.Show<EditPredicateModal>(title, parameters, options).Result;
 
-        if (!dialog.Canceled)
+        if (!result.Canceled)
         {
             // The dialog is expected to close with a PredicateModel as its data. Any other type
             // makes this cast throw.
-            return (PredicateModel)dialog.Data;
+            return (PredicateModel)result.Data;
         }
 
         return null;

@@ -156,7 +156,7 @@ namespace Welvevex.Matchreporting.Client.Pages.Administration.Automations
         {
             if (enableOffset)
             {
-                // Set FixedDueDate here to null
+                // Set FixedDueDateUTC here to null
                 Model.FixedDueDateUTC = null;
             }
             else

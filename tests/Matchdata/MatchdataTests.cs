@@ -94,8 +94,8 @@ public class MatchdataTests : IClassFixture<StandInFactory>
 
         IElement phone = cut.Find("a[href='tel:+49 170 555 0101']");
         phone.ParentElement!.QuerySelector("button")!.Click();
-        Assert.Contains(context.JSInterop.Invocations, call => call.Identifier == "navigator.clipboard.writeText"
-            && (string)call.Arguments[0]! == "+49 170 555 0101");
+        cut.WaitForAssertion(() => Assert.Contains(context.JSInterop.Invocations, call => call.Identifier == "navigator.clipboard.writeText"
+            && (string)call.Arguments[0]! == "+49 170 555 0101"), Wait);
     }
 
     [Fact]
